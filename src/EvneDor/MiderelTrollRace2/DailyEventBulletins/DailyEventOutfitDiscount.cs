@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System;
+
+namespace EvneDor.MiderelTrollRace2.DailyEventBulletins
+{
+	[Obsolete]
+	public class DailyEventOutfitDiscount : DailyEventBulletin
+	{
+		public int character;
+		public string outfitHint;
+		public double gemDiscount;
+		public double coinDiscount;
+
+		public DailyEventOutfitDiscount ()
+		{
+		}
+
+		protected override void SerialiseMembers( Dictionary<string, object> json )
+		{
+			base.SerialiseMembers( json );
+			json["$classname"] = "EvneDor.MiderelTrollRace2.DailyEventBulletins.DailyEventOutfitDiscount";
+			json["character"] = character;
+			json["outfitHint"] = outfitHint;
+			json["gemDiscount"] = gemDiscount;
+			json["coinDiscount"] = coinDiscount;
+			json["EventDay"] = EventDay;
+			json["EventTag"] = EventTag;
+			json["EventParameterDictionary"] = EventParameterDictionary;
+			json["StartTimestamp"] = StartTimestamp;
+			json["EndTimestamp"] = EndTimestamp;
+			json["UniqueIdentifier"] = UniqueIdentifier;
+			json["Identifier"] = Identifier;
+			json["Priority"] = Priority;
+		}
+
+		public override void Deserialise( Dictionary<string, object> json )
+		{
+			character = (int)SafeDeserialisation.GetValueOrDefault< long >( json, "character" );
+			outfitHint = SafeDeserialisation.GetValueOrDefault< string >( json, "outfitHint" );
+			gemDiscount = SafeDeserialisation.GetValueOrDefault< double >( json, "gemDiscount" );
+			coinDiscount = SafeDeserialisation.GetValueOrDefault< double >( json, "coinDiscount" );
+			EventDay = (int)SafeDeserialisation.GetValueOrDefault< long >( json, "EventDay" );
+			#pragma warning disable CS0612 // obsolete warnings disabled on next two lines
+			EventTag = SafeDeserialisation.GetValueOrDefault< string >( json, "EventTag" );
+			EventParameterDictionary = EvneDorTools.ConvertArray<string>( SafeDeserialisation.SafelyToArray( SafeDeserialisation.GetValueOrDefault< List<object> >( json, "EventParameterDictionary" ) ) );
+			#pragma warning restore CS0612
+			StartTimestamp = SafeDeserialisation.GetValueOrDefault< long >( json, "StartTimestamp" );
+			EndTimestamp = SafeDeserialisation.GetValueOrDefault< long >( json, "EndTimestamp" );
+			UniqueIdentifier = SafeDeserialisation.GetValueOrDefault< long >( json, "UniqueIdentifier" );
+			Identifier = SafeDeserialisation.GetValueOrDefault< string >( json, "Identifier" );
+			Priority = (int)SafeDeserialisation.GetValueOrDefault< long >( json, "Priority" );
+
+			base.Deserialise( json );
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using EvneDor.Store.Core;
+using EvneDor.Item.Common;
+using EvneDor.Core;
+
+namespace EvneDor.MiderelTrollRace2.StoreItems
+{
+	public class ScoreMultiplierUpgrade : GenericUpgrade
+	{
+		public ScoreMultiplierUpgrade() : base() {}
+		
+		protected override void SerialiseMembers(Dictionary<string,object> json)
+		{
+			base.SerialiseMembers(json);
+			
+			json["$classname"] = "EvneDor.MiderelTrollRace2.StoreItems.ScoreMultiplierUpgrade";
+			
+			json["Level"] = this.Level;
+		}
+		
+		public override void Deserialise (Dictionary<string, object> json)
+		{
+			this.Level = (int)SafeDeserialisation.GetValueOrDefault<long>(json, "Level");
+			
+			base.Deserialise(json);
+		}
+	}
+}

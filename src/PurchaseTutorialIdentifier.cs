@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class PurchaseTutorialIdentifier : MonoBehaviour {
+    public string IdentifierName;
+}

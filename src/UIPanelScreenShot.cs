@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UIPanelScreenShot : SingletonMonoBehaviour<UIPanelScreenShot>
+{
+	public void TakeScreenshot(object name)
+	{
+	}
+}
