@@ -28,7 +28,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
 
 	public float intialTransitionDistance = 2000f;
 	public bool disableZoneTransitions = true;
-	[@Header("~~ Setup ~~")] public SpeedTimeCurve timeSpeedCurve;
+	[Header("~~ Setup ~~")] public SpeedTimeCurve timeSpeedCurve;
 	public TrackBuilderData builderData;
 	public float objectRangeAhead      = 180;
 	public float objectRangeBehind     = 30;
@@ -51,7 +51,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
 	[@SerializeField]
 	int _transitionCount = -1; //Count of transitionCriteria played
     [@SerializeField]
-    [@Header("~~ Debug Internal ~~")]
+    [Header("~~ Debug Internal ~~")]
 	float nextThemeTransitionDistance;
 	public int transitionDimIdx { get { return _transitionDimIdx; } }
 	public int transitionCriteriaIdx { get { return _transitionCriteriaIdx; } }

@@ -4,7 +4,6 @@ using EvneDor;
 using EvneDor.SelnoRel;
 using LitJson;
 using UnityEngine;
-using MoonBug;
 using AchievmentManager;
 using Facebook;
 

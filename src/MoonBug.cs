@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// The game's debug log and console: messages go to the engine's log and are kept, Show prints the latest.
+public static class MoonBug
+{
+	private const int k_MaxEntries = 50;
+
+	private static readonly List<string> s_Entries = new List<string>();
+
+	public static void Log(string message)
+	{
+		Keep(message);
+		Debug.Log(message);
+	}
+
+	public static void LogWarning(string message)
+	{
+		Keep("Warning: " + message);
+		Debug.LogWarning(message);
+	}
+
+	public static void LogError(string message)
+	{
+		Keep("Error: " + message);
+		Debug.LogError(message);
+	}
+
+	public static void Show()
+	{
+		EngineLoop.Out.WriteLine("MoonBug:");
+		foreach (string entry in s_Entries)
+		{
+			EngineLoop.Out.WriteLine("  " + entry);
+		}
+	}
+
+	private static void Keep(string message)
+	{
+		s_Entries.Add(message);
+		if (s_Entries.Count > k_MaxEntries)
+		{
+			s_Entries.RemoveAt(0);
+		}
+	}
+}

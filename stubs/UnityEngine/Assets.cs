@@ -1,0 +1,203 @@
+// Stand-in for Unity's assets: plain data holders for meshes, materials, textures, sounds and text. Nothing is drawn or played.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
+	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureWrapMode { Repeat, Clamp }
+	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+
+	public class Texture : Object
+	{
+		public virtual int width { get; set; }
+		public virtual int height { get; set; }
+		public FilterMode filterMode { get; set; }
+		public TextureWrapMode wrapMode { get; set; }
+	}
+
+	public class Texture2D : Texture
+	{
+		Color[] m_Pixels;
+
+		public Texture2D() : this(2, 2) { }
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, false) { }
+
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+		{
+			this.width = width;
+			this.height = height;
+			this.format = format;
+			m_Pixels = new Color[width * height];
+		}
+
+		public TextureFormat format { get; private set; }
+
+		public Color GetPixel(int x, int y) { return m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color; }
+		public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
+		public void SetPixels(Color[] colors) { m_Pixels = (Color[])colors.Clone(); }
+
+		// Nothing is rendered, so what is read from the screen is blank.
+		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+		{
+			for (int y = 0; y < (int)source.height; y++)
+			{
+				for (int x = 0; x < (int)source.width; x++)
+				{
+					SetPixel(destX + x, destY + y, Color.black);
+				}
+			}
+		}
+
+		public void Apply() { }
+		public void Apply(bool updateMipmaps) { }
+
+		public bool Resize(int width, int height)
+		{
+			this.width = width;
+			this.height = height;
+			m_Pixels = new Color[width * height];
+			return true;
+		}
+
+		public byte[] EncodeToPNG() { return new byte[0]; }
+	}
+
+	public class RenderTexture : Texture
+	{
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+
+		public static RenderTexture active { get; set; }
+		public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
+		public static void ReleaseTemporary(RenderTexture temp) { }
+		public void DiscardContents() { }
+		public void Release() { }
+	}
+
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
+
+		public Material() { }
+		public Material(Shader shader) { this.shader = shader; }
+		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; }
+
+		public Shader shader { get; set; }
+		public Texture mainTexture { get; set; }
+		public Color color { get; set; } = Color.white;
+		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
+
+		public void SetTextureOffset(string name, Vector2 offset) { m_Offsets[name] = offset; }
+		public Vector2 GetTextureOffset(string name) { return m_Offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
+	}
+
+	public struct BoneWeight
+	{
+		public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
+		public float weight0, weight1, weight2, weight3;
+	}
+
+	public class Mesh : Object
+	{
+		Vector3[] m_Vertices = new Vector3[0];
+		readonly List<int[]> m_Indices = new List<int[]> { new int[0] };
+		readonly List<MeshTopology> m_Topology = new List<MeshTopology> { MeshTopology.Triangles };
+
+		public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
+		public Vector3[] normals { get; set; } = new Vector3[0];
+		public Vector4[] tangents { get; set; } = new Vector4[0];
+		public Vector2[] uv { get; set; } = new Vector2[0];
+		public Vector2[] uv2 { get; set; } = new Vector2[0];
+		public Color[] colors { get; set; } = new Color[0];
+		public Color32[] colors32 { get; set; } = new Color32[0];
+		public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
+		public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
+		public Bounds bounds { get; set; }
+		public int vertexCount { get { return m_Vertices.Length; } }
+
+		public int subMeshCount
+		{
+			get { return m_Indices.Count; }
+			set
+			{
+				while (m_Indices.Count < value) { m_Indices.Add(new int[0]); m_Topology.Add(MeshTopology.Triangles); }
+				while (m_Indices.Count > value && value > 0) { m_Indices.RemoveAt(m_Indices.Count - 1); m_Topology.RemoveAt(m_Topology.Count - 1); }
+			}
+		}
+
+		public int[] triangles
+		{
+			get
+			{
+				var all = new List<int>();
+				foreach (int[] sub in m_Indices) all.AddRange(sub);
+				return all.ToArray();
+			}
+			set { subMeshCount = 1; m_Indices[0] = (int[])value.Clone(); m_Topology[0] = MeshTopology.Triangles; }
+		}
+
+		public int[] GetTriangles(int submesh) { return (int[])m_Indices[submesh].Clone(); }
+		public void SetTriangles(int[] triangles, int submesh) { SetIndices(triangles, MeshTopology.Triangles, submesh); }
+		public int[] GetIndices(int submesh) { return (int[])m_Indices[submesh].Clone(); }
+		public MeshTopology GetTopology(int submesh) { return m_Topology[submesh]; }
+
+		public void SetIndices(int[] indices, MeshTopology topology, int submesh)
+		{
+			if (submesh >= subMeshCount) subMeshCount = submesh + 1;
+			m_Indices[submesh] = (int[])indices.Clone();
+			m_Topology[submesh] = topology;
+		}
+
+		public void RecalculateBounds()
+		{
+			if (m_Vertices.Length == 0) { bounds = new Bounds(); return; }
+			var b = new Bounds(m_Vertices[0], Vector3.zero);
+			foreach (Vector3 v in m_Vertices) b.Encapsulate(v);
+			bounds = b;
+		}
+
+		public void RecalculateNormals() { normals = new Vector3[m_Vertices.Length]; }
+
+		public void Clear()
+		{
+			m_Vertices = new Vector3[0];
+			subMeshCount = 1;
+			m_Indices[0] = new int[0];
+			bounds = new Bounds();
+		}
+	}
+
+	public class AudioClip : Object
+	{
+		public float length { get; set; }
+	}
+
+	public class TextAsset : Object
+	{
+		public TextAsset() { }
+		public TextAsset(string text) { this.text = text; }
+		public string text { get; internal set; } = "";
+		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
+	}
+
+	public class Font : Object
+	{
+		public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
+	}
+
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+	public class Sprite : Object
+	{
+		public Texture2D texture { get; set; }
+		public Rect rect { get; set; }
+	}
+}

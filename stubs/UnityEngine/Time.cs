@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.Time: the player loop's clock, 30 frames a second; timeScale slows the game time only.
+namespace UnityEngine
+{
+	public static class Time
+	{
+		static float s_TimeScale = 1f;
+
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float unscaledTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float realtimeSinceStartup { get { return unscaledTime; } }
+		public static float timeSinceLevelLoad { get { return time; } }
+		public static float smoothDeltaTime { get { return deltaTime; } }
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float maximumDeltaTime { get; set; } = 0.3333333f;
+		public static int frameCount { get; private set; }
+		public static int captureFramerate { get; set; }
+
+		public static float timeScale
+		{
+			get { return s_TimeScale; }
+			set { s_TimeScale = Mathf.Max(0f, value); }
+		}
+
+		internal static void Advance()
+		{
+			frameCount++;
+			unscaledDeltaTime = 1f / EngineLoop.FramesPerSecond;
+			unscaledTime += unscaledDeltaTime;
+			deltaTime = unscaledDeltaTime * s_TimeScale;
+			time += deltaTime;
+		}
+
+		internal static void Reset()
+		{
+			time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+			frameCount = 0;
+			s_TimeScale = 1f;
+		}
+	}
+}
