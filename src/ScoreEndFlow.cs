@@ -5,6 +5,8 @@ using EvneDor;
 using System.Collections.Generic;
 using System.IO;
 using EvneDor.MiderelTrollRace2;
+using Leaderboard = EvneDor.MiderelTrollRace2.Leaderboard;
+using LeaderboardOverride = EvneDor.MiderelTrollRace2.LeaderboardOverride;
 using DalsaZo;
 using DalsaZo.ExtensionMethods;
 using MySDKCaller;

@@ -16,6 +16,7 @@ public abstract class SceneTest
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
 		EngineLoop.Reset();
 		PlayerPrefs.DeleteAll();
+		Server.Reset();
 		game = Program.BuildScene();
 	}
 
