@@ -94,7 +94,7 @@ public static class Server
 		foreach (KeyValuePair<string, object> front in (Dictionary<string, object>)Read("store.json"))
 		{
 			var items = new List<StoreItem>();
-			foreach (List<object> item in ((List<object>)front.Value).Cast<List<object>>())
+			foreach (List<object> item in (List<object>)front.Value)
 			{
 				items.Add(new StoreItem
 				{
