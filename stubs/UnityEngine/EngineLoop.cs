@@ -34,6 +34,8 @@ namespace UnityEngine
 		// Commands a start adds to the host (e.g. "show", "type"); each gets the rest of the line.
 		public static readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>();
 		public static TextWriter Out = Console.Out;
+		// What `click` finds when no active object has that name (e.g. a button by the text it shows); set by a start.
+		public static Func<string, GameObject> FindClickable;
 		public static bool QuitRequested { get; internal set; }
 
 		// Clears the scene, the time and the input, as a new start of the player would.
@@ -370,6 +372,10 @@ namespace UnityEngine
 		static void Click(string name)
 		{
 			GameObject go = FindActive(name);
+			if (go == null && FindClickable != null)
+			{
+				go = FindClickable(name);
+			}
 			if (go == null)
 			{
 				Out.WriteLine("click: no active " + name);

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+// A sound of the game, played through the audio source on its object.
+public class AudioPoolClip : MonoBehaviour
+{
+	public AudioClip m_Clip;
+	public float m_Volume = 1f;
+
+	public virtual void PlayClip(float lVolume)
+	{
+		Play(m_Clip, lVolume);
+	}
+
+	protected void Play(AudioClip lClip, float lVolume)
+	{
+		AudioSource source = GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>();
+		source.clip = lClip;
+		source.volume = m_Volume * lVolume;
+		source.Play();
+	}
+}
