@@ -131,7 +131,14 @@ public class EventDelegate
 	{
 		if (Direct)
 		{
-			mCallback();
+			try
+			{
+				mCallback();
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
 			return true;
 		}
 		Cache();
