@@ -9,4 +9,9 @@ public static class DebugUtil
 	{
 		Debug.LogError(message);
 	}
+
+	public static void LogError(string message, Object context)
+	{
+		Debug.LogError(message, context);
+	}
 }

@@ -14,6 +14,16 @@ public static class MoonBug
 		Debug.Log(message);
 	}
 
+	// A verbose entry: kept, and written to the engine's log only when toEngineLog is set.
+	public static void Log(string message, bool toEngineLog)
+	{
+		Keep(message);
+		if (toEngineLog)
+		{
+			Debug.Log(message);
+		}
+	}
+
 	public static void LogWarning(string message)
 	{
 		Keep("Warning: " + message);

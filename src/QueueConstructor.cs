@@ -41,6 +41,7 @@ public class QueueConstructor
 	public enum ErrorReport
 	{
 		Any = (1 << 16) - 1,
+		None = 0, NoZoneRequireFound = 1 << 3, NoExcludesRemained = 1 << 4, TargetNotReached = 1 << 5,
 		NoLaneItemsAvailable = 1 << 0,
 		NoTracksAvailable = 1 << 1,
 		LaneItemsRepeated = 1 << 2

@@ -55,7 +55,7 @@ public class TrackConnectionPoint : MonoBehaviour
 	
 	public void UpdateName ()
 	{	
-		this.gameObject.name = (direction == TrackConnectionDirection.input ? "Input" : "Output") + " " + this.connectionId;
+		this.gameObject.name = (direction == TrackConnectionDirection.Input ? "Input" : "Output") + " " + this.connectionId;
 	}
 	
 	public void ConnectTo (TrackConnectionPoint other)

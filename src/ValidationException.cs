@@ -10,7 +10,7 @@ using UnityEngine;
 // Relevant exceptions
 public class ValidationException : Exception
 {
-	public ValidationException(string pMessage, UnityEngine.Object pSourceObject, ValidationException pInnerException = null) : base(pMessage, pInnerException) {
+	public ValidationException(string pMessage, UnityEngine.Object pSourceObject = null, ValidationException pInnerException = null) : base(pMessage, pInnerException) {
 		this.sourceObject = pSourceObject;
 	}
 

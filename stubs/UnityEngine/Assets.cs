@@ -175,6 +175,11 @@ namespace UnityEngine
 		}
 	}
 
+	public static class Resources
+	{
+		public static AsyncOperation UnloadUnusedAssets() { GC.Collect(); return new AsyncOperation(); }
+	}
+
 	public class AudioClip : Object
 	{
 		public float length { get; set; }

@@ -320,7 +320,7 @@ namespace UnityEngine
 			foreach (FieldInfo f in SerialisedFields(owner.GetType()))
 			{
 				Type t = f.FieldType;
-				if (f.GetValue(owner) is Object current && current != null)
+				if ((f.GetValue(owner) is Object current && current != null) || f.IsDefined(typeof(HideInInspector), true))
 				{
 					continue;
 				}

@@ -48,6 +48,14 @@ namespace UnityEngine
 		internal override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * radius * 2f); } }
 	}
 
+	public class MeshCollider : Collider
+	{
+		public Mesh sharedMesh { get; set; }
+		public bool convex { get; set; }
+		public bool smoothSphereCollisions { get; set; }
+		internal override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(); } }
+	}
+
 	public class Rigidbody : Component
 	{
 		public bool isKinematic { get; set; }

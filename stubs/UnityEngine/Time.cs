@@ -4,12 +4,15 @@ namespace UnityEngine
 	public static class Time
 	{
 		static float s_TimeScale = 1f;
+		static readonly System.Diagnostics.Stopwatch s_InFrame = System.Diagnostics.Stopwatch.StartNew();
+		static float s_Realtime;
 
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
+		// The frames' clock, also running in real time within a frame, so that a loop waiting on it inside one frame ends.
+		public static float realtimeSinceStartup { get { return s_Realtime = Mathf.Max(s_Realtime, unscaledTime + (float)s_InFrame.Elapsed.TotalSeconds); } }
 		public static float timeSinceLevelLoad { get { return time; } }
 		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -26,6 +29,7 @@ namespace UnityEngine
 		internal static void Advance()
 		{
 			frameCount++;
+			s_InFrame.Restart();
 			unscaledDeltaTime = 1f / EngineLoop.FramesPerSecond;
 			unscaledTime += unscaledDeltaTime;
 			deltaTime = unscaledDeltaTime * s_TimeScale;
@@ -34,7 +38,8 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+			time = deltaTime = unscaledTime = unscaledDeltaTime = s_Realtime = 0f;
+			s_InFrame.Restart();
 			frameCount = 0;
 			s_TimeScale = 1f;
 		}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+//! Marks the reference meshes a DeformToSpline extrudes along its spline
+public class DeformToSplineReference : MonoBehaviour
+{
+}

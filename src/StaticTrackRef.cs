@@ -1,0 +1,4 @@
+//! The geometry of a static track: splines fixed in its prefab
+public class StaticTrackRef : TrackRefBase
+{
+}
