@@ -178,7 +178,7 @@ namespace UnityEngine
 			return component != null;
 		}
 
-		public T[] GetComponents<T>() { return (T[])(object)GetComponents(typeof(T)); }
+		public T[] GetComponents<T>() { var list = new List<Component>(); Collect(typeof(T), list, false, false); return (T[])(object)ToArray(typeof(T), list); }
 
 		public Component[] GetComponents(Type type)
 		{
@@ -204,7 +204,7 @@ namespace UnityEngine
 		}
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return (T[])(object)GetComponentsInChildren(typeof(T), includeInactive); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { var list = new List<Component>(); Collect(typeof(T), list, true, includeInactive); return (T[])(object)ToArray(typeof(T), list); }
 		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
