@@ -314,7 +314,8 @@ namespace UnityEngine
 			return false;
 		}
 
-		// A missing scene object: each null serialised field of an engine or library type gets a blank placeholder.
+		// A missing scene object: each null serialised field of an engine or library type gets a blank placeholder
+		// (not those hidden from the inspector: the code fills them, not the scene).
 		internal static void FillPlaceholders(Component owner)
 		{
 			foreach (FieldInfo f in SerialisedFields(owner.GetType()))

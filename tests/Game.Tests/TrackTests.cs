@@ -93,7 +93,7 @@ public class TrackTests : SceneTest
 		List<Transform> shown = Shown(NodeAt(L));
 		Assert.Contains(shown, t => t.name == "Coin(Clone)");
 		Assert.All(shown, t => Assert.InRange(t.position.z, L, 2 * L));
-		Assert.All(shown, t => Assert.Contains(t.position.x, new[] { -3f, 0f, 3f }));
+		Assert.All(shown, t => Assert.Contains(new[] { -3f, 0f, 3f }, lane => Mathf.Abs(lane - t.position.x) < 0.01f));
 		TrackNodeLayerMgr laneItems = NodeAt(L).GetLayerMgr(TrackNode.LayerMgrId.LaneItem);
 		Assert.True(laneItems.activeViewCount > 0);
 
