@@ -25,7 +25,7 @@ public class TrackObjectTrackView : MonoBehaviour, ITrackObjectTrackView
 	}
 
 	//! On its spline of the track at its distance on the layer (or where it is in the layer, without a spline), then offset
-	public static void GetPlacement(TrackBase pTrack, TrackObjectData pData, float pLayerLength, float pScale, out Vector3 pPos, out Quaternion pRot)
+	static void GetPlacement(TrackBase pTrack, TrackObjectData pData, float pLayerLength, float pScale, out Vector3 pPos, out Quaternion pRot)
 	{
 		ICurvyBaked spline = string.IsNullOrEmpty(pData.splineName) ? null : pTrack.GetCachedSpline(pData.splineName);
 		if (spline == null)
