@@ -125,7 +125,7 @@ public class BulletinManager : SingletonMonoBehaviour<BulletinManager>
                 }
                 else
                 {
-                    SingletonMonoBehaviour<DailyEventManager>.Instance.OnBulletin((DailyEventBulletins.DailyEventBulletin) pBulletins[i]);
+                    SingletonMonoBehaviour<DailyEventManager>.Instance.OnBulletin((DailyEventBulletins.DailyEventBulletin) pBulletins[i], false);
                 }
             }
             else if (pBulletins[i] is OutfitSaleBulletin)

@@ -72,7 +72,7 @@ public class DailyEventManager : SingletonMonoBehaviour<DailyEventManager>
     {
         if (currentEvent != null)
         {
-            if (currentEvent.type == DailyEventBulletin.DailyEventType.CHARACTER)
+            if (currentEvent.type == eDailyEventType.CharacterBonus)
             {
                 var bulletin = currentEvent.bulletin as DailyEventCharacterBonus;
 

@@ -32,6 +32,31 @@ public class JSONBuilder
 		m_NeedsComma = true;
 	}
 
+	public void BeginArray(string pName)
+	{
+		Name(pName);
+		m_Text.Append('[');
+		m_NeedsComma = false;
+	}
+
+	public void EndArray()
+	{
+		m_Text.Append(']');
+		m_NeedsComma = true;
+	}
+
+	//! An element of the array: a value written between these two
+	public void BeginArrayElement()
+	{
+		Separate();
+		m_NeedsComma = false;
+	}
+
+	public void EndArrayElement()
+	{
+		m_NeedsComma = true;
+	}
+
 	public void AppendValue(string pName, string pValue)
 	{
 		Name(pName);

@@ -142,7 +142,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 			return;
 		var shortName = new string(character.ToCharArray());
 		var characterItem = SingletonMonoBehaviour<StoreManager>.Instance.FindItemName("Character", string.Format("Character{0:00}", Array.IndexOf(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterNames, character)));
-		var charBadge = SingletonMonoBehaviour<BadgeManager>.Instance.AddPath("MainMenu", "Celebrity");
+		var charBadge = SingletonMonoBehaviour<BadgeManager>.Instance.AddPath("MainMenu", "Celebrity", BadgeManager.EBadgeType.BasicBadge);
 		var accBadge = charBadge.AddPath("CharacterScreenTop","Headgear_"+item.ItemId);
 
 		accBadge.AddPath("CharacterScreenTop","ManagedButton AccessoryInfoOpen",r=>lPage.BadgeActiveHandler_CurrentSkateboardItem(item)).AddPath("Accessory InfoWindow","Purchase").FinalizePath();
@@ -642,7 +642,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 		this.giftBoxBadges = new BadgeManager.BadgePath[BulletinManager.Instance.giftList.Count];
 		for (int i = 0; i < BulletinManager.Instance.giftList.Count; ++i)
 		{
-			giftBoxBadges[i] = BadgeManager.Instance.AddPath("MainMenu", "Leaderboards").AddPath("InnerSocialMenu", "Gifts").AddPath("Gifts", string.Format("GiftEntry_{0}", i));
+			giftBoxBadges[i] = BadgeManager.Instance.AddPath("MainMenu", "Leaderboards", BadgeManager.EBadgeType.BasicBadge).AddPath("InnerSocialMenu", "Gifts").AddPath("Gifts", string.Format("GiftEntry_{0}", i));
 			giftBoxBadges[i].FinalizePath();
 		}
 		BadgeManager.Instance.RefreshBadgesForScreen(GetPanel("MainMenu"));
@@ -700,7 +700,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 	
 	private void AdDisplayCallback(BrivaRo.Adverts.AdvertDisplayResult lObj)
 	{
-		if(BrivaRo.Adverts.AdvertDisplayResult.Success != lObj)
+		if(BrivaRo.Adverts.AdvertDisplayResult.Watched != lObj)
 		{
 			UISingletonScreen<Message>.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation("Error_Title"), LocalisationManager.Instance.GetLocalisation("NoAd"));
 		}
@@ -775,7 +775,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 	{
 		m_CurrentCharacter = CharacterManager.Instance.CharacterIndex;
 		
-		Character.Instance.FillGrid(m_ChracterGrid, SingletonMonoBehaviour<StoreManager>.Instance.FindStoreFront("Character"), "Character", m_ChracterSubPanel, "Thumbnails/{0}", string.Empty, "Character"+CharacterManager.Instance.CharacterIndex.ToString("d2"));
+		Character.Instance.FillGrid(m_ChracterGrid, SingletonMonoBehaviour<StoreManager>.Instance.FindStoreFront("Character"), "Character", m_ChracterSubPanel, "Thumbnails/{0}", string.Empty, "Character"+CharacterManager.Instance.CharacterIndex.ToString("d2"), null, null);
 	   
 		FFGridWrap lsGridWrap = m_ChracterGrid.GetComponent<FFGridWrap>();
     	lsGridWrap.CenterOnChildCallback(Character_OnFinishCallback, Character_OnCenterCallback);
@@ -1063,7 +1063,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 
 	internal void AddMiderelBadge(EvneDor.Store.Core.StoreItem item)
 	{
-		m_MiderelBadge = SingletonMonoBehaviour<BadgeManager>.Instance.AddPath("MainMenu", string.Format("Character_{0}",item.ItemId));
+		m_MiderelBadge = SingletonMonoBehaviour<BadgeManager>.Instance.AddPath("MainMenu", string.Format("Character_{0}",item.ItemId), BadgeManager.EBadgeType.BasicBadge);
 		m_MiderelBadge.FinalizePath();
 	}
 }

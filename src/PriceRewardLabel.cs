@@ -15,6 +15,24 @@ public class PriceRewardLabel : MonoBehaviour
 	[SerializeField] private UILabel m_Label;
 	[SerializeField] private UISprite m_Icon;
 
+	//! The item's price: coins, gems, or the platform's real-money price
+	public void SetFromItem(EvneDor.Store.Core.StoreItem lItem)
+	{
+		EvneDor.Store.Core.StoreCostPackage cost = lItem.Costs.Length > 0 ? lItem.Costs[0] : null;
+		if (cost is EvneDor.MiderelTrollRace2.StoreItems.CoinPackage)
+		{
+			Set(((EvneDor.MiderelTrollRace2.StoreItems.CoinPackage)cost).Coins.ToString(), PriceRewardType.Coins);
+		}
+		else if (cost is EvneDor.MiderelTrollRace2.StoreItems.GemPackage)
+		{
+			Set(((EvneDor.MiderelTrollRace2.StoreItems.GemPackage)cost).Gems.ToString(), PriceRewardType.Gems);
+		}
+		else if (cost is EvneDor.Store.Core.InAppPurchaseCost)
+		{
+			InAppPurchaseManager.Instance.GetCostOfItem((EvneDor.Store.Core.InAppPurchaseCost)cost, price => Set(price, PriceRewardType.IAP));
+		}
+	}
+
 	public void Set(string lValue, PriceRewardType lType, string lSprite = null)
 	{
 		m_Label.text = lValue;

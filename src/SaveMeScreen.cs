@@ -285,7 +285,7 @@ public class SaveMeScreen : UISingletonScreen<SaveMeScreen>
 
             MetricsManager.LogEventWithParameters("SaveMe_Gems", new Dictionary<string, string>() {{"SaveMeCount", SaveMeCount.ToString()}});
 
-            MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_triggerRevivals);
+            MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_triggerRevivals, 1);
         }
         else
         {
@@ -309,7 +309,7 @@ public class SaveMeScreen : UISingletonScreen<SaveMeScreen>
             
             m_WatchedSaveMeVideo = true;
             
-            UI.Instance.FadeScreen(true);
+            UI.Instance.FadeScreen(true, Color.black, null);
 
             MiderelAdverts.Instance.DisplayAdvert(MiderelAdverts.AdSector.SAVE_ME, WatchVideoSaveMeCallback);
         }
@@ -353,7 +353,7 @@ public class SaveMeScreen : UISingletonScreen<SaveMeScreen>
             SaveMeCount += SaveMeCount;
             m_saveMeActive = false;
 
-            MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_triggerRevivals);
+            MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_triggerRevivals, 1);
 
             StoreManager.Instance.PurchaseFailed -= _OnPurchaseFailed;
             StoreManager.Instance.PurchaseComplete -= _OnPurchaseSuccess;
@@ -364,13 +364,13 @@ public class SaveMeScreen : UISingletonScreen<SaveMeScreen>
 
     private void WatchVideoSaveMeCallback(AdvertDisplayResult lResult)
     {
-        UI.Instance.FadeScreen(false);
+        UI.Instance.FadeScreen(false, Color.black, null);
 
-        if (lResult == AdvertDisplayResult.ViewedUntilComplete)
+        if (lResult == AdvertDisplayResult.Watched)
         {
             MetricsManager.LogEventWithParameters("SaveMe_Video", new Dictionary<string, string>() { { "SaveMeCount", SaveMeCount.ToString() } });
 
-            MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_triggerRevivals);
+            MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_triggerRevivals, 1);
 
             ResumeGame();
         }

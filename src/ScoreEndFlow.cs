@@ -389,7 +389,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
     }
 
     private void _DoubleVideoCallback(BrivaRo.Adverts.AdvertDisplayResult lResult) {
-        if (lResult == BrivaRo.Adverts.AdvertDisplayResult.COMPLETE) {
+        if (lResult == BrivaRo.Adverts.AdvertDisplayResult.Watched) {
             m_GoldLabel.CountUp ((int)UI.Instance.m_Coins, (int)UI.Instance.m_Coins * 2, 1.0f);
             User.Instance.IncrementSetting ("Currency_Coins", (int)UiInstance.m_Coins);
             m_DoubleButton.SetActive(false);

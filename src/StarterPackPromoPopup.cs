@@ -212,7 +212,7 @@ public class StarterPackPromoPopup : UISingletonScreen<StarterPackPromoPopup>, I
 		StartCoroutine("_Tick");
 		if (ShouldShowNotification())
 		{
-			UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(visible: true);
+			UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(lEnabled: true);
 		}
 		m_SkipConditions = false;
 	}
@@ -299,7 +299,7 @@ public class StarterPackPromoPopup : UISingletonScreen<StarterPackPromoPopup>, I
 		SingletonMonoBehaviour<UI>.Instance.OnWaitBackButtonPressed += CancelButtonCallback;
 		SingletonMonoBehaviour<StoreManager>.Instance.PurchaseComplete += OnPurchaseComplete;
 		SingletonMonoBehaviour<StoreManager>.Instance.Purchase(m_PromoItem, PurchaseProduct);
-		UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(visible: false);
+		UISingletonScreen<MainMenuScreen>.Instance.SetStarterPackPromoVisible(lEnabled: false);
 	}
 
 	private void OnPurchaseComplete(object sender, StoreItem item)
@@ -313,7 +313,7 @@ public class StarterPackPromoPopup : UISingletonScreen<StarterPackPromoPopup>, I
 	public void CancelButtonCallback()
 	{
 		DebugLog("CancelButtonCallback");
-		SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(visible: false);
+		SingletonMonoBehaviour<UI>.Instance.DisplayWaitPanelWithCancelButton(lShow: false);
 		HideMenu();
 	}
 

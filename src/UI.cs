@@ -508,7 +508,7 @@ public class UI : UIBase<UI>
     {
         MusicBehaviour.Instance.PauseMusic(false);
 
-        if (lResult == AdvertDisplayResult.VIDEO_COMPLETE)
+        if (lResult == AdvertDisplayResult.Watched)
         {
             MetricsManager.LogEvent("MainMenu_WatchedVideo");
             string tmp = LocalisationManager.Instance.GetLocalisation(LocalisationEnum.TapjoyPointsEarned.ToString());
@@ -561,7 +561,7 @@ public class UI : UIBase<UI>
 		
 		MessageManager.Instance.OnNewRunStarted();
         
-		CutsceneManager.Instance.PlayCutscene("GameIntro");
+		CutsceneManager.Instance.PlayCutscene("GameIntro", true);
 		MiderelController.Instance.PlayAnimationInstant("GameStart");
 
 		Invoke("IntroCutsceneEndCallback", MiderelController.Instance.AnimationTime("GameStart"));

@@ -61,6 +61,7 @@ public class UIBase<T> : SingletonMonoBehaviour<T>, IUIRoot where T : MonoBehavi
 
 	public UISprite GetSprite(string lName) { return UIScreen.Find<UISprite>(transform, lName); }
 	public UIButton GetButton(string lName) { return UIScreen.Find<UIButton>(transform, lName); }
+	public UITexture GetTexture(string lName) { return UIScreen.Find<UITexture>(transform, lName); }
 
 	// The shown panel drawn on top of the others.
 	public UIPanel GetTopPanel()

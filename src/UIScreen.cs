@@ -7,9 +7,10 @@ using UnityEngine;
 public class UIScreen : MonoBehaviour
 {
 	private static readonly List<UIScreen> s_Stack = new List<UIScreen>();
-	private static int s_BackButtonFrame = -1;
 
 	[SerializeField] protected Transform m_CameraPosition;
+	//! Shown over another screen rather than in its place
+	public bool m_Popup;
 
 	private bool m_IsScreenActive;
 
@@ -81,14 +82,15 @@ public class UIScreen : MonoBehaviour
 		HideMenu();
 	}
 
-	// The hardware back button (Escape) goes to the screen on top of the stack, once a frame.
-	private void LateUpdate()
+	// GameController hands the hardware back button (Escape) to the screen on top of the stack.
+	internal void PressBackButton()
 	{
-		if (Input.GetKeyDown(KeyCode.Escape) && TopScreen == this && s_BackButtonFrame != Time.frameCount)
-		{
-			s_BackButtonFrame = Time.frameCount;
-			BackButton();
-		}
+		BackButton();
+	}
+
+	public UI UiInstance
+	{
+		get { return UI.Instance; }
 	}
 
 	// Empties the stack, hiding the screens that are shown when asked to.

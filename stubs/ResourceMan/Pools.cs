@@ -62,6 +62,18 @@ public class AssetToken
 
 	public T GetAsset<T>() { return assetGameObject.GetComponent<T>(); }
 
+	// The component of the instance, looked up once.
+	public T GetCachedComponent<T>() where T : Component
+	{
+		if (!m_Cached.TryGetValue(typeof(T), out Component component))
+		{
+			m_Cached[typeof(T)] = component = assetGameObject.GetComponent<T>();
+		}
+		return (T)component;
+	}
+
+	readonly Dictionary<Type, Component> m_Cached = new Dictionary<Type, Component>();
+
 	public void Return()
 	{
 		if (m_Pool != null)
@@ -99,6 +111,15 @@ public class AssetPool
 		m_Factory = pFactory;
 		parentTransform = pParent;
 	}
+
+	// A pool of instances of one prefab, made towards that count.
+	public AssetPool(Object pPrefab, int pTargetCount, Transform pParent) : this(new TrackAssetFactory(new[] { pPrefab }), pParent)
+	{
+		targetInstanceCount = pTargetCount;
+	}
+
+	// Makes one more instance towards the target count; false once it is reached.
+	public bool UpdateInstanceCountNextStep() { return StepTowardsTarget(true); }
 
 	public Transform parentTransform { get; private set; }
 	public int targetInstanceCount { get; set; }

@@ -39,6 +39,12 @@ namespace UnityEngine
 			EngineLoop.QuitRequested = true;
 		}
 
+		// There is no screen to capture: the file written is blank.
+		public static void CaptureScreenshot(string filename)
+		{
+			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), new byte[0]);
+		}
+
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
 	}
 

@@ -178,6 +178,27 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static AsyncOperation UnloadUnusedAssets() { GC.Collect(); return new AsyncOperation(); }
+
+		// A text file under Resources (its path without extension); any other asset is missing art, a blank one named after it.
+		public static Object Load(string path, Type type)
+		{
+			string file = System.IO.Path.Combine(Application.dataPath, "Resources", path + ".txt");
+			if (type == typeof(TextAsset))
+			{
+				return System.IO.File.Exists(file) ? new TextAsset(System.IO.File.ReadAllText(file)) { name = path } : null;
+			}
+			if (!typeof(Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
+			{
+				return null;
+			}
+			var asset = (Object)Activator.CreateInstance(type);
+			asset.name = path;
+			return asset;
+		}
+
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+		public static void UnloadAsset(Object asset) { }
 	}
 
 	public class AudioClip : Object

@@ -285,6 +285,7 @@ namespace UnityEngine
 		public void Play() { m_StartedAt = Time.time; }
 		public void Stop() { m_StartedAt = float.NegativeInfinity; }
 		public void Pause() { }
+		public void UnPause() { }
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}

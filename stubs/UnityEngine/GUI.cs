@@ -13,5 +13,9 @@ namespace UnityEngine
 		public static void Space(float pixels) { }
 		public static void BeginVertical(string style) { }
 		public static void EndVertical() { }
+		public static void BeginHorizontal() { }
+		public static void EndHorizontal() { }
+		public static string TextField(string text) { return text; }
+		public static int SelectionGrid(int selected, string[] texts, int xCount) { return selected; }
 	}
 }

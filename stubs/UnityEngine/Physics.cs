@@ -63,6 +63,22 @@ namespace UnityEngine
 		public Vector3 velocity { get; set; }
 	}
 
+	public class BoxCollider2D : Behaviour
+	{
+		public Vector2 offset { get; set; }
+		public Vector2 size { get; set; } = Vector2.one;
+	}
+
+	public class Rigidbody2D : Component
+	{
+		public bool isKinematic { get; set; }
+		public float mass { get; set; } = 1f;
+		public Vector2 velocity { get; set; }
+		public float angularVelocity { get; set; }
+
+		public void AddForce(Vector2 force) { velocity += force / mass * Time.fixedDeltaTime; }
+	}
+
 	public class Collision
 	{
 		public Collider collider { get; internal set; }
