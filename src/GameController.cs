@@ -164,7 +164,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		SetState(State.Loading_Notifications);
 		BulletinManager.Instance.RequestBulletins();
 		LoadingScreen.Instance.SetLoadingProgress(1f);
-		yield return new WaitForSeconds(0.5f);
+		yield return new WaitForSecondsRealtime(0.6f);
 
 		SetState(State.MainMenu);
 		UI.Instance.LoadingEndCallback();

@@ -235,6 +235,19 @@ public class UICenterOnChild : MonoBehaviour
 }
 
 // Moves a panel towards a target position frame by frame, keeping its clip region where it is on the screen.
+// Centres its scroll view on this item when it is clicked.
+public class UICenterOnClick : MonoBehaviour
+{
+	private void OnClick()
+	{
+		UICenterOnChild center = GetComponentInParent<UICenterOnChild>();
+		if (center != null)
+		{
+			center.CenterOn(transform);
+		}
+	}
+}
+
 public class SpringPanel : MonoBehaviour
 {
 	public delegate void OnFinished();

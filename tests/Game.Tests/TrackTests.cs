@@ -13,9 +13,11 @@ public class TrackTests : SceneTest
 
 	MiderelController runner { get { return MiderelController.Instance; } }
 
-	// tap TrackStart.StartTrack, as a button would, then frames until the first pieces are laid and updated once.
+	// Once on the main menu, tap TrackStart.StartTrack, as a button would, then frames until the first pieces are laid
+	// and updated once.
 	void StartTrack()
 	{
+		Wait(1f);
 		track = Object.FindObjectOfType<EndlessTrackController>();
 		EngineLoop.Execute("tap TrackStart.StartTrack");
 		for (int i = 0; i < 300 && (track.builder == null || track.builder.activeTracks.Count == 0); i++)

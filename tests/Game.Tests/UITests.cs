@@ -16,20 +16,25 @@ public class UITests : SceneTest
 	}
 
 	[Fact]
-	public void TheLoadingScreenShowsAHintAndItsProgress()
+	public void TheLoadingScreenShowsAHintAndItsProgressUntilTheMainMenu()
 	{
 		Wait(0.1f);
 		Assert.Contains("screens: LoadingScreen", Shown());
 		Assert.Matches(@"Loading/Hint: Tip: \w+", Shown());
-		Assert.Contains("Loading/ProgressBar: 0%", Shown());
-		LoadingScreen.Instance.SetLoadingProgress(0.5f);
-		Wait(1f);
-		Assert.Contains("Loading/ProgressBar: 50%", Shown());
+		for (int i = 0; i < 60 && !Shown().Contains("ProgressBar: 100%"); i++)
+		{
+			EngineLoop.Frame();
+		}
+		Assert.Contains("screens: LoadingScreen", Shown());
+		Wait(0.5f);
+		Assert.DoesNotContain("LoadingScreen", Shown());
+		Assert.Contains("MainMenuScreen", Shown());
 	}
 
 	[Fact]
 	public void TheBackButtonHidesTheTopScreenAndShowsTheOneQueuedBelowIt()
 	{
+		Wait(0.1f);
 		UIScreen.PushWithoutShowing(DisclaimerPopup.Instance);
 		UISingletonScreen<UIScreen>.Instance.ShowMenu();
 		Wait(0.1f);
@@ -61,6 +66,7 @@ public class UITests : SceneTest
 	[Fact]
 	public void AYesNoMessageRunsTheCallbackOfTheAnswerAndTheNextMessageWaitsItsTurn()
 	{
+		Wait(0.1f);
 		string answers = "";
 		Message.Instance.DisplayYesNoMessage("Quit", "Sure?", () => answers += "yes ", () => answers += "no ");
 		Message.Instance.DisplaySimpleMessage("Saved", "Done", () => answers += "ok ");
