@@ -134,6 +134,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		ConnectivityMonitor.Primary = ConnectivityMonitor.Instance.LinkSelnoRelter(selnoRelter).EnableRibbit();
 		ConnectivityMonitor.Primary.OnSessionRequiresReauthentication = (relter, done) => SignIn(done);
 		OfflineIndicatorController = new ConnectivityMonitor.IndicatorController(ConnectivityMonitor.Primary);
+		OfflineIndicatorController.OnDisplayStatusChange += show => UI.Instance.DisplayPanel("OfflineIndicator", show);
 		StartCoroutine(Boot());
 	}
 
@@ -211,6 +212,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 			OnDidExitState(old, lNewState);
 		}
 		state = lNewState;
+		OfflineIndicatorController.IsInsideDisplayableZone = lNewState == State.MainMenu;
 		if (OnDidBeginState != null)
 		{
 			OnDidBeginState(old, lNewState);

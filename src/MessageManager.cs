@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Queues the game's popups (IMessage screens, named by their panel or class) and shows them one at a time, each when
-// no other is shown and it says it is ready. A popup is shown once until the trigger is reset (on the main menu).
+// Queues the game's popups (IMessage screens, named by their panel or class) and shows them one at a time over the
+// main menu, each when no other is shown and it says it is ready. A popup is shown once until the trigger is reset (on the main menu).
 public class MessageManager : SingletonMonoBehaviour<MessageManager>
 {
 	public class MessageData
@@ -40,7 +40,7 @@ public class MessageManager : SingletonMonoBehaviour<MessageManager>
 
 	private void Update()
 	{
-		if (m_Queue.Count == 0)
+		if (m_Queue.Count == 0 || !(UIScreen.TopScreen is MainMenuScreen))
 		{
 			return;
 		}

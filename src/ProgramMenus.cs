@@ -26,6 +26,12 @@ public static partial class Program
 		{
 			game.AddComponent(service);
 		}
+		game.GetComponent<OutfitPowerManager>().m_OutfitPowers = new List<OutfitPowerManager.OutfitPower>
+		{
+			new OutfitPowerManager.OutfitPower { m_ItemName = "RonCharacter_Agent", m_PowerType = eOutfitPower.MagnetTimer, m_Value = 25 },
+			new OutfitPowerManager.OutfitPower { m_ItemName = "MonkeyCharacter_Football", m_PowerType = eOutfitPower.PointsDistance, m_Value = 10 },
+			new OutfitPowerManager.OutfitPower { m_ItemName = "MiderelCharacter_Cool", m_PowerType = eOutfitPower.DoubleJumpTimer, m_Value = 25 },
+		};
 		game.AddComponent<UIConnectivityBridge>().OnlineOnlyButtons = new[] { "ManagedButton Leaderboards" };
 		Widget<Scylla>(game.transform, "Scylla");
 		CutsceneManager cutscenes = Widget<CutsceneManager>(game.transform, "Cutscenes");
@@ -58,7 +64,7 @@ public static partial class Program
 
 		RedeemCodePanel redeem = Screen<RedeemCodePanel>(ui, "RedeemCodeEntry", 22);
 		Text(redeem, "RedeemCodeEntry/Title", "EnterRedeemCode");
-		UIInput input = Widget<UIInput>(redeem, "RedeemCodeEntry/Code Input");
+		UIInput input = Widget<UIInput>(redeem, "RedeemCodeEntry/CodeInput");
 		input.onChange.Add(new EventDelegate(redeem, "OnInput"));
 		input.onSubmit.Add(new EventDelegate(redeem, "OnSubmit"));
 		Set(redeem, "p_Input", input);
@@ -67,7 +73,7 @@ public static partial class Program
 
 		UsernameEntryPage username = Screen<UsernameEntryPage>(ui, "UsernameEntry", 22);
 		Text(username, "UsernameEntry/Title", "Username");
-		username.m_Input = Widget<UIInput>(username, "UsernameEntry/Username Input");
+		username.m_Input = Widget<UIInput>(username, "UsernameEntry/UsernameInput");
 		username.m_Input.characterLimit = 16;
 		username.m_Input.onSubmit.Add(new EventDelegate(username, "OnSubmit"));
 
@@ -178,11 +184,12 @@ public static partial class Program
 		Widget<UISprite>(menu.m_watchVideo.transform, "Gem");
 		Widget<UISprite>(menu.m_watchVideo.transform, "Dice");
 		string[,] tiles = { { "m_flashSale", "FlashSale", "OpenFlashSale" }, { "m_DoubleCoinTimerTile", "DoubleCoins", "OpenDoublerPromoWindow" },
-			{ "m_OutfitTimerTile", "OutfitPromo", "OpenOutfitPromoWindow" }, { "m_StarterPackTile", "StarterPack", "OpenStarterPack" }, { "m_DailyEvent", "DailyEvent", "OpenDailyEvent" } };
+			{ "m_OutfitTimerTile", "Outfit", "OpenOutfitPromoWindow" }, { "m_StarterPackTile", "StarterPack", "OpenStarterPack" }, { "m_DailyEvent", "DailyEvent", "OpenDailyEvent" } };
 		for (int i = 0; i < tiles.GetLength(0); i++)
 		{
 			UIButton tile = Button(menu.m_LeftGrid, tiles[i, 1], menu, tiles[i, 2], null);
 			Widget<UILabel>(tile, "Timer");
+			Widget<UITexture>(tile, "ManagedTexture " + tiles[i, 1] + "Tile");
 			tile.gameObject.SetActive(false);
 			Set(menu, tiles[i, 0], tile.gameObject);
 		}
@@ -284,7 +291,7 @@ public static partial class Program
 			Setting(settings, "EditUsername", "EditUsername", "EditUsername", "ResetUserName", new PropertyReference(), false),
 			Setting(settings, "RedeemCode", "RedeemCode", "RedeemCode", "ButtonOpenRedeemCode", new PropertyReference(), false),
 			Setting(settings, "RestorePurchases", "RestorePurchases", "RestorePurchases", "SettingsRestoreCallback", new PropertyReference(), false),
-			Setting(settings, "Tutorial", "TutorialReset_Button", "TutorialReset_Button", "SettingsTutorialCallback", new PropertyReference(), false),
+			Setting(settings, "Tutorial", "Tutorial", "Tutorial", "SettingsTutorialCallback", new PropertyReference(), false),
 		};
 	}
 
@@ -320,6 +327,16 @@ public static partial class Program
 		Widget<Camera>(ui.transform, "_UICamera Fore");
 		OutfitPromoPopup outfit = Screen<OutfitPromoPopup>(ui, "OutfitPromo", 24);
 		Widget<FFWindow>(outfit, "OutfitPromo/Window");
+		var looks = new OutfitPromoPopup.CharacterInfo[4];
+		for (int i = 0; i < looks.Length; i++)
+		{
+			looks[i] = new OutfitPromoPopup.CharacterInfo { displayData = new CharacterManager.WindowDisplayData() };
+		}
+		Set(outfit, "m_CharacterInfo", looks);
+		Set(outfit, "m_TitleLabel", Widget<UILabel>(outfit, "OutfitPromo/Title"));
+		Button(outfit, "OutfitPromo/Buy", outfit, "PurchasePressed", null);
+		Set(outfit, "m_BuyButton", outfit.transform.Find("OutfitPromo/Buy").gameObject);
+		Set(outfit, "m_PriceLabel", Price(outfit.transform.Find("OutfitPromo/Buy"), "Price"));
 		Button(outfit, "OutfitPromo/Close", outfit, "HideMenu", "Close");
 
 		FlashSalePopup flash = Screen<FlashSalePopup>(ui, "FlashSale", 24);

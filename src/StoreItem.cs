@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using EvneDor.MiderelTrollRace2.StoreItems;
 using UnityEngine;
 
@@ -51,22 +52,36 @@ namespace EvneDor.Store.Core
 //! "RonCharacter_Agent"; the characters themselves are "Character00"...), their text and pictures.
 public static class StoreItemExtensions
 {
+	//! The characters the item is for: by its name, or (a pack) by the names of the items it gives
 	public static eAvatar[] GetCharacters(this EvneDor.Store.Core.StoreItem lItem)
+	{
+		List<eAvatar> characters = new List<eAvatar>();
+		AddCharacters(lItem.Name, characters);
+		foreach (EvneDor.Store.Core.StoreRewardPackage reward in lItem.Rewards)
+		{
+			if (characters.Count == 0 && reward is ItemReferenceReward)
+			{
+				AddCharacters(((ItemReferenceReward)reward).ItemRef, characters);
+			}
+		}
+		return characters.ToArray();
+	}
+
+	private static void AddCharacters(string lName, List<eAvatar> lCharacters)
 	{
 		string[] assets = CharacterManager.Instance.CharacterAssetNames;
 		int index;
-		if (lItem.Name.StartsWith("Character", StringComparison.Ordinal) && int.TryParse(lItem.Name.Substring(9), out index))
+		if (lName.StartsWith("Character", StringComparison.Ordinal) && int.TryParse(lName.Substring(9), out index))
 		{
-			return new[] { (eAvatar)index };
+			lCharacters.Add((eAvatar)index);
 		}
 		for (int i = 0; i < assets.Length; i++)
 		{
-			if (lItem.Name.StartsWith(assets[i] + "Character_", StringComparison.Ordinal))
+			if (lName.StartsWith(assets[i] + "Character_", StringComparison.Ordinal) && !lCharacters.Contains((eAvatar)i))
 			{
-				return new[] { (eAvatar)i };
+				lCharacters.Add((eAvatar)i);
 			}
 		}
-		return new eAvatar[0];
 	}
 
 	//! True when the item is for a character this game knows

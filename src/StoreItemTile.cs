@@ -16,7 +16,9 @@ public class StoreItemTile : MonoBehaviour
 	{
 		StoreItem = lItem;
 		m_NameLabel.text = LocalisationManager.Instance.GetLocalisation("Store_" + lItem.Name);
-		ShopBaseSingleton<ShopPage>.Instance.SetupBuyButtonFull(m_BuyButton, lItem, lStoreFront, m_Price);
+		m_BuyButton.onClick.Clear();
+		m_BuyButton.onClick.Add(new EventDelegate(() => StoreManager.Instance.ShopBuyCallback(lItem, lStoreFront)));
+		m_Price.SetFromItem(lItem);
 		IsOpen = true;
 		Toggle();
 	}

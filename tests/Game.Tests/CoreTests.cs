@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using EvneDor;
+using EvneDor.MiderelTrollRace2.Gifting;
+using EvneDor.SignIn.Request;
+using EvneDor.Store.Core;
+using UnityEngine;
+using Xunit;
+
+// The game's core as the start joins it: the boot to the main menu, the carousel, settings, redeem codes, the back
+// button, the connection to the server stand-in, bulletins, and the store's purchases underneath.
+public class CoreTests : SceneTest
+{
+	private static string Shown()
+	{
+		StringWriter shown = new StringWriter();
+		EngineLoop.Out = shown;
+		EngineLoop.Execute("show");
+		EngineLoop.Out = Console.Out;
+		return shown.ToString();
+	}
+
+	// A returning player (the tutorial done) with these settings, up to the main menu with its popups closed.
+	private static void Boot(params object[] settings)
+	{
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		for (int i = 0; i < settings.Length; i += 2)
+		{
+			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
+		}
+		Wait(1.5f);
+		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
+		{
+			EngineLoop.Execute("key Escape");
+			Wait(0.1f);
+		}
+		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+	}
+
+	private static void Restart()
+	{
+		EngineLoop.Reset();
+		Program.BuildScene();
+	}
+
+	[Fact]
+	public void TheGameBootsToTheMainMenuShowingThePlayersCurrencies()
+	{
+		Wait(0.1f);
+		Assert.Contains("screens: LoadingScreen", Shown());
+		Boot("Currency_Coins", 1234, "Currency_Gems", 56, "Boost_Skateboard", 3);
+		Assert.Equal(GameController.State.MainMenu, GameController.Instance.state);
+		Assert.Contains("TopRightBar/Coins/Label Coins: 1234", Shown());
+		Assert.Contains("TopRightBar/Gems/Label Gems: 56", Shown());
+		Assert.Contains("ManagedLabel MainMenuBoards: 3", Shown());
+		Assert.NotNull(StoreManager.Instance.FindItemName("Character", "Character01"));
+	}
+
+	[Fact]
+	public void ACharacterChosenOnTheCarouselBecomesThePlayersAndIsSaved()
+	{
+		Boot();
+		EngineLoop.Execute("click Character_101");
+		Wait(1f);
+		Assert.Equal(1, CharacterManager.Instance.CharacterIndex);
+		EngineLoop.Execute("click Info");
+		Wait(0.1f);
+		Assert.Contains("ManagedLabel CharacterInfoName: Monkey", Shown());
+		Restart();
+		Assert.Equal("Monkey", CharacterManager.Instance.CharacterName);
+	}
+
+	[Fact]
+	public void MusicAndSoundSwitchedOffStayOffAfterARestart()
+	{
+		Boot();
+		EngineLoop.Execute("click Settings");
+		Wait(0.1f);
+		EngineLoop.Execute("click Music: on");
+		EngineLoop.Execute("click Sound: on");
+		Wait(0.1f);
+		Assert.Contains("Toggle/Text: Music: off", Shown());
+		Assert.False(MusicBehaviour.Instance.OnOff);
+		Restart();
+		Boot();
+		Assert.False(AudioController.Instance.musicEnabled);
+		Assert.False(MusicBehaviour.Instance.OnOff);
+		EngineLoop.Execute("click Settings");
+		Wait(0.1f);
+		Assert.Contains("Toggle/Text: Music: off", Shown());
+		Assert.Contains("Toggle/Text: Sound: off", Shown());
+	}
+
+	[Fact]
+	public void TheSettingsChangeTheLanguageAndResetTheTutorial()
+	{
+		Boot();
+		EngineLoop.Execute("click Settings");
+		Wait(0.1f);
+		EngineLoop.Execute("click Replay tutorial");
+		Assert.Contains("Message/Text: The tutorial will play again in your next run.", Shown());
+		Assert.False(GameController.Instance.tutorialComplete);
+		EngineLoop.Execute("key Escape");
+		EngineLoop.Execute("click Language");
+		Wait(0.1f);
+		EngineLoop.Execute("click Français");
+		Assert.Equal("fr", PlayerPrefs.GetString("GameLanguage"));
+	}
+
+	[Fact]
+	public void ARenameIsFreeTheFirstTimeThenCostsGemsOrOffersMore()
+	{
+		Boot("Username", "Troll", "Currency_Gems", 25);
+		EngineLoop.Execute("click Settings");
+		Wait(0.1f);
+		EngineLoop.Execute("click Change name");
+		EngineLoop.Execute("type UsernameInput Trolly");
+		Assert.Contains("Message/Text: Your name has been changed.", Shown());
+		EngineLoop.Execute("key Escape");
+		EngineLoop.Execute("click Change name");
+		EngineLoop.Execute("type UsernameInput Troll2");
+		Assert.Equal("Troll2", UsernameEntryPage.Instance.Username);
+		Assert.Equal("15", Setting("Currency_Gems"));
+		EngineLoop.Execute("key Escape");
+		User.Instance.SetSetting("Currency_Gems", 5);
+		EngineLoop.Execute("click Change name");
+		Assert.Contains("NeedMorePopup/Offer/Name: 20 gems", Shown());
+		Assert.Equal("Troll2", UsernameEntryPage.Instance.Username);
+	}
+
+	private static string Setting(string key)
+	{
+		string value;
+		User.Instance.GetSetting(key, out value);
+		return value;
+	}
+
+	[Fact]
+	public void ARedeemCodeGivesItsItemsOnceAndUnknownOrShortCodesAreRefused()
+	{
+		Boot();
+		EngineLoop.Execute("tap SettingsScreen.ButtonOpenRedeemCode");
+		EngineLoop.Execute("type CodeInput MIDEREL");
+		Wait(0.2f);
+		Assert.False(Message.Instance.IsScreenActive);
+		Assert.True(RedeemCodePanel.Instance.IsScreenActive);
+		EngineLoop.Execute("type CodeInput midereltroll");
+		Wait(0.2f);
+		Assert.Contains("Message/Text: Your code has been accepted. Enjoy your rewards!", Shown());
+		Assert.Contains("Label Coins: 5000", Shown());
+		Assert.Contains("ManagedLabel MainMenuBoards: 1", Shown());
+		EngineLoop.Execute("key Escape");
+		EngineLoop.Execute("tap SettingsScreen.ButtonOpenRedeemCode");
+		EngineLoop.Execute("type CodeInput MIDERELTROLL");
+		Assert.Contains("Message/Text: You have already used this code.", Shown());
+		EngineLoop.Execute("key Escape");
+		EngineLoop.Execute("type CodeInput NOSUCHCODE12");
+		Wait(0.2f);
+		Assert.Contains("Message/Text: This code does not exist.", Shown());
+		Assert.Equal("5000", Setting("Currency_Coins"));
+	}
+
+	[Fact]
+	public void TheBackButtonOnTheMainMenuAsksToExitAndTheExitDialogQuits()
+	{
+		Boot();
+		EngineLoop.Execute("key Escape");
+		Assert.False(EngineLoop.QuitRequested);
+		Wait(0.1f);
+		Assert.True(EngineLoop.QuitRequested);
+	}
+
+	[Fact]
+	public void TheOfflineIndicatorShowsWhileTheServerIsOffTheNetwork()
+	{
+		Boot();
+		Assert.True(GameController.Instance.HasInternet);
+		EngineLoop.Execute("server off");
+		Wait(31f);
+		Assert.Contains("OfflineIndicator/Label: You are offline", Shown());
+		Assert.False(GameController.Instance.HasInternet);
+		EngineLoop.Execute("server on");
+		Wait(31f);
+		Assert.DoesNotContain("OfflineIndicator", Shown());
+	}
+
+	[Fact]
+	public void TheBulletinsOfTheBootGoToTheirManagers()
+	{
+		var relter = new AuthenticatedSelnoRelter { endPointUrls = new List<string> { "local://server" } };
+		var signIn = new AnonymousSignIn();
+		relter.Send(signIn);
+		EngineLoop.RunFrames(1);
+		relter.Session = ((AnonymousSignInResponse)signIn.selnorelResponse).Session;
+		relter.Send(new SendGift { GiftType = "MysteryBox_Coin", Quantity = 250, TargetIdentifier = "friend-wei" });
+		EngineLoop.RunFrames(1);
+		User.Instance.SetSetting("SelnoRelIdentifier", "friend-wei");
+		User.Instance.Purchase(102);
+		Restart();
+		Boot();
+		Assert.StartsWith("StarterPackSale", FlashSaleMgr.Instance.activeSale.Identifier);
+		Assert.True(OutfitPromoPopup.Instance.HasBulletinData);
+		Assert.NotNull(DailyEventManager.Instance.currentEvent);
+		Assert.Equal(250, BulletinManager.Instance.giftList[0].Quantity);
+	}
+
+	[Fact]
+	public void APurchaseTakesItsPriceFromTheSettingsOrOffersMoreAndRealMoneyEndsUnpaid()
+	{
+		Boot("Currency_Coins", 600);
+		StoreItem board = StoreManager.Instance.FindItemName("Boosts", "Skateboard_1");
+		StoreManager.Instance.ShopBuyCallback(board, "Boosts");
+		Assert.Equal("100", Setting("Currency_Coins"));
+		Assert.Equal("1", Setting("Boost_Skateboard"));
+		Assert.False(StoreManager.Instance.Purchase(board));
+		Assert.True(NeedMorePopup.Instance.IsScreenActive);
+		Assert.Equal("100", Setting("Currency_Coins"));
+
+		StoreItem gems = StoreManager.Instance.FindItemName("Currency", "Gems_1");
+		int failed = 0, completed = 0;
+		StoreManager.Instance.PurchaseFailed += () => failed++;
+		StoreManager.Instance.PurchaseComplete += (sender, item) => completed++;
+		Assert.False(StoreManager.Instance.Purchase(gems));
+		Wait(0.1f);
+		Assert.Equal(1, failed);
+		Assert.False(User.Instance.CheckPurchase(gems.ItemId));
+		Unibiller.PayNextPurchase();
+		StoreManager.Instance.Purchase(gems);
+		Wait(0.1f);
+		Assert.Equal(1, completed);
+		Assert.Equal("20", Setting("Currency_Gems"));
+	}
+}
