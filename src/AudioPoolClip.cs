@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// A sound of the game, played through the audio source on its object.
+// A sound of the game, played through the audio source on its object (unless the player has turned sounds off).
 public class AudioPoolClip : MonoBehaviour
 {
 	public AudioClip m_Clip;
@@ -13,6 +13,10 @@ public class AudioPoolClip : MonoBehaviour
 
 	protected void Play(AudioClip lClip, float lVolume)
 	{
+		if (AudioController.Instance != null && !AudioController.Instance.sfxEnabled)
+		{
+			return;
+		}
 		AudioSource source = GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>();
 		source.clip = lClip;
 		source.volume = m_Volume * lVolume;

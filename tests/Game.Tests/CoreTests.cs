@@ -141,9 +141,11 @@ public class CoreTests : SceneTest
 	{
 		Boot();
 		EngineLoop.Execute("tap SettingsScreen.ButtonOpenRedeemCode");
+		EngineLoop.Execute("type CodeInput");
 		EngineLoop.Execute("type CodeInput MIDEREL");
 		Wait(0.2f);
 		Assert.False(Message.Instance.IsScreenActive);
+		Assert.False(RedeemCodePanel.Instance.GetComponentInChildren<UIButton>().isEnabled);
 		Assert.True(RedeemCodePanel.Instance.IsScreenActive);
 		EngineLoop.Execute("type CodeInput midereltroll");
 		Wait(0.2f);
