@@ -109,7 +109,7 @@ public class CutsceneManager : SingletonMonoBehaviour<CutsceneManager> {
     m_CutsceneCamera.projectionMatrix = m_PrjectionMatrix;
   }
 
-  public void PlayCutscene(string lName, bool lCamera) {
+  public void PlayCutscene(string lName, bool lCamera = true) {
     CutsceneItem cutsceneItem = FindCutecene(lName);
 
     if (cutsceneItem != null) {
