@@ -7,6 +7,7 @@ public static class MoonBug
 	private const int k_MaxEntries = 50;
 
 	private static readonly List<string> s_Entries = new List<string>();
+	private static readonly SortedDictionary<int, string> s_ApplicationData = new SortedDictionary<int, string>();
 
 	public static void Log(string message)
 	{
@@ -26,9 +27,19 @@ public static class MoonBug
 		Debug.LogError(message);
 	}
 
+	// A line of the console's header about the application, kept by its slot.
+	public static void ApplicationData(int slot, string text)
+	{
+		s_ApplicationData[slot] = text;
+	}
+
 	public static void Show()
 	{
 		EngineLoop.Out.WriteLine("MoonBug:");
+		foreach (string text in s_ApplicationData.Values)
+		{
+			EngineLoop.Out.WriteLine("  " + text);
+		}
 		foreach (string entry in s_Entries)
 		{
 			EngineLoop.Out.WriteLine("  " + entry);

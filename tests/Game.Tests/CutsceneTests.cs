@@ -1,0 +1,71 @@
+using UnityEngine;
+using Xunit;
+
+// The cutscenes the start builds, played over time, and the quality level chosen for the device at start.
+public class CutsceneTests : SceneTest
+{
+	[Fact]
+	public void TheGameIntroPlaysOverScaledTimeWithItsCameraAndHoldsWhenPaused()
+	{
+		CutsceneManager cutscenes = CutsceneManager.Instance;
+		WellFired.USSequencer intro = cutscenes.m_CutsceneList[0].m_Cutscene;
+		Wait(0.1f);
+		Assert.False(cutscenes.IsPlaying);
+		Assert.False(cutscenes.CutsceneCameraGameObject);
+		cutscenes.PlayCutscene("GameIntro");
+		Wait(1f);
+		Assert.True(cutscenes.IsPlaying);
+		Assert.True(cutscenes.CutsceneCameraGameObject);
+		cutscenes.PauseCutscene();
+		Wait(10f);
+		cutscenes.ResumeCutscene();
+		Time.timeScale = 0.5f;
+		Wait(2f);
+		Assert.Equal(2f, intro.RunningTime, 0.05f);
+		Wait(10f);
+		Assert.Equal(intro.Duration, intro.RunningTime);
+		cutscenes.StopCutscene();
+		Assert.False(cutscenes.IsPlaying);
+		Assert.False(cutscenes.CutsceneCameraGameObject);
+		Assert.False(intro.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheQualityLevelIsChosenFromTheSettingsForTheDeviceAndApplied()
+	{
+		Start(1, 4096, 0);
+		Assert.Equal(PerformanceDetector.PerformanceLevel.LOW, PerformanceDetector.Instance.performanceLevel);
+		Assert.Equal(1, QualitySettings.GetQualityLevel());
+		Assert.False(Effect(PerformanceDetector.PerformanceLevel.MEDIUM).activeSelf);
+		Start(8, 4096, 2048);
+		Assert.Equal(PerformanceDetector.PerformanceLevel.HIGH, PerformanceDetector.Instance.performanceLevel);
+		Assert.Equal(3, QualitySettings.GetQualityLevel());
+		Assert.Equal(2f, QualitySettings.lodBias);
+		Assert.Equal(60, Application.targetFrameRate);
+		Assert.True(Effect(PerformanceDetector.PerformanceLevel.HIGH).activeSelf);
+	}
+
+	// A new start of the game on a device with those cores and megabytes of memory and of graphics memory.
+	private static void Start(int cores, int memory, int graphicsMemory)
+	{
+		SystemInfo.processorCount = cores;
+		SystemInfo.systemMemorySize = memory;
+		SystemInfo.graphicsMemorySize = graphicsMemory;
+		EngineLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		Program.BuildScene();
+	}
+
+	// An effect shown only from that level up, a frame after it wakes.
+	private static GameObject Effect(PerformanceDetector.PerformanceLevel minimum)
+	{
+		GameObject effect = new GameObject("Effect");
+		effect.SetActive(false);
+		PerformanceThreshold threshold = effect.AddComponent<PerformanceThreshold>();
+		threshold._minimumLevel = minimum;
+		threshold._mode = PerformanceThreshold.Mode.DisableOnStart;
+		effect.SetActive(true);
+		EngineLoop.Frame();
+		return effect;
+	}
+}
