@@ -34,9 +34,6 @@ public static partial class Program
 		};
 		game.AddComponent<UIConnectivityBridge>().OnlineOnlyButtons = new[] { "ManagedButton Leaderboards" };
 		Widget<Scylla>(game.transform, "Scylla");
-		CutsceneManager cutscenes = Widget<CutsceneManager>(game.transform, "Cutscenes");
-		cutscenes.m_CutsceneCameraGameObject = Widget<Camera>(cutscenes, "CutsceneCamera").gameObject;
-		cutscenes.m_CutsceneList = new CutsceneManager.CutsceneItem[0];
 	}
 
 	// The menus, under the UI root before it wakes

@@ -561,7 +561,7 @@ public class UI : UIBase<UI>
 		
 		MessageManager.Instance.OnNewRunStarted();
         
-		CutsceneManager.Instance.PlayCutscene("GameIntro", true);
+		CutsceneManager.Instance.PlayCutscene("GameIntro");
 		MiderelController.Instance.PlayAnimationInstant("GameStart");
 
 		Invoke("IntroCutsceneEndCallback", MiderelController.Instance.AnimationTime("GameStart"));
