@@ -34,9 +34,3 @@ public class GoalsEndScreen : UISingletonScreen<GoalsEndScreen>
 		return MissionManager.Instance.GetCompletedLastRun().Count > 0;
 	}
 }
-
-//! Gift boxes collected in the run, to send to friends
-public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
-{
-	protected override string m_ScreenName { get { return "GiftBoxPage"; } }
-}

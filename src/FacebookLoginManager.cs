@@ -55,6 +55,7 @@ public class FacebookLoginManager : MonoBehaviour
 
     public void Login(EvneDor.BasicSelnoRelter selnorel)
     {
+        _selnorel = selnorel;
        Debug.Log("Login - Method disabled on BUILD_CHINA builds as it accessess deleted Facebook Classes.");
     }
 

@@ -3,25 +3,26 @@ using EvneDor.Leaderboards.Standard;
 using EvneDor.Leaderboards.Ranked;
 using EvneDor.MiderelTrollRace2.Leaderboard;
 
-//! The leaderboards of the game's server: the friends' boards by type, and the ranks (a name from a score up) of
-//! the weekly board.
+//! The leaderboards of the game's server: the friends' boards by type and the weekly ranked board, best first, and the
+//! ranks (a name from a score up) of the weekly board. The game sends its scores to the weekly board (ScoreEndFlow).
 public static class LeaderboardHelper
 {
-	public enum LeaderboardScope { Friends }
+	public enum LeaderboardScope { Friends, Weekly }
 
 	public const string kWeeklyLeaderboard = "BestScore_China";
 
 	private static LeaderboardRank[] s_Ranks = new LeaderboardRank[0];
 
+	//! The best score is the one the game sends; the other types are the friends' own boards
 	public static void AggregateLeaderboardsForType(LeaderboardScope lScope, LeaderboardType lType, Action<LeaderboardEntry[], LeaderboardType> lDone, int lCount)
 	{
-		EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendLeaderboard request = new EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendLeaderboard();
-		request.LeaderboardKey = lType.ToString();
+		GetLeaderboard request = lScope == LeaderboardScope.Weekly ? (GetLeaderboard)new EvneDor.MiderelTrollRace2.LeaderboardOverride.GetRankedLeaderboard() : new EvneDor.MiderelTrollRace2.LeaderboardOverride.GetFriendLeaderboard();
+		request.LeaderboardKey = lType == LeaderboardType.BestScore ? kWeeklyLeaderboard : lType.ToString();
 		request.UserBuffer = lCount;
 		request.selnorelRequestCompleteCallback = answer =>
 		{
 			GetLeaderboardResponse board = answer.selnorelResponse as GetLeaderboardResponse;
-			lDone(board != null ? board.Entries : new LeaderboardEntry[0], lType);
+			lDone(board != null ? board.Entries : null, lType);
 		};
 		GameController.Instance.selnoRelter.Send(request);
 	}

@@ -80,6 +80,7 @@ public static partial class Program
 		needMore.m_ItemTile = Tile(needMore.transform.Find("NeedMorePopup"), "Offer");
 
 		BuildPopups(ui);
+		BuildSocial(ui, prefabs);
 	}
 
 	// The panels UI shows by name: the fade, the wait spinner with its cancel button, the run's flashes, the grind combo,
@@ -175,7 +176,7 @@ public static partial class Program
 
 		menu.m_MainContent = Widget<UIWidget>(panel, "Content").gameObject;
 		Button(menu.m_MainContent, "ManagedButton Settings", menu, "ShowSettingsScreen", "Settings");
-		Button(menu.m_MainContent, "ManagedButton Leaderboards", null, null, "Leaderboards").onClick.Add(new EventDelegate(() => UI.Instance.FriendsPageCallback()));
+		Button(menu.m_MainContent, "ManagedButton Leaderboards", null, null, "Leaderboards").onClick.Add(new EventDelegate(() => SocialMenu.Instance.ShowMenu()));
 		menu.m_LeftGrid = Widget<UIGrid>(menu.m_MainContent.transform, "LeftGrid");
 		menu.m_watchVideo = Button(menu.m_LeftGrid, "WatchVideo", menu, "ShowVideoAd", "WatchVideo").gameObject;
 		Widget<UISprite>(menu.m_watchVideo.transform, "Gem");

@@ -1,5 +1,6 @@
 using System;
 using EvneDor.Leaderboards.Standard;
+using EvneDor.SignIn.Request;
 using UnityEngine;
 
 //! A friend in the list of the gift page: name, place and colours, and the button that sends the gift
@@ -23,16 +24,30 @@ public class GiftFriendRow : MonoBehaviour
 }
 
 //! The player's identifier on the game's server: a social network login may join the player to an account that
-//! already exists, whose identifier then replaces the anonymous one.
+//! already exists, whose identifier then replaces the anonymous one, signed in before the login goes on.
 public static class AnonymousIdentifierManager
 {
 	public static void OnSocialNetworkLogin(string lExistingIdentifier, Action lDone)
 	{
-		if (!string.IsNullOrEmpty(lExistingIdentifier))
+		string current;
+		User.Instance.GetSetting("SelnoRelIdentifier", out current);
+		if (string.IsNullOrEmpty(lExistingIdentifier) || lExistingIdentifier == current)
 		{
-			User.Instance.SetSetting("SelnoRelIdentifier", lExistingIdentifier);
+			lDone();
+			return;
 		}
-		lDone();
+		User.Instance.SetSetting("SelnoRelIdentifier", lExistingIdentifier);
+		AnonymousSignIn signIn = new AnonymousSignIn { Identifier = lExistingIdentifier };
+		signIn.selnorelRequestCompleteCallback = answer =>
+		{
+			AnonymousSignInResponse response = answer.selnorelResponse as AnonymousSignInResponse;
+			if (response != null)
+			{
+				GameController.Instance.selnoRelter.Session = response.Session;
+			}
+			lDone();
+		};
+		GameController.Instance.selnoRelter.Send(signIn);
 	}
 }
 

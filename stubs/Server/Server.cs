@@ -246,7 +246,7 @@ public static class Server
 				return new GetFriendChaseStreamResponse
 				{
 					FriendChaseScores = Ranking(chaseKey, true, Friends(me)).Where(p => p.Value > chase.Score).Take(chase.FriendBuffer > 0 ? chase.FriendBuffer : 10)
-						.Select(p => new FriendChaseScore { Score = p.Value, DisplayName = p.Key.DisplayName, ImageUrl = p.Key.ImageUrl }).ToArray()
+						.Select(p => new FriendChaseScore { Score = p.Value, DisplayName = p.Key.DisplayName, ImageUrl = ImageUrl(p.Key) }).ToArray()
 				};
 			case SendGift gift:
 				Player target = Find(gift.TargetIdentifier);
@@ -330,7 +330,13 @@ public static class Server
 
 	static BasicSocialUserInformation Info(Player p)
 	{
-		return new BasicSocialUserInformation { Identifier = p.Identifier, DisplayName = p.DisplayName, ImageUrl = p.ImageUrl };
+		return new BasicSocialUserInformation { Identifier = p.Identifier, DisplayName = p.DisplayName, ImageUrl = ImageUrl(p) };
+	}
+
+	// A player's picture: a file beside the server's data (a blank avatar unless the player has one), as a URL.
+	static string ImageUrl(Player p)
+	{
+		return "file://" + Path.Combine(AppContext.BaseDirectory, "ServerData", string.IsNullOrEmpty(p.ImageUrl) ? "avatar.png" : p.ImageUrl);
 	}
 
 	static AnonymousSignInResponse SignIn(AnonymousSignIn signIn)

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using EvneDor.MiderelTrollRace2.Gifting;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
+using UnityEngine;
+using Xunit;
+
+// The social part as the start joins it: the player's name, the social menu's leaderboard and gift pages, gifting a
+// gift box to a friend, the friend chase of a run, friend challenges and the Facebook sign-in, on the server stand-in.
+public class SocialTests : SceneTest
+{
+	public SocialTests()
+	{
+		// A new start of the game: the friend list of the gift page is not known yet
+		typeof(GiftBoxGive).GetField("_friendCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
+	}
+
+	private static string Shown()
+	{
+		StringWriter shown = new StringWriter();
+		EngineLoop.Out = shown;
+		EngineLoop.Execute("show");
+		EngineLoop.Out = Console.Out;
+		return shown.ToString();
+	}
+
+	private static string Setting(string key)
+	{
+		string value;
+		User.Instance.GetSetting(key, out value);
+		return value;
+	}
+
+	// A returning player with these settings, up to the main menu with its popups closed.
+	private static void Boot(params object[] settings)
+	{
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		for (int i = 0; i < settings.Length; i += 2)
+		{
+			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
+		}
+		Wait(1.5f);
+		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
+		{
+			EngineLoop.Execute("key Escape");
+			Wait(0.1f);
+		}
+		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+	}
+
+	// The same player starting the game again, or another player (the identifier of a friend on the server).
+	private static void Restart(params object[] settings)
+	{
+		EngineLoop.Reset();
+		typeof(GiftBoxGive).GetField("_friendCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
+		Program.BuildScene();
+		Boot(settings);
+	}
+
+	private static void Do(string command, float seconds = 0.5f)
+	{
+		EngineLoop.Execute(command);
+		Wait(seconds);
+	}
+
+	[Fact]
+	public void ARudeOrEmptyNameIsRefusedAndWithANameTheSocialPagesShowConnected()
+	{
+		Boot();
+		Do("click ManagedButton Leaderboards", 1f);
+		Assert.Contains("Pages/Leaderboards/NotConnected/Connect/Label: Connect", Shown());
+		Do("click Connect");
+		foreach (string refused in new[] { "  ", "Big IDIOT", "admin" })
+		{
+			Do("type UsernameInput " + refused);
+			Assert.Contains("Message/Text: That name cannot be used.", Shown());
+			Do("click OK");
+		}
+		Assert.Equal("", Setting("Username"));
+		Do("type UsernameInput Pat", 1f);
+		Assert.Equal("Pat", Setting("Username"));
+		Assert.DoesNotContain("NotConnected", Shown());
+		Assert.Contains("Pages/Leaderboards/Connected/Scroll View/Table/LeaderboardEntry_0/Name: Lin", Shown());
+	}
+
+	[Fact]
+	public void TheFriendsLeaderboardShowsTheScoresSentToTheServerBestFirst()
+	{
+		Boot();
+		Do("click ManagedButton Leaderboards", 1f);
+		Do("click Connect");
+		Do("type UsernameInput Pat");
+		// The end of a run sends the player's score (ScoreEndFlow)
+		GameController.Instance.selnoRelter.Send(new SubmitScore { LeaderboardKey = "BestScore_China", Score = 30000 });
+		Do("click Friends", 0.2f);
+		string board = Shown();
+		string[] expected = { "0/Name: Lin", "0/Score: 48000", "1/Name: Pat", "1/Score: 30000", "2/Name: Wei", "3/Name: Mei", "4/Name: Jun", "4/Score: 2500" };
+		for (int i = 1; i < expected.Length; i++)
+		{
+			Assert.True(board.IndexOf(expected[i - 1]) >= 0 && board.IndexOf(expected[i - 1]) < board.IndexOf(expected[i]), expected[i]);
+		}
+	}
+
+	[Fact]
+	public void TheWeeklyBoardShowsRanksAndTheScoreToTheNextRank()
+	{
+		Boot("Username", "Pat", "BestScore", 30000);
+		GameController.Instance.selnoRelter.Send(new SubmitScore { LeaderboardKey = "BestScore_China", Score = 30000 });
+		Do("click ManagedButton Leaderboards", 1f);
+		Do("click Weekly");
+		Assert.Contains("LeaderboardEntry_1/Medal: Grinder", Shown());
+		Assert.Contains("Connected/Rank: Grinder: 20000 points to the next rank", Shown());
+		Assert.Equal("Rookie", LeaderboardHelper.GetRankName(0));
+		Assert.Equal(5000, LeaderboardHelper.GetScoreToNextRank(0));
+		Assert.Equal(0, LeaderboardHelper.GetScoreToNextRank(250000));
+		Assert.False(LeaderboardHelper.IsNewRank(49999));
+		Assert.True(LeaderboardHelper.IsNewRank(50000));
+	}
+
+	[Fact]
+	public void AGiftBoxIsGivenToAFriendWhoCollectsItOnce()
+	{
+		Boot();
+		UsernameEntryPage.Instance.ShowMenu(null);
+		Do("type UsernameInput Pat");
+		UI.Instance.MainMenuFacebookCallback();
+		Do("facebook fb-100");
+		Assert.True(FacebookLoginManager.Singleton.IsLoggedIn());
+		Do("click OK");
+		Assert.Equal(-2, GiftBoxGive.FriendCount);
+		Wait(0.1f);
+		Assert.Equal(4, GiftBoxGive.FriendCount);
+		// The end of a run that found a gift box
+		GiftBoxPage.Instance.ShowMenu();
+		Do("click Gift");
+		Assert.Contains("GiftEntry_1/Button/Name: Wei", Shown());
+		Do("click Wei");
+		Assert.Contains("Message/Text: Your gift is on its way to Wei.", Shown());
+		Do("click OK");
+		Assert.False(GiftBoxPage.Instance.IsScreenActive);
+
+		Restart("SelnoRelIdentifier", "friend-wei", "Username", "Wei");
+		GiftBulletin gift = BulletinManager.Instance.giftList[0];
+		var keys = new Dictionary<string, string> { { "MysteryBox_Coin", "Currency_Coins" }, { "MysteryBox_Gem", "Currency_Gems" }, { "MysteryBox_Board", "Boost_Skateboard" },
+			{ "MysteryBox_ScoreBoost", "Boost_ScoreBoost" }, { "MysteryBox_StartBoost", "Boost_BoostStart" }, { "MysteryBox_Token", "Tokens_Miderel" } };
+		Do("click ManagedButton Leaderboards", 1f);
+		Do("click Gifts", 1f);
+		Assert.Contains("Pages/Gifts/Connected/Scroll View/Table/GiftEntry_0/Label: Pat sent you a Gift", Shown());
+		Do("click Collect");
+		Assert.Equal(gift.Quantity.ToString(), Setting(keys[gift.GiftType]));
+		Assert.Contains("Gifts/Error: No gifts yet.", Shown());
+		Restart();
+		Do("click ManagedButton Leaderboards", 1f);
+		Do("click Gifts", 1f);
+		Assert.Contains("Gifts/Error: No gifts yet.", Shown());
+		Assert.Equal(gift.Quantity.ToString(), Setting(keys[gift.GiftType]));
+	}
+
+	// The chase of the HUD (shown, the tutorial done): the nearest friend's best above the player's score, within reach
+	private static void ShowHUD()
+	{
+		UI.Instance.DisplayPanel("HUDInternal", true);
+		HUDEndlessPage.Instance.TutorialComplete();
+		Wait(0.1f);
+	}
+
+	private static string Chase()
+	{
+		FriendChaserController shown = HUDEndlessPage.Instance.m_FriendChaseAnchor.GetComponentInChildren<FriendChaserController>();
+		return shown == null ? null : shown.GetComponentInChildren<UILabel>().text;
+	}
+
+	// Points scored in the run, which the HUD's chase follows each frame
+	private static void Score(int points)
+	{
+		UI.Instance.AddScore(points);
+		HUDEndlessPage.Instance._friendChaser.UpdateProgress((int)UI.Instance.m_Score, 0, 0);
+		Wait(0.1f);
+	}
+
+	[Fact]
+	public void TheFriendChaseOfARunShowsTheNextFriendsScoreToBeat()
+	{
+		Boot();
+		ShowHUD();
+		Score(1000);
+		Assert.Contains("FriendChaseAnchor/FriendChase(Clone)/Transform/Score: 1500", Shown());
+		Assert.Equal(1500, HUDEndlessPage.Instance.m_FriendScore);
+		Score(2000);
+		Wait(1.5f);
+		Assert.Null(Chase());
+		Score(1500);
+		Assert.Equal("4500", Chase());
+	}
+
+	[Fact]
+	public void AFriendChallengeIsProposedAttemptedCompletedAndAcknowledged()
+	{
+		Boot("Username", "Pat", "BestScore", 30000);
+		string pat = Setting("SelnoRelIdentifier");
+		Do("click ManagedButton Leaderboards", 1f);
+		Do("click LeaderboardEntry_1/Challenge");
+		Assert.Contains("Message/Text: You challenged Wei to beat your score of 30000.", Shown());
+
+		Restart("SelnoRelIdentifier", "friend-wei", "Username", "Wei");
+		Assert.Equal(30000, ChallengeManager.Instance.ActiveFriendChallenge.Result);
+		ChallengeManager.Instance.ResetSingleRunStats();
+		ShowHUD();
+		Score(0);
+		Assert.IsType<FriendChallengeChaser>(HUDEndlessPage.Instance._friendChaser);
+		Assert.Equal("30000", Chase());
+		// The run ends (ScoreEndFlow): its totals count and complete the challenge
+		ChallengeManager.Instance.Stats.AddToStats("Score_Miderel", 35000);
+		ChallengeManager.Instance.CheckStatsForRewards();
+		Wait(0.1f);
+		Assert.Null(ChallengeManager.Instance.ActiveFriendChallenge);
+		Assert.Equal("1", Setting("FriendChallenges_Won"));
+		Assert.Equal("35000", Setting("Challenge_Score_Miderel"));
+
+		EngineLoop.Reset();
+		Program.BuildScene();
+		User.Instance.SetSetting("SelnoRelIdentifier", pat);
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		Wait(1.5f);
+		Assert.Contains("Message/Text: Wei beat your score of 30000!", Shown());
+		Assert.Equal(1, ChallengeManager.Instance.AlertValue);
+		ChallengeManager.Instance.RequestFriendChallenges();
+		Wait(0.1f);
+		Assert.Equal(0, ChallengeManager.Instance.AlertValue);
+	}
+
+	[Fact]
+	public void AFacebookSignInPaysForAFacebookItemAndJoinsTheAccountItWasFirstJoinedTo()
+	{
+		Boot();
+		string first = Setting("SelnoRelIdentifier");
+		EvneDor.Store.Core.StoreItem board = StoreManager.Instance.FindItemName("Skateboard", "MiderelCharacter_Skateboard01");
+		Assert.False(StoreManager.Instance.Purchase(board));
+		Do("facebook cancel");
+		Assert.False(FacebookLoginManager.Singleton.IsLoggedIn());
+		Assert.False(StoreManager.Instance.Purchase(board));
+		Do("facebook fb-200");
+		Assert.Contains("Message/Text: You are logged in.", Shown());
+		Assert.True(StoreManager.Instance.Purchase(board));
+
+		EngineLoop.Reset();
+		PlayerPrefs.DeleteAll();
+		Program.BuildScene();
+		Boot();
+		Assert.NotEqual(first, Setting("SelnoRelIdentifier"));
+		UI.Instance.MainMenuFacebookCallback();
+		Do("facebook fb-200");
+		Assert.Equal(first, Setting("SelnoRelIdentifier"));
+		Assert.Equal("fb-200", PlayerPrefs.GetString("FacebookUserId"));
+	}
+}
