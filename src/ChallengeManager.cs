@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
+using EvneDor;
+using EvneDor.MiderelTrollRace2.Challenge;
+using EvneDor.MiderelTrollRace2.EventChallengeLeaderboards;
 using EvneDor.MiderelTrollRace2.FriendChallenge;
 using EvneDor.MiderelTrollRace2.Leaderboard;
 using UnityEngine;
 
 //! Challenges: the friend challenges of the game's server (a friend proposes to beat their result, the player attempts
 //! it in a run and completes it with the run's result; the proposer acknowledges the outcome), the run's totals counted
-//! towards challenge goals (per goal and character, "Coins_Jalrania"), and the number of challenge news on the menu.
+//! towards challenge goals (per goal and character, "Coins_Jalrania"), the server's daily challenges (a reward each,
+//! in a run or over all runs) and event challenges (bronze, silver and gold rewards, progress sent to their
+//! leaderboards), and the number of challenge news on the menu.
 public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 {
 	public enum ChallengeGoalType { Coins, Distance, Grind, Score }
@@ -22,13 +27,13 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 			Totals[lKey] = total + lValue;
 		}
 
-		//! The total of a goal over every character
-		public int Total(ChallengeGoalType lGoal)
+		//! The total of a goal over every character, or of a goal and character
+		public int Total(string lGoal)
 		{
 			int total = 0;
 			foreach (KeyValuePair<string, int> entry in Totals)
 			{
-				if (entry.Key == lGoal.ToString() || entry.Key.StartsWith(lGoal + "_", StringComparison.Ordinal))
+				if (entry.Key == lGoal || entry.Key.StartsWith(lGoal + "_", StringComparison.Ordinal))
 				{
 					total += entry.Value;
 				}
@@ -43,6 +48,8 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 	public ChallengeStats Stats { get; private set; }
 	public int AlertValue { get; private set; }
 
+	private readonly List<SelnorelChallengeBasic> m_Challenges = new List<SelnorelChallengeBasic>();
+
 	public override void Awake()
 	{
 		base.Awake();
@@ -56,6 +63,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 			if (lNew == GameController.State.MainMenu)
 			{
 				RequestFriendChallenges();
+				RequestChallenges();
 			}
 		};
 	}
@@ -77,21 +85,103 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 		}
 	}
 
-	//! The run's totals, kept as lifetime totals; the challenge attempted is completed with the run's result of its kind
+	//! The run's totals, kept as lifetime totals (per goal and character, and per goal); the server's challenges they
+	//! reach give their rewards; the challenge attempted is completed with the run's result of its kind
 	public void CheckStatsForRewards()
 	{
 		foreach (KeyValuePair<string, int> total in Stats.Totals)
 		{
 			User.Instance.IncrementSetting("Challenge_" + total.Key, total.Value);
+			string goal = total.Key.Split('_')[0];
+			if (goal != total.Key)
+			{
+				User.Instance.IncrementSetting("Challenge_" + goal, total.Value);
+			}
+		}
+		long day = (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalDays;
+		foreach (SelnorelChallengeBasic challenge in m_Challenges)
+		{
+			int progress = _Progress(challenge);
+			SelnorelChallengeDaily daily = challenge as SelnorelChallengeDaily;
+			SelnorelEventChallenge running = challenge as SelnorelEventChallenge;
+			if (daily != null)
+			{
+				_Reward(challenge.m_ChallengeID + "@" + day, progress >= challenge.m_TargetValue, daily.m_Reward);
+			}
+			else if (running != null)
+			{
+				GameController.Instance.selnoRelter.Send(new SubmitChallengeLeaderboardEntry { ChallengeId = challenge.m_ChallengeID, LeaderboardKey = "Challenge" + challenge.m_ChallengeID, Score = progress });
+				_Reward(challenge.m_ChallengeID + "Bronze", progress >= running.m_TargetValueBronze, running.m_BronzeReward);
+				_Reward(challenge.m_ChallengeID + "Silver", progress >= running.m_TargetValueSilver, running.m_SilverReward);
+				_Reward(challenge.m_ChallengeID + "Gold", progress >= challenge.m_TargetValue, running.m_GoldReward);
+			}
 		}
 		if (ActiveFriendChallenge != null && ActiveFriendChallenge.State == "Attempted")
 		{
 			LeaderboardType type = (LeaderboardType)Enum.Parse(typeof(LeaderboardType), ActiveFriendChallenge.LeaderboardType);
-			int result = Stats.Total(type == LeaderboardType.BestCoins ? ChallengeGoalType.Coins : type == LeaderboardType.BestDistance ? ChallengeGoalType.Distance : ChallengeGoalType.Score);
+			int result = Stats.Total((type == LeaderboardType.BestCoins ? ChallengeGoalType.Coins : type == LeaderboardType.BestDistance ? ChallengeGoalType.Distance : ChallengeGoalType.Score).ToString());
 			GameController.Instance.selnoRelter.Send(new CompleteFriendChallenge(ActiveFriendChallenge.ChallengeId, result));
 			User.Instance.IncrementSetting(result > ActiveFriendChallenge.Result ? "FriendChallenges_Won" : "FriendChallenges_Lost", 1);
 			ActiveFriendChallenge = null;
 		}
+	}
+
+	//! A challenge's goal (of one character when it names one) in this run, or since the challenge was first seen
+	private int _Progress(SelnorelChallengeBasic lChallenge)
+	{
+		string goal = string.IsNullOrEmpty(lChallenge.m_Character) ? lChallenge.m_GoalType : lChallenge.m_GoalType + "_" + lChallenge.m_Character;
+		if (lChallenge.m_InSingleRun)
+		{
+			return Stats.Total(goal);
+		}
+		int lifetime, start;
+		User.Instance.GetSetting("Challenge_" + goal, out lifetime);
+		User.Instance.GetSetting("ChallengeStart_" + lChallenge.m_ChallengeID, out start);
+		return lifetime - start;
+	}
+
+	private static void _Reward(string lKey, bool lReached, SelnorelChallengeReward lReward)
+	{
+		bool done;
+		User.Instance.GetSetting("ChallengeDone_" + lKey, out done);
+		if (!lReached || done || lReward == null)
+		{
+			return;
+		}
+		User.Instance.SetSetting("ChallengeDone_" + lKey, true);
+		string currency = lReward.m_RewardType == "Gems" ? "Currency_Gems" : lReward.m_RewardType == "Skateboards" ? "Boost_Skateboard" : "Currency_Coins";
+		User.Instance.IncrementSetting(currency, lReward.m_RewardValue);
+		UI.Instance.UpdateValues();
+	}
+
+	//! The day's challenges and the event challenges running; progress over runs counts from when one is first seen
+	public void RequestChallenges()
+	{
+		DailyChallengeRequest daily = new DailyChallengeRequest();
+		EventChallengeRequest events = new EventChallengeRequest();
+		events.selnorelRequestCompleteCallback = answer =>
+		{
+			m_Challenges.Clear();
+			foreach (SelnoRelRequest request in new SelnoRelRequest[] { daily, events })
+			{
+				ChallengeResponse response = request.selnorelResponse as ChallengeResponse;
+				if (response != null)
+				{
+					m_Challenges.AddRange(response.m_Challenges);
+				}
+			}
+			foreach (SelnorelChallengeBasic challenge in m_Challenges)
+			{
+				int start;
+				if (!challenge.m_InSingleRun && !User.Instance.GetSetting("ChallengeStart_" + challenge.m_ChallengeID, out start))
+				{
+					string goal = string.IsNullOrEmpty(challenge.m_Character) ? challenge.m_GoalType : challenge.m_GoalType + "_" + challenge.m_Character;
+					User.Instance.GetSetting("Challenge_" + goal, out start);
+					User.Instance.SetSetting("ChallengeStart_" + challenge.m_ChallengeID, start);
+				}
+			}
+		};
+		GameController.Instance.selnoRelter.Send(new SelnoRelRequest[] { daily, events });
 	}
 
 	//! Challenges a friend to beat the player's best of that kind

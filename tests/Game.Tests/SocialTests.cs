@@ -144,7 +144,7 @@ public class SocialTests : SceneTest
 		Restart("SelnoRelIdentifier", "friend-wei", "Username", "Wei");
 		GiftBulletin gift = BulletinManager.Instance.giftList[0];
 		var keys = new Dictionary<string, string> { { "MysteryBox_Coin", "Currency_Coins" }, { "MysteryBox_Gem", "Currency_Gems" }, { "MysteryBox_Board", "Boost_Skateboard" },
-			{ "MysteryBox_ScoreBoost", "Boost_ScoreBoost" }, { "MysteryBox_StartBoost", "Boost_BoostStart" }, { "MysteryBox_Token", "Tokens_Miderel" } };
+			{ "MysteryBox_ScoreBoost", "Boost_ScoreBoost" }, { "MysteryBox_StartBoost", "Boost_BoostStart" }, { "MysteryBox_Token", "Tokens_" + CharacterManager.Instance.CharacterName } };
 		Do("click ManagedButton Leaderboards", 1f);
 		Do("click Gifts", 1f);
 		Assert.Contains("Pages/Gifts/Connected/Scroll View/Table/GiftEntry_0/Label: Pat sent you a Gift", Shown());
@@ -229,6 +229,29 @@ public class SocialTests : SceneTest
 		ChallengeManager.Instance.RequestFriendChallenges();
 		Wait(0.1f);
 		Assert.Equal(0, ChallengeManager.Instance.AlertValue);
+	}
+
+	[Fact]
+	public void ServerChallengesReachedGiveTheirRewardsOnceAndEventProgressGoesToItsBoard()
+	{
+		Boot();
+		var today = new EvneDor.MiderelTrollRace2.Challenge.DailyChallengeRequest();
+		GameController.Instance.selnoRelter.Send(today);
+		Wait(0.1f);
+		bool grindToday = Array.Exists(((EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse)today.selnorelResponse).m_Challenges, c => c.m_ChallengeID == 3);
+		foreach (int grind in new[] { 200, 50 })
+		{
+			ChallengeManager.Instance.ResetSingleRunStats();
+			ChallengeManager.Instance.Stats.AddToStats("Grind_Miderel", grind);
+			ChallengeManager.Instance.CheckStatsForRewards();
+			Wait(0.1f);
+		}
+		Assert.Equal("1000", Setting("Currency_Coins"));
+		Assert.Equal(grindToday ? "2" : "", Setting("Currency_Gems"));
+		var board = new EvneDor.MiderelTrollRace2.EventChallengeLeaderboards.GetChallengeLeaderboard { ChallengeId = 100 };
+		GameController.Instance.selnoRelter.Send(board);
+		Wait(0.1f);
+		Assert.Equal(250, ((EvneDor.Leaderboards.Standard.GetLeaderboardResponse)board.selnorelResponse).Entries[0].Score);
 	}
 
 	[Fact]
