@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using EvneDor.Leaderboards.Standard;
 using EvneDor.Leaderboards.Ranked;
 using EvneDor.MiderelTrollRace2.Leaderboard;
+using EvneDor.MiderelTrollRace2.LeaderboardOverride;
 
 //! The leaderboards of the game's server: the friends' boards by type and the weekly ranked board, best first, and the
 //! ranks (a name from a score up) of the weekly board. The game sends its scores to the weekly board (ScoreEndFlow).
@@ -23,6 +25,34 @@ public static class LeaderboardHelper
 		{
 			GetLeaderboardResponse board = answer.selnorelResponse as GetLeaderboardResponse;
 			lDone(board != null ? board.Entries : null, lType);
+		};
+		GameController.Instance.selnoRelter.Send(request);
+	}
+
+	//! How many runs each friend made this week since the player last looked; looking collects them
+	public static void CollectFriendRaceCounts(Action<FriendRunCounter[]> lDone)
+	{
+		GetFriendRaceCounts request = new GetFriendRaceCounts();
+		request.selnorelRequestCompleteCallback = answer =>
+		{
+			GetFriendRaceCountsResponse counts = answer.selnorelResponse as GetFriendRaceCountsResponse;
+			if (counts == null)
+			{
+				return;
+			}
+			lDone(counts.FriendCounters);
+			List<string> seen = new List<string>();
+			foreach (FriendRunCounter counter in counts.FriendCounters)
+			{
+				if (counter.Count > 0)
+				{
+					seen.Add(counter.User.Identifier);
+				}
+			}
+			if (seen.Count > 0)
+			{
+				GameController.Instance.selnoRelter.Send(new CollectFriendRaceCount { Identifiers = seen.ToArray() });
+			}
 		};
 		GameController.Instance.selnoRelter.Send(request);
 	}

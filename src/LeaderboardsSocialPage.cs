@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using EvneDor.Leaderboards.Standard;
 using EvneDor.MiderelTrollRace2.Leaderboard;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;
@@ -5,7 +6,8 @@ using UnityEngine;
 
 //! The social menu's leaderboard page: the friends' best scores, or the weekly ranked board with each player's rank,
 //! best first, a row each (place, name, score, and a button to challenge a friend to beat the player's best); the
-//! weekly board also shows the player's rank and the score to the next one.
+//! weekly board also shows the player's rank and the score to the next one, the friends' board each friend's runs since
+//! the player last looked.
 public class LeaderboardsSocialPage : SocialPageBase
 {
 	[SerializeField] private UILabel m_RankLabel;
@@ -49,6 +51,7 @@ public class LeaderboardsSocialPage : SocialPageBase
 			return;
 		}
 		Generic.DestroyChildren(m_FFGrid.transform);
+		Dictionary<string, UILabel> runs = new Dictionary<string, UILabel>();
 		for (int i = 0; i < lEntries.Length; i++)
 		{
 			LeaderboardEntry entry = lEntries[i];
@@ -63,12 +66,27 @@ public class LeaderboardsSocialPage : SocialPageBase
 			{
 				labels[iLabel].text = texts[iLabel];
 			}
+			runs[entry.User.Identifier] = labels[3];
 			UIButton challenge = row.GetComponentInChildren<UIButton>(true);
 			challenge.gameObject.SetActive(!entry.IsMe);
 			challenge.onClick.Add(new EventDelegate(() => ChallengeManager.Instance.ProposeFriendChallenge(lType, entry.User.Identifier, entry.User.DisplayName)));
 		}
 		m_ItemTable.repositionNow = true;
-		if (m_Scope == LeaderboardHelper.LeaderboardScope.Weekly)
+		if (m_Scope == LeaderboardHelper.LeaderboardScope.Friends)
+		{
+			LeaderboardHelper.CollectFriendRaceCounts(lCounters =>
+			{
+				foreach (FriendRunCounter counter in lCounters)
+				{
+					UILabel label;
+					if (counter.Count > 0 && runs.TryGetValue(counter.User.Identifier, out label) && label != null)
+					{
+						label.text = string.Format(LocalisationManager.Instance.GetLocalisation("FriendRuns"), counter.Count);
+					}
+				}
+			});
+		}
+		else
 		{
 			int best = User.Instance.BestScore;
 			m_RankLabel.text = LeaderboardHelper.GetRankName(best) + ": " + string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.FromNextRank), LeaderboardHelper.GetScoreToNextRank(best));

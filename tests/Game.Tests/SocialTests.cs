@@ -101,6 +101,13 @@ public class SocialTests : SceneTest
 		{
 			Assert.True(board.IndexOf(expected[i - 1]) >= 0 && board.IndexOf(expected[i - 1]) < board.IndexOf(expected[i]), expected[i]);
 		}
+		// A friend sees the player's runs of the week once
+		GameController.Instance.selnoRelter.Send(new SubmitScore { LeaderboardKey = "BestScore_China", Score = 100 });
+		Restart("SelnoRelIdentifier", "friend-wei", "Username", "Wei");
+		Do("click ManagedButton Leaderboards", 1f);
+		Assert.Contains("LeaderboardEntry_1/Medal: 2 new runs", Shown());
+		Do("click Friends", 0.2f);
+		Assert.DoesNotContain("new runs", Shown());
 	}
 
 	[Fact]
