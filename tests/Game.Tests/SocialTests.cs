@@ -274,6 +274,10 @@ public class SocialTests : SceneTest
 		Do("facebook fb-200");
 		Assert.Contains("Message/Text: You are logged in.", Shown());
 		Assert.True(StoreManager.Instance.Purchase(board));
+		FacebookReward.Instance.ShowMenu();
+		Do("click Collect");
+		Assert.Equal("1000", Setting("Currency_Coins"));
+		Assert.Equal(3, UI.Instance.m_Skateboards);
 
 		EngineLoop.Reset();
 		PlayerPrefs.DeleteAll();
