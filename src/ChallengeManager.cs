@@ -155,7 +155,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 	}
 
 	//! The day's challenges and the event challenges running; progress over runs counts from when one is first seen
-	public void RequestChallenges()
+	private void RequestChallenges()
 	{
 		DailyChallengeRequest daily = new DailyChallengeRequest();
 		EventChallengeRequest events = new EventChallengeRequest();
