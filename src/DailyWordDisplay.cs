@@ -1,10 +1,11 @@
 using System.Text;
 using UnityEngine;
 
-//! The daily word on a label: the letters collected shown, the others as gaps.
+//! The daily word on its labels: the word, and the letters collected with gaps for the others.
 public class DailyWordDisplay : MonoBehaviour
 {
 	public UILabel m_Word;
+	public UILabel m_Collected;
 
 	public void SetWord(string lWord, bool[] lProgress, bool lAnimate, float lDelay = 0f)
 	{
@@ -13,6 +14,7 @@ public class DailyWordDisplay : MonoBehaviour
 		{
 			text.Append(i < lProgress.Length && lProgress[i] ? lWord[i] : '_');
 		}
-		m_Word.text = text.ToString();
+		m_Word.text = lWord;
+		m_Collected.text = text.ToString();
 	}
 }

@@ -51,6 +51,12 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		public int quantity;
 	}
 
+	[Serializable]
+	public class DailyReward
+	{
+		public int quantity;
+	}
+
 	public delegate void backButtonDelegate();
 
 	private const string k_IdentifierKey = "SelnoRelIdentifier";
@@ -61,6 +67,8 @@ public class GameController : SingletonMonoBehaviour<GameController>
 	public Stats stats = new Stats();
 	public IntroModelController introController;
 	public FacebookSigninRewards[] facebookLoginRewards = new FacebookSigninRewards[0];
+	//! The coins for completing the daily word, by day of the five-day streak
+	public DailyReward[] dailyRewards = new DailyReward[0];
 	//! The servers the game first asks (the Ribbit seeds); the server list they answer adds the others
 	public string[] m_ServerEndpoints = new string[0];
 	public string CurrentCity = "City_Shanghai";
@@ -160,6 +168,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		}
 		UI.Instance.InitStore(StoreCatalogue(catalogue.selnorelResponse as GetStoreFrontsResponse));
 		CharacterManager.Instance.InitCharacter(CharacterManager.Instance.CharacterIndex, false);
+		MissionManager.Instance.GetFromServer();
 		LoadingScreen.Instance.SetLoadingProgress(0.7f);
 
 		SetState(State.Loading_Notifications);
@@ -313,6 +322,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 
 	public void GameIntro()
 	{
+		MissionManager.Instance.ResetSessionProgress();
 		if (OnEndlessWillBeReset != null)
 		{
 			OnEndlessWillBeReset();

@@ -70,9 +70,17 @@ public class Mission
 		return (int)m_MissionType + 1;
 	}
 
+	//! The goal's text: {0} is its target, {1} the pickup it counts
 	public string GetMissionText()
 	{
-		return string.Format(LocalisationManager.Instance.GetLocalisation(m_Description), GetScaledTarget());
+		LocalisationManager text = LocalisationManager.Instance;
+		return string.Format(text.GetLocalisation(m_Description), GetScaledTarget(), text.GetLocalisation(m_Pickup.ToString()));
+	}
+
+	//! How far the goal is: "12/100"
+	public string GetProgressText()
+	{
+		return string.Format("{0}/{1}", Mathf.FloorToInt(Mathf.Min(m_Counter, GetScaledTarget())), GetScaledTarget());
 	}
 
 	public void ResetMission()
@@ -143,7 +151,7 @@ public class Mission
 
 	public void PushToast()
 	{
-		string text = GetMissionText() + string.Format(" {0}/{1}", Mathf.FloorToInt(Mathf.Min(m_Counter, GetScaledTarget())), GetScaledTarget());
+		string text = GetMissionText() + " " + GetProgressText();
 		ToastManager.Instance.QueueToast(ToastMessageData.CreateMessage(text, IsComplete() ? "Icon_Graphic_Tick" : "Icon_Graphic_Missions"));
 	}
 

@@ -679,7 +679,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
 
     public void IncreaseMissionScore(int lValue)
     {
-        m_CurrentScore += lValue;
+        m_CurrentScore = CurrentScore + lValue;
         User.Instance.SetSetting(SCORE_KEY, m_CurrentScore);
 
         int levelUpThreshold = PointsForCurrentLevel;

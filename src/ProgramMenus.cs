@@ -34,6 +34,7 @@ public static partial class Program
 		};
 		game.AddComponent<UIConnectivityBridge>().OnlineOnlyButtons = new[] { "ManagedButton Leaderboards" };
 		Widget<Scylla>(game.transform, "Scylla");
+		BuildGoalsServices(game);
 	}
 
 	// The menus, under the UI root before it wakes
@@ -80,10 +81,11 @@ public static partial class Program
 		needMore.m_ItemTile = Tile(needMore.transform.Find("NeedMorePopup"), "Offer");
 
 		BuildPopups(ui);
+		BuildGoals(ui, prefabs);
 	}
 
 	// The panels UI shows by name: the fade, the wait spinner with its cancel button, the run's flashes, the grind combo,
-	// the offline indicator, the daily event page and the character's info window.
+	// the offline indicator and the character's info window.
 	private static void BuildPanels(GameObject ui)
 	{
 		var hidden = new List<GameObject>();
@@ -117,19 +119,6 @@ public static partial class Program
 		offline.depth = 95;
 		Text(offline, "Label", "OfflineMsgTitle");
 		hidden.Add(offline.gameObject);
-
-		DailyEventPage daily = Widget<DailyEventPage>(Widget<UIPanel>(ui.transform, "DailyEvent"), "Page");
-		hidden.Add(daily.transform.parent.gameObject);
-		daily.noEventGroup = Widget<UIWidget>(daily, "NoEvent").gameObject;
-		daily.eventGroup = Widget<UIWidget>(daily, "Event").gameObject;
-		foreach (string layout in new[] { "layoutRootSprite", "layoutRootTexture" })
-		{
-			Set(daily, layout, Widget<DailyEventLayouts.DefaultLayout>(daily.eventGroup.transform, layout));
-		}
-		foreach (string layout in new[] { "layoutRootMultiSprite", "layoutRootMultiTexture" })
-		{
-			Set(daily, layout, Widget<DailyEventLayouts.ItemDiscountsLayout>(daily.eventGroup.transform, layout));
-		}
 
 		UIPanel info = Widget<UIPanel>(ui.transform, "Character InfoWindow");
 		info.depth = 12;

@@ -467,7 +467,7 @@ public static class Server
 		long day = (now + localOffset) / Day;
 		if (events.Count > 0)
 		{
-			var daily = new Dictionary<string, object>((Dictionary<string, object>)events[(int)(day % events.Count)]) { ["EventDay"] = day };
+			var daily = new Dictionary<string, object>((Dictionary<string, object>)events[(int)(day % events.Count)]) { ["EventDay"] = (int)SelnoRelTime.EpochToDateTime(day * Day).DayOfWeek };
 			bulletins.Add(Stamp(daily, day * Day - localOffset, (day + 1) * Day - localOffset, day, "DailyEvent" + day));
 		}
 		int week = Week(now);
