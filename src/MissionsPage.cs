@@ -18,23 +18,8 @@ public class MissionsPage : MonoBehaviour
 	public UILabel m_LevelLabel;
 	public UILabel m_PointsLabel;
 
-	void OnEnable()
-	{
-		MissionManager.Instance.OnMissionComplete += OnMissionComplete;
-		Refresh();
-	}
-
-	void OnDisable()
-	{
-		MissionManager.Instance.OnMissionComplete -= OnMissionComplete;
-	}
-
-	void OnMissionComplete(Mission lPrevious, Mission lNext)
-	{
-		Refresh();
-	}
-
-	public void Refresh()
+	//! The page follows the missions as they move (a timed mission counts its seconds) and as they are replaced
+	void Update()
 	{
 		MissionManager missions = MissionManager.Instance;
 		LocalisationManager text = LocalisationManager.Instance;
@@ -63,10 +48,6 @@ public class MissionsPage : MonoBehaviour
 
 	void Skip(int lRow)
 	{
-		Mission mission = MissionManager.Instance.GetActiveMissions()[lRow].TopMission;
-		if (MissionManager.Instance.SkipMission(mission, () => Skip(lRow)) != null)
-		{
-			Refresh();
-		}
+		MissionManager.Instance.SkipMission(MissionManager.Instance.GetActiveMissions()[lRow].TopMission, () => Skip(lRow));
 	}
 }
