@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using EvneDor;
+using EvneDor.MiderelTrollRace2.Gifting;
+using EvneDor.SignIn.Request;
+using EvneDor.Store.Core;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using UnityEngine;
 using Xunit;
 
@@ -35,9 +41,23 @@ public class MissionTests : SceneTest
 		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
 	}
 
+	// A new start of the program: BadgeManager keeps the buttons that carry badges in a static list, which a new
+	// process starts empty.
+	public MissionTests()
+	{
+		ForgetBadgedButtons();
+	}
+
+	private static void ForgetBadgedButtons()
+	{
+		var references = typeof(BadgeManager.ScreenButtonReferenceWithCallback.ScreenButtonReference).GetField("m_activeReferences", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+		((System.Collections.IList)references.GetValue(null)).Clear();
+	}
+
 	private static void Restart()
 	{
 		EngineLoop.Reset();
+		ForgetBadgedButtons();
 		Program.BuildScene();
 	}
 
@@ -74,7 +94,7 @@ public class MissionTests : SceneTest
 		EngineLoop.Execute("click Goals");
 		Wait(0.2f);
 		EngineLoop.Execute("click Grid/" + page);
-		Wait(0.7f);
+		Wait(1.2f);
 	}
 
 	[Fact]
@@ -158,5 +178,174 @@ public class MissionTests : SceneTest
 		Assert.Contains("NeedMorePopup/Text: You need 1200 more coins.", Shown());
 		Assert.Equal(next, Top(0).m_Name);
 		Assert.Equal(400, Setting("Currency_Coins"));
+	}
+
+	// The server's daily events in turn by day (stubs/Server/Data/bulletins.json): the one of that type is asked for
+	// days ahead of today's (the server's day counts from the epoch), as the debug offset of DailyEventManager does.
+	private static readonly eDailyEventType[] s_EventsByDay = { eDailyEventType.CharacterBonus, eDailyEventType.ItemDiscount, eDailyEventType.MysteryBoxBonus,
+		eDailyEventType.ItemTrial, eDailyEventType.TemporaryItem, eDailyEventType.FootballCoinBonus };
+
+	private static DailyEvent DailyEventOfType(eDailyEventType type)
+	{
+		long today = (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (long)(DateTime.Now - DateTime.UtcNow).TotalMilliseconds) / 86400000L;
+		int days = (int)((Array.IndexOf(s_EventsByDay, type) - today % 6 + 6) % 6);
+		DailyEventManager.Instance.RequestDebugOffsetBulletin(days * 86400000L);
+		Wait(0.2f);
+		Assert.Equal(type, DailyEventManager.Instance.currentEvent.type);
+		return DailyEventManager.Instance.currentEvent;
+	}
+
+	private static int Price(int item)
+	{
+		StoreCostPackage cost = StoreManager.Instance.FindItemID(item).Costs[0];
+		return cost is CoinPackage ? ((CoinPackage)cost).Coins : ((GemPackage)cost).Gems;
+	}
+
+	[Fact]
+	public void TheServersDailyEventShowsItsPageAndItsDiscountLowersPricesUntilItEnds()
+	{
+		Boot("Purchases", 102);
+		DailyEvent sale = DailyEventOfType(eDailyEventType.ItemDiscount);
+		Assert.Equal(15, Price(201));
+		Assert.Equal(6000, Price(204));
+		EngineLoop.Execute("click DailyEvent");
+		Wait(1.2f);
+		string shown = Shown();
+		Assert.Contains("InnerGoalsMenu/DailyEvent/Title: Sale " + sale.dayOfWeek, shown);
+		Assert.Contains("DailyEvent/Event/Description: 2 outfits are on sale today!", shown);
+		Assert.Matches(@"DailyEvent/Event/TimeLeft: Time left \d\d+:\d\d:\d\d", shown);
+		Assert.Contains("DiscountStar/Label: From 50% of the price", shown);
+		DailyEventManager.Instance.TriggerEndEvent();
+		Wait(0.1f);
+		Assert.Null(DailyEventManager.Instance.currentEvent);
+		Assert.Equal(30, Price(201));
+		Assert.Equal(8000, Price(204));
+		Assert.Contains("InnerGoalsMenu/DailyEvent/Title: " + DateTime.Now.DayOfWeek, Shown());
+		Assert.False(GameObject.Find("LeftGrid/DailyEvent"));
+	}
+
+	[Fact]
+	public void ADailyEventEndsAtItsTimeAndTheDaysEventIsAskedForAgain()
+	{
+		Boot("Purchases", 102);
+		string json = "{\"$classname\":\"EvneDor.MiderelTrollRace2.DailyEventBulletins.DailyEventItemDiscount\",\"coinDiscount\":0.5,\"gemDiscount\":0.5,\"itemSets\":[{\"itemIds\":[301]}]}";
+		DailyEventManager.Instance.TriggerDebugBulletin(json, 0.01f, DayOfWeek.Monday);
+		Wait(0.1f);
+		Assert.StartsWith("Test Bulletin", DailyEventManager.Instance.currentEvent.bulletin.Identifier);
+		Assert.Equal(1000, Price(301));
+		Wait(0.1f);
+		Assert.Equal(1000, Price(301));
+		System.Threading.Thread.Sleep(700);
+		Wait(0.2f);
+		Assert.Equal(2000, Price(301));
+		Assert.StartsWith("DailyEvent", DailyEventManager.Instance.currentEvent.bulletin.Identifier);
+	}
+
+	[Fact]
+	public void ACharacterBonusMultipliesTheScoreOfThatCharactersRunsAndATrialLendsItsItem()
+	{
+		Boot("Purchases", 102);
+		DailyEventOfType(eDailyEventType.CharacterBonus);
+		GameController.Instance.StartEndless();
+		Assert.Equal(1, MiderelController.Instance.CurrentScoreMultiplier);
+		GameController.Instance.ExitGame(() => { });
+		MiderelController.Instance.NewGame();
+		CharacterManager.Instance.InitCharacter(1, false);
+		GameController.Instance.StartEndless();
+		Assert.Equal(6, MiderelController.Instance.CurrentScoreMultiplier);
+		GameController.Instance.ExitGame(() => { });
+
+		CharacterManager.Instance.InitCharacter(2, false);
+		DailyEvent trial = DailyEventOfType(eDailyEventType.ItemTrial);
+		Assert.True(trial.IsItemTrial(207));
+		Assert.False(trial.IsItemTrial(201));
+		EngineLoop.Execute("click DailyEvent");
+		Wait(1.2f);
+		Assert.Contains("DailyEvent/Event/Description: Try the Cool outfit for free today!", Shown());
+	}
+
+	[Fact]
+	public void TheDailyWordPageShowsTodaysWordFromTheServerAndTheFiveDaysCoins()
+	{
+		Boot();
+		OpenGoals("DailyChallenge");
+		string shown = Shown();
+		string[] words = { "TROLL", "SKATE", "COINS", "GRIND", "BOARD", "JUMPS", "MAGNET" };
+		Assert.Contains("DailyChallenge/WordActive/Word/Letters: " + words[DateTime.Now.DayOfYear % words.Length], shown);
+		Assert.Contains("DailyChallenge/Days/Day1 Block/Title: Today", shown);
+		Assert.Contains("DailyChallenge/Days/Day2 Block/Title: Day 2", shown);
+		int[] coins = { 250, 500, 750, 1000, 2000 };
+		for (int i = 0; i < coins.Length; i++)
+		{
+			Assert.Contains("Day" + (i + 1) + " Block/Coins: " + coins[i], shown);
+		}
+	}
+
+	[Fact]
+	public void ACompletedWordGivesTheCoinsOfItsDayInTheStreakOnce()
+	{
+		Boot("DailyStreak", 2, "DailyStreakDay", DateTime.Now.DayOfYear - 1);
+		GameController.Instance.StartEndless();
+		LetterPickupManager letters = LetterPickupManager.Instance;
+		letters.CollectLetter();
+		Assert.Equal(letters.CurrentWord[0] + new string('_', letters.CurrentWord.Length - 1), string.Concat(letters.Progress.Select((p, i) => p ? letters.CurrentWord[i] : '_')));
+		while (letters.WordActive)
+		{
+			letters.CollectLetter();
+		}
+		GameController.Instance.ExitGame(() => { });
+		UI.Instance.SetupEndGameFlow();
+		Wait(0.1f);
+		Assert.Contains("DailyChallengeEndScreen/Word/Collected: " + letters.CurrentWord, Shown());
+		Assert.Contains("DailyChallengeEndScreen/Status: Word complete! You won 750 coins.", Shown());
+		Assert.Equal(750, Setting("Currency_Coins"));
+		EngineLoop.Execute("click DailyChallengeEndScreen/Next");
+		letters.GiveReward();
+		Assert.Equal(750, Setting("Currency_Coins"));
+		Restart();
+		Boot();
+		OpenGoals("DailyChallenge");
+		Assert.Contains("DailyChallenge/WordComplete: Today's word is complete. Come back tomorrow!", Shown());
+		Assert.Contains("Day3 Block/Title: Today", Shown());
+	}
+
+	[Fact]
+	public void BadgesOnTheMainMenuShowANewDailyEventAndGiftsAndClearWhenSeen()
+	{
+		var relter = new AuthenticatedSelnoRelter { endPointUrls = new List<string> { "local://server" } };
+		var signIn = new AnonymousSignIn();
+		relter.Send(signIn);
+		EngineLoop.RunFrames(1);
+		relter.Session = ((AnonymousSignInResponse)signIn.selnorelResponse).Session;
+		relter.Send(new SendGift { GiftType = "MysteryBox_Coin", Quantity = 250, TargetIdentifier = "friend-wei" });
+		EngineLoop.RunFrames(1);
+		User.Instance.SetSetting("SelnoRelIdentifier", "friend-wei");
+		Restart();
+		Boot("Purchases", 102);
+		Assert.Contains("LeftGrid/DailyEvent/Badge(Clone)/Count: 1", Shown());
+		Assert.Contains("ManagedButton Leaderboards/Badge(Clone)/Count: 1", Shown());
+		EngineLoop.Execute("click DailyEvent");
+		Wait(1.2f);
+		Assert.DoesNotContain("DailyEvent/Badge", Shown());
+		EngineLoop.Execute("click InnerGoalsMenu/Close");
+		EngineLoop.Execute("tap MainMenuScreen.RefreshBadges");
+		Assert.DoesNotContain("DailyEvent/Badge", Shown());
+		Assert.Contains("ManagedButton Leaderboards/Badge(Clone)/Count: 1", Shown());
+	}
+
+	[Fact]
+	public void TheNewContentPopupShowsOnceAfterAnUpdate()
+	{
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		User.Instance.SetSetting("LastAppVersion", "1.02.00.0000");
+		Wait(1.5f);
+		Assert.Contains("screens: MainMenuScreen, NewContent", Shown());
+		Assert.Contains("NewContent/Title: Welcome to Shanghai!", Shown());
+		Assert.Contains("NewContent/Outfit: New: the New Year outfit for Jalrania!", Shown());
+		EngineLoop.Execute("click NewContent/Close");
+		Assert.False(NewContent.Instance.IsScreenActive);
+		Restart();
+		Wait(1.5f);
+		Assert.DoesNotContain("NewContent", Shown());
 	}
 }
