@@ -148,6 +148,7 @@ public class MissionTests : SceneTest
 		Wait(0.1f);
 		Assert.Contains("GoalsEndScreen/Missions: Collect 100 coins in one run Bonus: 250 coins", Shown());
 		Assert.Contains("GoalsEndScreen/Level: Multiplier x2", Shown());
+		Assert.Equal(2, MiderelController.Instance.CurrentScoreMultiplier);
 		Assert.Equal(250, Setting("Currency_Coins"));
 		EngineLoop.Execute("click GoalsEndScreen/Next");
 		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
@@ -159,6 +160,35 @@ public class MissionTests : SceneTest
 		Assert.Equal(2, MissionManager.Instance.CurrentLevel);
 		Assert.Equal(1, MissionManager.Instance.GetTotalCompleteMissions());
 		Assert.Equal(250, Setting("Currency_Coins"));
+	}
+
+	[Fact]
+	public void TimedMissionsCountSecondsAndRunMissionsStartAgainEachRunWhileLifetimeOnesKeepTheirCount()
+	{
+		SavedMissions("Skateboard10 Lane15 Grind3", "NoCoins300 Spend2000 Revive1", "Coins500 BoostStart2 Magnet2");
+		Boot();
+		GameController.Instance.GameIntro();
+		GameController.Instance.StartEndless();
+		MissionManager.Instance.StartSkateboard();
+		Wait(3f);
+		Assert.Equal(3f, Top(0).CurrentCounter, 0.1f);
+		MissionManager.Instance.CancelSkateboard();
+		Wait(1f);
+		Assert.Equal(0f, Top(0).CurrentCounter);
+		MissionManager.Instance.StartSkateboard();
+		Wait(10.2f);
+		Assert.Equal("Lane15", Top(0).m_Name);
+
+		MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_noCoinsDistance, 120);
+		UI.Instance.AddCoins(5);
+		Assert.Equal(0f, Top(1).CurrentCounter);
+		MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_noCoinsDistance, 80);
+		Assert.Equal(80f, Top(1).CurrentCounter);
+		Assert.Equal(5f, Top(2).CurrentCounter);
+		GameController.Instance.ExitGame(() => { });
+		GameController.Instance.GameIntro();
+		Assert.Equal(0f, Top(1).CurrentCounter);
+		Assert.Equal(5f, Top(2).CurrentCounter);
 	}
 
 	[Fact]
