@@ -163,6 +163,28 @@ public class MissionTests : SceneTest
 	}
 
 	[Fact]
+	public void TheEndOfARunShowsTheGoalsTheDailyWordAndTheScoopPagesInTurnBackToTheMainMenu()
+	{
+		SavedMissions("Coins100 Lane15 Grind3", "Points5000 Spend2000 Revive1", "Magnet2 BoostStart2 Coins500");
+		Boot("HuntWeekTokens", 12);
+		GameController.Instance.StartEndless();
+		UI.Instance.AddCoins(100);
+		LetterPickupManager.Instance.CollectLetter();
+		UI.Instance.m_Tokens = 3;
+		GameController.Instance.ExitGame(() => { });
+		UI.Instance.SetupEndGameFlow();
+		Wait(0.1f);
+		Assert.Same(GoalsEndScreen.Instance, UIScreen.TopScreen);
+		EngineLoop.Execute("click GoalsEndScreen/Next");
+		Assert.Contains("DailyChallengeEndScreen/Status: Collect the letters of the word in your runs!", Shown());
+		EngineLoop.Execute("click DailyChallengeEndScreen/Next");
+		Assert.Contains("CelebrityScoopEndFlow/Tokens: +3", Shown());
+		Assert.Contains("CelebrityScoopEndFlow/Week: 12/30", Shown());
+		EngineLoop.Execute("click CelebrityScoopEndFlow/Next");
+		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+	}
+
+	[Fact]
 	public void TimedMissionsCountSecondsAndRunMissionsStartAgainEachRunWhileLifetimeOnesKeepTheirCount()
 	{
 		SavedMissions("Skateboard10 Lane15 Grind3", "NoCoins300 Spend2000 Revive1", "Coins500 BoostStart2 Magnet2");
