@@ -82,7 +82,7 @@ public static partial class Program
 		Text(giftBox, "GiftBoxPage/Title", "LuckyGift");
 		giftBox.m_PrizeLabel = Widget<UILabel>(giftBox, "GiftBoxPage/Prize");
 		Button(giftBox, "GiftBoxPage/Gift", giftBox, "GiftPressed", "Gift");
-		Button(giftBox, "GiftBoxPage/Close", giftBox, "HideMenu", "Close");
+		Button(giftBox, "GiftBoxPage/Next", giftBox, "Next", "Next");
 
 		FacebookReward reward = Screen<FacebookReward>(ui, "FacebookReward", 26);
 		Text(reward, "FacebookReward/Title", "Facebook");
