@@ -31,6 +31,25 @@ public class CutsceneTests : SceneTest
 	}
 
 	[Fact]
+	public void TheIntroFlashesTheScreenAtItsSting()
+	{
+		Wait(1.5f);
+		MainMenuScreen.Instance.HideMenu();
+		CutsceneManager.Instance.PlayCutscene("GameIntro");
+		UIPanel flash = UI.Instance.GetPanel("CutsceneFlash");
+		Wait(0.4f);
+		Assert.False(flash.gameObject.activeSelf);
+		Wait(0.2f);
+		Assert.True(flash.gameObject.activeSelf);
+		Assert.True(flash.alpha > 0.5f);
+		Assert.Equal(Color.white, UI.Instance.GetSprite("ManagedSprite CutsceneFlash").color);
+		Wait(0.3f);
+		Assert.InRange(flash.alpha, 0.01f, 0.6f);
+		Wait(0.3f);
+		Assert.False(flash.gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void TheQualityLevelIsChosenFromTheSettingsForTheDeviceAndApplied()
 	{
 		Start(1, 4096, 0);
