@@ -1,39 +1,84 @@
 using System;
 using UnityEngine;
 
-//! Records the run as a video to share or watch again (Everyplay). This device has no video recorder, so the
-//! record and replay buttons stay hidden and a recording asked for does not start.
+//! Records the run as a video (Everyplay) to share when it stops or to watch again from the main menu.
 public class MiderelVideoRecorder : SingletonMonoBehaviour<MiderelVideoRecorder>
 {
+	private Action m_SharingClosed;
+
 	public bool IsEveryplaySupported
 	{
-		get { return false; }
+		get { return Everyplay.IsRecordingSupported(); }
 	}
 
-	public bool IsRecording { get; private set; }
+	public bool IsRecording
+	{
+		get { return Everyplay.IsRecording(); }
+	}
+
+	private void OnEnable()
+	{
+		Everyplay.WasClosed += SharingClosed;
+	}
+
+	private void OnDisable()
+	{
+		Everyplay.WasClosed -= SharingClosed;
+	}
 
 	public void StartRecording()
 	{
-		IsRecording = IsEveryplaySupported;
+		if (IsEveryplaySupported)
+		{
+			Everyplay.StartRecording();
+		}
 	}
 
-	public void PauseRecording() { }
+	public void PauseRecording()
+	{
+		Everyplay.PauseRecording();
+	}
 
-	public void ResumeOrRestartRecording() { }
+	//! Resumes a paused recording, or records again when the last one was stopped to share it.
+	public void ResumeOrRestartRecording()
+	{
+		if (Everyplay.IsPaused())
+		{
+			Everyplay.ResumeRecording();
+		}
+		else if (!IsRecording)
+		{
+			StartRecording();
+		}
+	}
 
-	//! Stops and offers to share; lSharingClosed runs when the share dialog closes.
+	//! Stops and, when lSharingClosed is given, offers to share; lSharingClosed runs when the share dialog closes.
 	public void StopRecording(Action lSharingClosed)
 	{
-		bool recorded = IsRecording;
-		IsRecording = false;
-		if (recorded && lSharingClosed != null)
+		if (!IsRecording)
 		{
-			lSharingClosed();
+			return;
+		}
+		Everyplay.StopRecording();
+		if (lSharingClosed != null)
+		{
+			m_SharingClosed = lSharingClosed;
+			Everyplay.ShowSharingModal();
 		}
 	}
 
 	public void WatchReplays()
 	{
-		Debug.Log("[Everyplay] No replays on this device");
+		Everyplay.PlayLastRecording();
+	}
+
+	private void SharingClosed()
+	{
+		Action closed = m_SharingClosed;
+		m_SharingClosed = null;
+		if (closed != null)
+		{
+			closed();
+		}
 	}
 }

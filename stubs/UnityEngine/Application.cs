@@ -39,10 +39,12 @@ namespace UnityEngine
 			EngineLoop.QuitRequested = true;
 		}
 
-		// There is no screen to capture: the file written is blank.
+		// Nothing is drawn, so the screen captured is blank: a black PNG of the screen's size.
 		public static void CaptureScreenshot(string filename)
 		{
-			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), new byte[0]);
+			var shot = new Texture2D(Screen.width, Screen.height);
+			shot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), shot.EncodeToPNG());
 		}
 
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }

@@ -1,6 +1,8 @@
 // Stand-in for Unity's assets: plain data holders for meshes, materials, textures, sounds and text. Nothing is drawn or played.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -62,7 +64,57 @@ namespace UnityEngine
 			return true;
 		}
 
-		public byte[] EncodeToPNG() { return new byte[0]; }
+		// A PNG of the pixels, 8-bit RGBA, its top row (the texture's last) first.
+		public byte[] EncodeToPNG()
+		{
+			var packed = new MemoryStream();
+			using (var z = new ZLibStream(packed, CompressionLevel.Fastest, true))
+			{
+				var row = new byte[1 + 4 * width];
+				for (int y = height - 1; y >= 0; y--)
+				{
+					for (int x = 0; x < width; x++)
+					{
+						Color32 c = m_Pixels[y * width + x];
+						row[1 + 4 * x] = c.r;
+						row[2 + 4 * x] = c.g;
+						row[3 + 4 * x] = c.b;
+						row[4 + 4 * x] = c.a;
+					}
+					z.Write(row);
+				}
+			}
+			var png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+			var header = new byte[13];
+			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header, width);
+			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+			header[8] = 8;
+			header[9] = 6;
+			PngChunk(png, "IHDR", header);
+			PngChunk(png, "IDAT", packed.ToArray());
+			PngChunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		static void PngChunk(MemoryStream png, string type, byte[] data)
+		{
+			var chunk = new byte[data.Length + 12];
+			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(chunk, data.Length);
+			System.Text.Encoding.ASCII.GetBytes(type, 0, 4, chunk, 4);
+			data.CopyTo(chunk, 8);
+			uint crc = 0xffffffff;
+			for (int i = 4; i < chunk.Length - 4; i++)
+			{
+				crc ^= chunk[i];
+				for (int k = 0; k < 8; k++)
+				{
+					crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1;
+				}
+			}
+			System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(chunk.AsSpan(chunk.Length - 4), ~crc);
+			png.Write(chunk);
+		}
 	}
 
 	public class RenderTexture : Texture
