@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The cutscenes the start builds, played over time, and the quality level chosen for the device at start.
+// The cutscenes the start builds, played over time, the quality level chosen for the device at start, the run's replay.
 public class CutsceneTests : SceneTest
 {
 	[Fact]
@@ -47,6 +47,26 @@ public class CutsceneTests : SceneTest
 		Assert.InRange(flash.alpha, 0.01f, 0.6f);
 		Wait(0.3f);
 		Assert.False(flash.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheRunIsRecordedWithoutItsPauseSharedAndWatchedFromTheMenu()
+	{
+		Wait(1.5f);
+		// What the intro's end does as the run starts (UI.IntroCutsceneEndCallback).
+		MiderelVideoRecorder.Instance.StartRecording();
+		Wait(3f);
+		UI.Instance.Pause();
+		Wait(5f);
+		UI.Instance.Unpause(false);
+		Wait(1f);
+		EngineLoop.Execute("tap UI.EveryplayStopAndShare");
+		Assert.False(MiderelVideoRecorder.Instance.IsRecording);
+		EngineLoop.Execute("tap MainMenuScreen.WatchReplaysFrontend");
+		Wait(3.9f);
+		Assert.True(Everyplay.IsPlaying());
+		Wait(0.2f);
+		Assert.False(Everyplay.IsPlaying());
 	}
 
 	[Fact]
