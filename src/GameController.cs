@@ -10,7 +10,7 @@ using UnityEngine;
 
 //! The game's controller: the game's state and its events, the back button, the connection to the game's server
 //! (sign-in, the store catalogue, bulletins) and the boot: the loading screen with its progress, then the main menu.
-//! The run's entry points are here for the menus (the run itself is MiderelController's and the track's).
+//! The run's entry points: the track laid, the intro, the run, the death, the save me, the results, restart and exit.
 public class GameController : SingletonMonoBehaviour<GameController>
 {
 	public enum State
@@ -222,6 +222,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 	//! The back button (Escape): the action a screen asked for, once, else the screen on top.
 	private void Update()
 	{
+		CheckForResult();
 		if (!Input.GetKeyDown(KeyCode.Escape) || !BackButtonEnabled)
 		{
 			return;
@@ -304,11 +305,22 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		selnoRelter.Send(request);
 	}
 
-	// ---- The run's entry points (the run is completed with the runner) ----
+	// ---- The run: its track, the intro, the run, the death, the save me and the results ----
 
+	//! The track of a run: built with its pools the first time, then the start piece and the pieces ahead laid afresh
 	public IEnumerator FinishInitialisingTrack()
 	{
-		yield break;
+		if (endlessController.builder == null)
+		{
+			YieldTimer timer = new YieldTimer(0.05f);
+			yield return endlessController.Build(activeTheme, DecorationLevel.High, timer);
+			yield return endlessController.CreatePools(timer);
+		}
+		endlessController.Reset();
+		endlessController.SetQueueThemeContext(activeTheme.GetThemeContext(ThemeEnum.Day));
+		int added = 0;
+		endlessController.EnqueueStartTrack(ref added, endlessController.intialTransitionDistance);
+		endlessController.UpdateLayersAhead(ref added);
 	}
 
 	public void GameIntro()
@@ -319,6 +331,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		}
 	}
 
+	//! The intro is over: the HUD shows and the runner runs
 	public void StartEndless()
 	{
 		if (OnEndlessWillStart != null)
@@ -326,6 +339,24 @@ public class GameController : SingletonMonoBehaviour<GameController>
 			OnEndlessWillStart(activeTheme != null ? activeTheme.GetThemeContext(ThemeEnum.Day) : null);
 		}
 		SetState(State.Endless);
+		HUDEndlessPage.Instance.ShowMenu();
+		MiderelController.Instance.StartRunning();
+	}
+
+	//! The runner died: a flash, then the offer to save the run
+	public void Death()
+	{
+		SetState(State.Death);
+		UI.Instance.DisplayPanel("FlashDeath", true);
+		Invoke("ShowSaveMe", 1f);
+	}
+
+	private void ShowSaveMe()
+	{
+		if (state == State.Death)
+		{
+			SaveMeScreen.Instance.ShowMenu();
+		}
 	}
 
 	public void SaveMeResume()
@@ -333,15 +364,36 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		SetState(State.Endless);
 	}
 
+	//! Once the save me has run out and the end of the run shows, the run's HUD goes: the results
+	private void CheckForResult()
+	{
+		if (state == State.Death && !HUDEndlessPage.Instance.IsScreenActive && !SaveMeScreen.Instance.IsScreenActive)
+		{
+			HUDEndlessPage.Instance.EndGame();
+			SetState(State.Result);
+		}
+	}
+
 	public void RestartGame(UI.UICallback lTrackBuilt)
 	{
-		SetState(State.MainMenu);
-		lTrackBuilt();
+		StartCoroutine(LeaveRun(lTrackBuilt));
 	}
 
 	public void ExitGame(UI.UICallback lTrackBuilt)
 	{
+		StartCoroutine(LeaveRun(lTrackBuilt));
+	}
+
+	//! Out of the run (time runs again if it was paused), the start of the track laid again behind the menu
+	private IEnumerator LeaveRun(UI.UICallback lTrackBuilt)
+	{
+		Time.timeScale = 1f;
+		if (HUDEndlessPage.Instance.IsScreenActive)
+		{
+			HUDEndlessPage.Instance.EndGame();
+		}
 		SetState(State.MainMenu);
+		yield return FinishInitialisingTrack();
 		lTrackBuilt();
 	}
 }

@@ -55,6 +55,19 @@ public class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 		m_WordEnds = DateTime.UtcNow.AddSeconds(lSecondsLeft);
 	}
 
+	//! A letter pickup: the next letter of the word not yet collected, kept in User's settings for the day
+	public void CollectLetter()
+	{
+		int next = Progress == null ? -1 : Array.IndexOf(Progress, false);
+		if (next < 0)
+		{
+			return;
+		}
+		Progress[next] = true;
+		LettersThisRun++;
+		User.Instance.SetSetting("DailyWordLetters", string.Concat(Array.ConvertAll(Progress, p => p ? "1" : "0")));
+	}
+
 	public void ResetPerRunValues()
 	{
 		LettersThisRun = 0;

@@ -80,6 +80,7 @@ public static partial class Program
 		needMore.m_ItemTile = Tile(needMore.transform.Find("NeedMorePopup"), "Offer");
 
 		BuildPopups(ui);
+		BuildRunScreens(ui, prefabs);
 	}
 
 	// The panels UI shows by name: the fade, the wait spinner with its cancel button, the run's flashes, the grind combo,
@@ -110,7 +111,7 @@ public static partial class Program
 		grind.grindCombos = new GameObject[8];
 		for (int i = 0; i < grind.grindCombos.Length; i++)
 		{
-			grind.grindCombos[i] = Widget<UIWidget>(grind, "Combo" + i).gameObject;
+			grind.grindCombos[i] = Widget<UILabel>(grind, "Combo" + i).gameObject;
 		}
 		Widget<UILabel>(grind, "RailScore");
 		UIPanel offline = Widget<UIPanel>(ui.transform, "OfflineIndicator");

@@ -42,12 +42,18 @@ public class SwipeInterpreter : SingletonMonoBehaviour<SwipeInterpreter>
 	}
 }
 
-//! Scylla, the beast that chases the runner, and its sub-part shown when it attacks
+//! Scylla, the beast that chases the runner: after a stumble it runs close behind (its sub-part shown) for a while;
+//! a second stumble then is the end of the run.
 public class Scylla : SingletonMonoBehaviour<Scylla>
 {
 	public Transform m_ScyllaSub;
+	public float m_ChaseTime = 5f;
+	public float m_ChaseDistance = 4f;
 
 	private Vector3 m_Start;
+	private float m_ChaseLeft;
+
+	public bool IsChasing { get { return m_ChaseLeft > 0f; } }
 
 	private void Start()
 	{
@@ -56,7 +62,29 @@ public class Scylla : SingletonMonoBehaviour<Scylla>
 
 	public void ResetScylla()
 	{
+		m_ChaseLeft = 0f;
 		transform.localPosition = m_Start;
+	}
+
+	public void Chase()
+	{
+		m_ChaseLeft = m_ChaseTime;
+		m_ScyllaSub.gameObject.SetActive(true);
+	}
+
+	private void Update()
+	{
+		if (!IsChasing)
+		{
+			return;
+		}
+		Transform runner = MiderelController.Instance.m_MiderelTransform;
+		transform.position = runner.position - runner.forward * m_ChaseDistance;
+		m_ChaseLeft -= Time.deltaTime;
+		if (!IsChasing)
+		{
+			m_ScyllaSub.gameObject.SetActive(false);
+		}
 	}
 }
 

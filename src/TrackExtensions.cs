@@ -108,6 +108,12 @@ public static class Random_Shuffle
 			pList[j] = swap;
 		}
 	}
+
+	//! Seeded from the engine's random numbers
+	public static void Shuffle<T>(IList<T> pList)
+	{
+		Shuffle(new System.Random(UnityEngine.Random.Range(0, int.MaxValue)), pList);
+	}
 }
 
 public static class Random_NextExt

@@ -322,6 +322,15 @@ public class ThemePoolGroup : MonoBehaviour, IThemedAssetPool
 		return false;
 	}
 
+	// Takes from the pools of that theme context rather than the current one.
+	public bool TryTakeWithContext(string pAssetPath, Context pContext, out AssetToken pAssetToken)
+	{
+		PushThemeContext(pContext);
+		bool taken = TryTake(pAssetPath, out pAssetToken);
+		PopThemeContext();
+		return taken;
+	}
+
 	public void Take(string pAssetPath, out AssetToken pAssetToken)
 	{
 		if (!TryTake(pAssetPath, out pAssetToken))
