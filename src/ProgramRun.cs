@@ -67,6 +67,9 @@ public static partial class Program
 		Set(saveMe, "m_GemsButton", Button(panel, "Gems", saveMe, "SaveMeWithGems", "SaveMe_Gems").gameObject);
 		Set(saveMe, "m_WatchVideoButton", Button(panel, "WatchVideo", saveMe, "SaveMeWithVideo", "SaveMe_Video").gameObject);
 		Button(panel, "Skip", saveMe, "SaveMeSkip", "Skip");
+		UIButton buy = Button(panel, "Buy", saveMe, "SaveMeWithChinaPurchase", "SaveMe_Buy");
+		Set(saveMe, "m_ChinaButton", buy.gameObject);
+		Set(saveMe, "m_ChinaLabel", Widget<UILabel>(buy, "Price"));
 		Set(saveMe, "m_TopTile", Widget<SaveMeTile>(panel, "Tiles/Top"));
 		Set(saveMe, "m_BottomTile", Widget<SaveMeTile>(panel, "Tiles/Bottom"));
 		Set(saveMe, "m_SkipIncrement", 1f);
@@ -76,6 +79,11 @@ public static partial class Program
 		Button(gems, "SaveMeGems/Close", gems, "HideMenu", "Close");
 
 		BuildScoreEndFlow(ui);
+		// The end-of-run pages that show when the run gave them something (tokens, letters, missions done)
+		foreach (UIScreen page in new UIScreen[] { Screen<CelebrityScoopEndFlow>(ui, "CelebrityScoopEndFlow", 21), Screen<DailyChallengeEndScreen>(ui, "DailyChallengeEndScreen", 21), Screen<GoalsEndScreen>(ui, "GoalsEndScreen", 21) })
+		{
+			Button(page.transform.Find(page.ScreenName), "Continue", page, "HideMenu", "Continue");
+		}
 
 		TopRunResults top = Screen<TopRunResults>(ui, "TopRunResultsInternal", 30);
 		panel = top.transform.Find("TopRunResultsInternal");
@@ -100,8 +108,8 @@ public static partial class Program
 		PlayOnShow(Widget<UIPanel>(ui.transform, "FlashDeath"), 0.5f).onFinished.Add(new EventDelegate(() => UI.Instance.FlashDeathCallback()));
 	}
 
-	// The HUD: the score, distance and coins on the right, the pickup bars on the left, the score multiplier, the grind
-	// combo's parts, the pause button, and the boost start's buttons with its gauge panel
+	// The HUD: the score, distance and coins on the right, the pickup bars on the left, the score multiplier, the friend
+	// to beat, the grind combo's parts, the pause button, and the boost start's buttons with its gauge panel
 	private static void BuildHUD(GameObject ui, Transform prefabs)
 	{
 		HUDEndlessPage hud = ui.GetComponentInChildren<HUDEndlessPage>(true);
@@ -127,6 +135,13 @@ public static partial class Program
 		hud.m_pickupBarNoSkateboards = PickupBarPrefab(prefabs, "PickupBarNoSkateboards");
 		hud.m_grindScoreCarrier = CarrierPrefab(prefabs, "GrindScoreCarrier");
 		hud.m_subScoreCarrier = CarrierPrefab(prefabs, "SubScoreCarrier");
+		FriendChaserController chase = Widget<FriendChaserController>(prefabs, "FriendChase");
+		Widget<TweenPosition>(chase, "Transform");
+		Set(chase, "m_Score", Widget<UILabel>(chase, "Transform/Score"));
+		Set(chase, "m_Texture", Widget<UITexture>(chase, "Transform/Photo"));
+		Set(chase, "m_ProgressBar", Widget<UISprite>(chase, "Transform/Progress"));
+		Set(chase, "m_DialRotation", Widget<UIWidget>(chase, "Transform/Dial").gameObject);
+		hud.m_friendChasePrefab = chase.gameObject;
 		hud.m_distancePopup = Widget<UIWidget>(prefabs, "DistancePopup").gameObject;
 		Widget<TweenPosition>(hud.m_distancePopup.transform, "Slide").duration = 2.5f;
 		Widget<UILabel>(hud.m_distancePopup.transform, "Slide/Label");

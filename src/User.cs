@@ -76,9 +76,12 @@ public class User : SingletonMonoBehaviour<User>
 		return value + amount;
 	}
 
+	//! Takes the amount away when there is that much; a negative result tells there was not (nothing is taken then)
 	public int DecrementSetting(string key, int amount)
 	{
-		return IncrementSetting(key, -amount);
+		int value;
+		GetSetting(key, out value);
+		return value < amount ? value - amount : IncrementSetting(key, -amount);
 	}
 
 	public void ClearSetting(string key)

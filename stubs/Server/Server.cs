@@ -35,6 +35,8 @@ public static class Server
 
 	// Off, no endpoint answers: the client sees the network down.
 	public static bool Online = true;
+	// How far the server's clock runs ahead of this machine's (a test lets a week go by).
+	public static TimeSpan ClockOffset;
 
 	class Player
 	{
@@ -73,6 +75,7 @@ public static class Server
 		s_FriendChallenges.Clear();
 		s_Ghosts.Clear();
 		Online = true;
+		ClockOffset = TimeSpan.Zero;
 	}
 
 	static object Read(string file)
@@ -291,7 +294,7 @@ public static class Server
 		throw new Refusal(new SelnoRelError { message = "Unknown request: " + request.GetType().FullName });
 	}
 
-	static long Now() { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); }
+	static long Now() { return (DateTimeOffset.UtcNow + ClockOffset).ToUnixTimeMilliseconds(); }
 
 	// Weeks from Monday to Monday (the epoch was a Thursday).
 	static int Week(long time) { return (int)((time / Day + 3) / 7); }

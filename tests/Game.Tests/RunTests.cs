@@ -1,0 +1,325 @@
+using System;
+using System.IO;
+using System.Linq;
+using EvneDor;
+using EvneDor.Leaderboards.Standard;
+using UnityEngine;
+using Xunit;
+using SubmitScore = EvneDor.MiderelTrollRace2.LeaderboardOverride.SubmitScore;
+
+// A run from the main menu on the level the start builds: every lane-item piece has a magnet and a boost on one side
+// lane, a hurdle (and on barrier pieces a barrier) on the other, coins along; which side is chosen with the piece.
+public class RunTests : SceneTest
+{
+	static MiderelController Runner { get { return MiderelController.Instance; } }
+	static GameController.State State { get { return GameController.Instance.state; } }
+
+	static string Shown()
+	{
+		var shown = new StringWriter();
+		EngineLoop.Out = shown;
+		EngineLoop.Execute("show");
+		EngineLoop.Out = Console.Out;
+		return shown.ToString();
+	}
+
+	static void Until(Func<bool> done, float seconds = 10f)
+	{
+		for (int i = 0; i < seconds * 30 && !done(); i++)
+		{
+			EngineLoop.Frame();
+		}
+		Assert.True(done());
+	}
+
+	// A returning player with these settings on the main menu, its popups closed
+	static void Boot(params object[] settings)
+	{
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		for (int i = 0; i < settings.Length; i += 2)
+		{
+			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
+		}
+		Wait(1.5f);
+		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
+		{
+			EngineLoop.Execute("key Escape");
+			Wait(0.1f);
+		}
+	}
+
+	// Play: the run starts after the intro
+	static void StartRun(params object[] settings)
+	{
+		Boot(settings);
+		EngineLoop.Execute("tap MainMenuScreen.Callback_StartGame");
+		Until(() => State == GameController.State.Endless);
+	}
+
+	// The nearest of these objects shown ahead of the runner
+	static Transform Ahead(string[] names)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => names.Contains(t.name.Replace("(Clone)", "")) && t.gameObject.activeInHierarchy
+			&& t.position.z > Runner.GetMiderelCollisionFront().z).OrderBy(t => t.position.z).FirstOrDefault();
+	}
+
+	// Swipes to the lane of the nearest of these ahead and runs to it, jumping just before it when asked
+	static Transform RunInto(bool jump, params string[] names)
+	{
+		Transform target = null;
+		Until(() => (target = Ahead(names)) != null);
+		float z = target.position.z;
+		int lanes = Mathf.RoundToInt((target.position.x - Runner.transform.position.x) / 3f);
+		for (int i = 0; i < Mathf.Abs(lanes); i++)
+		{
+			EngineLoop.Execute(lanes > 0 ? "swipe right" : "swipe left");
+		}
+		EngineLoop.RunFrames(3 * Mathf.Abs(lanes));
+		if (jump)
+		{
+			Until(() => z - Runner.GetMiderelCollisionFront().z < Runner.DrivingVelocity * 0.3f);
+			EngineLoop.Execute("swipe up");
+		}
+		Until(() => Runner.transform.position.z > z + 1f || State != GameController.State.Endless);
+		return target;
+	}
+
+	static readonly string[] Obstacles = { "Hurdle Collision", "Barrier Collision" };
+
+	static void RunIntoAnObstacle()
+	{
+		for (int i = 0; i < 5 && State == GameController.State.Endless; i++)
+		{
+			RunInto(false, Obstacles);
+		}
+		Assert.Equal(GameController.State.Death, State);
+	}
+
+	[Fact]
+	public void PlayShowsTheIntroThenTheRunnerRunsAndTheHUDCountsScoreAndDistance()
+	{
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		Wait(1.5f);
+		EngineLoop.Execute("tap MainMenuScreen.Callback_StartGame");
+		Wait(2f);
+		Assert.True(CutsceneManager.Instance.IsPlaying);
+		Assert.Equal(0f, Runner.Distance);
+		Assert.DoesNotContain("HUDEndlessPage", Shown());
+		Until(() => State == GameController.State.Endless);
+		Wait(1.5f);
+		Assert.InRange(Runner.Distance, 20f, 40f);
+		Assert.Equal(Runner.CurrentVelocity, Runner.DrivingVelocity);
+		string shown = Shown();
+		Assert.Contains("HUDInternal/Right/ManagedLabel HUDScore: " + (int)UI.Instance.m_Score, shown);
+		Assert.Contains("HUDInternal/Right/ManagedLabel HUDDistance: " + UI.Instance.m_Distance, shown);
+		Assert.True(UI.Instance.m_Distance >= 20);
+		Assert.Equal(UI.Instance.m_Distance, (int)UI.Instance.m_Score);
+	}
+
+	[Fact]
+	public void CoinsAndPickupsAreCollectedTheMagnetPullsCoinsAndTheBoostFlies()
+	{
+		StartRun();
+		Transform magnet = RunInto(false, "Magnet");
+		Assert.False(magnet.gameObject.activeSelf);
+		Assert.True(PickupManager.Instance.Magnet);
+		Assert.Single(HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>());
+		Wait(2f);
+		Assert.True((int)UI.Instance.MagnetCoins > 0);
+		Assert.True((int)UI.Instance.m_Coins >= (int)UI.Instance.MagnetCoins);
+		Assert.Equal(UI.Instance.m_Distance + (int)UI.Instance.m_Coins, (int)UI.Instance.m_Score);
+
+		RunInto(false, "Boost");
+		Assert.True(PickupManager.Instance.Boosting);
+		Assert.Equal(2, HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>().Length);
+		Wait(0.5f);
+		Assert.Equal(Runner.m_BoostStartBaseVelocity, Runner.DrivingVelocity);
+		Assert.True(Runner.transform.position.y > 2f);
+		Wait(3.5f);
+		Assert.False(PickupManager.Instance.Boosting);
+		Assert.Single(HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>());
+	}
+
+	[Fact]
+	public void SwipesChangeLanesAndJumpOverAnObstacleAndTheNextOneKills()
+	{
+		StartRun();
+		EngineLoop.Execute("swipe right");
+		Wait(0.5f);
+		Assert.Equal(3f, Runner.transform.position.x, 3);
+		EngineLoop.Execute("swipe left");
+		EngineLoop.Execute("swipe left");
+		Wait(0.7f);
+		Assert.Equal(-3f, Runner.transform.position.x, 3);
+		EngineLoop.Execute("swipe left");
+		Wait(0.5f);
+		Assert.Equal(-3f, Runner.transform.position.x, 3);
+
+		RunInto(true, Obstacles);
+		Assert.Equal(GameController.State.Endless, State);
+		RunIntoAnObstacle();
+		Assert.Equal(MiderelController.eState.Dead, Runner.MiderelState);
+		float distance = Runner.Distance;
+		Wait(1.5f);
+		Assert.Equal(distance, Runner.Distance);
+		Assert.True(SaveMeScreen.Instance.IsScreenActive);
+	}
+
+	[Fact]
+	public void ABoostStartAndAScoreBoostComeFromThePlayersStock()
+	{
+		StartRun("Boost_BoostStart", 2, "Boost_ScoreBoost", 1);
+		Wait(0.2f);
+		Assert.Contains("BoostStartUI/Table/BoostStart/Label BoostStarts: 2", Shown());
+		Assert.Contains("BoostStartUI/Table/ScoreBoost/Label: Score x5", Shown());
+		int multiplier = Runner.CurrentScoreMultiplier;
+		EngineLoop.Execute("tap BoostStartUIController.ActivateScoreBoost");
+		Assert.Equal(multiplier + 5, Runner.CurrentScoreMultiplier);
+		EngineLoop.Execute("tap BoostStartUIController.OnButtonBoostInventory");
+		Assert.True(PickupManager.Instance.IsPickupEnabled(ePickups.BoostStart));
+		Wait(0.5f);
+		int stock, scoreBoosts;
+		User.Instance.GetSetting("Boost_BoostStart", out stock);
+		User.Instance.GetSetting("Boost_ScoreBoost", out scoreBoosts);
+		Assert.Equal(1, stock);
+		Assert.Equal(0, scoreBoosts);
+		Assert.DoesNotContain("ScoreBoost/Label", Shown());
+		Assert.Equal(Runner.m_BoostStartBaseVelocity, Runner.DrivingVelocity);
+		Wait(5f);
+		Assert.False(PickupManager.Instance.Boosting);
+		Assert.DoesNotContain("BoostStartUI/Table/BoostStart", Shown());
+	}
+
+	[Fact]
+	public void SaveMeWithGemsThenWithTheVideoThenLettingItRunOutEndsTheRun()
+	{
+		StartRun("Currency_Gems", 3);
+		RunIntoAnObstacle();
+		Until(() => SaveMeScreen.Instance.IsScreenActive);
+		EngineLoop.Execute("tap SaveMeScreen.SaveMeWithGems");
+		Assert.Equal(3 - 2, int.Parse(PlayerPrefs.GetString("Currency_Gems")));
+		Assert.Equal(GameController.State.Endless, State);
+		Assert.Equal(MiderelController.eState.Running, Runner.MiderelState);
+
+		RunIntoAnObstacle();
+		Until(() => SaveMeScreen.Instance.IsScreenActive);
+		EngineLoop.Execute("tap SaveMeScreen.SaveMeWithGems");
+		Assert.Equal(1, int.Parse(PlayerPrefs.GetString("Currency_Gems")));
+		Assert.True(SaveMeGemsPopup.Instance.IsScreenActive);
+		EngineLoop.Execute("click Close");
+		EngineLoop.Execute("tap SaveMeScreen.SaveMeWithVideo");
+		Assert.Equal(GameController.State.Death, State);
+		Wait(1.5f);
+		Assert.Equal(GameController.State.Endless, State);
+		float distance = Runner.Distance;
+		Wait(0.5f);
+		Assert.True(Runner.Distance > distance);
+
+		RunIntoAnObstacle();
+		Until(() => SaveMeScreen.Instance.IsScreenActive);
+		Wait(4.5f);
+		Assert.False(SaveMeScreen.Instance.IsScreenActive);
+		Assert.Equal(GameController.State.Result, State);
+	}
+
+	[Fact]
+	public void TheScoreScreenSavesTheBestsSubmitsTheScoreDoublesTheCoinsAndGoesBackToTheMenu()
+	{
+		StartRun("Username", "Troll", "Currency_Coins", 100);
+		RunInto(false, "Coin");
+		RunIntoAnObstacle();
+		int score = UI.Instance.m_Score, coins = UI.Instance.m_Coins, distance = UI.Instance.m_Distance;
+		Assert.True(coins > 0);
+		Until(() => SaveMeScreen.Instance.IsScreenActive);
+		for (int i = 0; i < 5; i++)
+		{
+			EngineLoop.Execute("tap SaveMeScreen.SaveMeSkip");
+		}
+		Until(() => !SaveMeScreen.Instance.IsScreenActive);
+		for (int i = 0; i < 5 && UIScreen.TopScreen != ScoreEndFlow.Instance; i++)
+		{
+			EngineLoop.Execute("click Continue");
+		}
+		Assert.Same(ScoreEndFlow.Instance, UIScreen.TopScreen);
+		Assert.Equal(score, User.Instance.BestScore);
+		Assert.Equal(distance.ToString(), PlayerPrefs.GetString("BestDistance"));
+		Assert.Equal((100 + coins).ToString(), PlayerPrefs.GetString("Currency_Coins"));
+		Wait(5f);
+		Assert.Contains("ScoreEndFlowInner/Score/Value: " + score, Shown());
+		Assert.Contains("ScoreEndFlowInner/Score/HighScore: New high score!", Shown());
+
+		var board = new GetLeaderboard { LeaderboardKey = "BestScore_China", UserBuffer = 10 };
+		GameController.Instance.selnoRelter.Send(board);
+		EngineLoop.RunFrames(2);
+		Assert.Equal(score, ((GetLeaderboardResponse)board.selnorelResponse).Entries.Single(e => e.IsMe).Score);
+
+		EngineLoop.Execute("click Double your coins");
+		Wait(1.5f);
+		Assert.Equal((100 + 2 * coins).ToString(), PlayerPrefs.GetString("Currency_Coins"));
+		EngineLoop.Execute("click Continue");
+		Wait(1f);
+		Assert.Equal(GameController.State.MainMenu, State);
+		Assert.True(MainMenuScreen.Instance.IsScreenActive);
+		Assert.Equal(0f, Runner.Distance);
+	}
+
+	[Fact]
+	public void ThePauseMenuResumesRestartsAndQuitsTheRun()
+	{
+		StartRun();
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+		float distance = Runner.Distance;
+		Wait(1f);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(distance, Runner.Distance);
+		EngineLoop.Execute("click Resume");
+		Wait(0.5f);
+		Assert.Equal(distance, Runner.Distance);
+		Wait(1f);
+		Assert.True(Runner.Distance > distance);
+
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+		EngineLoop.Execute("click Restart");
+		EngineLoop.Execute("click Yes");
+		Wait(1f);
+		Assert.Equal(0f, Runner.Distance);
+		Assert.Equal(1f, Time.timeScale);
+		Until(() => State == GameController.State.Endless);
+		Wait(0.5f);
+		Assert.True(Runner.Distance > 0f);
+
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+		EngineLoop.Execute("click Quit");
+		EngineLoop.Execute("click Yes");
+		Wait(1f);
+		Assert.Equal(GameController.State.MainMenu, State);
+		Assert.True(MainMenuScreen.Instance.IsScreenActive);
+		Assert.False(HUDEndlessPage.Instance.IsScreenActive);
+	}
+
+	[Fact]
+	public void LastWeeksTopRunIsShownOnceCountingUpToItsScore()
+	{
+		Boot();
+		GameController.Instance.selnoRelter.Send(new SubmitScore { LeaderboardKey = "BestScore_China", Score = 12345 });
+		EngineLoop.RunFrames(2);
+		Server.ClockOffset = TimeSpan.FromDays(7);
+		EngineLoop.Execute("tap GameController.CheckCollectLeaderboard");
+		EngineLoop.RunFrames(2);
+		Assert.True(TopRunResults.Instance.IsScreenActive);
+		int week;
+		User.Instance.GetSetting("TopRunWeek", out week);
+		Assert.Contains("TopRunResultsInternal/Intro/Week: Week " + week, Shown());
+		EngineLoop.Execute("tap TopRunResults.OnPressed");
+		EngineLoop.Execute("tap TopRunResults.OnPressed");
+		Wait(1.5f);
+		Assert.Contains("TopRunResultsInternal/Score: 12345", Shown());
+		Assert.Contains("TopRunResultsInternal/Result/Medal: Skater of the week!", Shown());
+		EngineLoop.Execute("tap TopRunResults.OnPressed");
+		Assert.False(TopRunResults.Instance.IsScreenActive);
+
+		EngineLoop.Execute("tap GameController.CheckCollectLeaderboard");
+		EngineLoop.RunFrames(2);
+		Assert.False(TopRunResults.Instance.IsScreenActive);
+	}
+}
