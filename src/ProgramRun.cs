@@ -124,6 +124,7 @@ public static partial class Program
 		hud.m_grindPanel = Widget<UIWidget>(hud.m_centerUI, "Grind").transform;
 		Set(hud, "m_TotalGrindLabel", Widget<UILabel>(hud.m_grindPanel, "Total"));
 		Widget<UISprite>(hud.m_grindPanel, "ManagedSprite GrindManual");
+		hud.m_grindPanel.gameObject.SetActive(false);
 		foreach (string value in new[] { "m_Score", "m_Distance", "m_Coins" })
 		{
 			s_Bindings.Add(new KeyValuePair<UILabel, string>(Widget<UILabel>(hud.m_rightUI, "ManagedLabel HUD" + value.Substring(2)), value));
@@ -149,7 +150,7 @@ public static partial class Program
 		BoostStartUIController boost = Widget<BoostStartUIController>(panel, "BoostStartUI");
 		boost.m_tableLayout = Widget<UITable>(boost, "Table");
 		UIButton start = Button(boost.m_tableLayout.transform, "BoostStart", boost, "OnButtonBoostInventory", null);
-		Button(start.transform, "WatchVideo", boost, "OnButtonBoostVideo", "WatchVideo");
+		Button(start.transform, "WatchVideo", boost, "OnButtonBoostVideo", "BoostStart_Video");
 		s_Bindings.Add(new KeyValuePair<UILabel, string>(Widget<UILabel>(start, "Label BoostStarts"), "m_BoostStarts"));
 		Button(boost.m_tableLayout.transform, "ScoreBoost", boost, "ActivateScoreBoost", "ScoreBoost");
 		UIPanel gauge = Widget<UIPanel>(ui.transform, "BoostStartGauge");
