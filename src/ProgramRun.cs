@@ -108,8 +108,8 @@ public static partial class Program
 		PlayOnShow(Widget<UIPanel>(ui.transform, "FlashDeath"), 0.5f).onFinished.Add(new EventDelegate(() => UI.Instance.FlashDeathCallback()));
 	}
 
-	// The HUD: the score, distance and coins on the right, the pickup bars on the left, the score multiplier, the friend
-	// to beat, the grind combo's parts, the pause button, and the boost start's buttons with its gauge panel
+	// The HUD: the score, distance and coins on the right, the pickup bars on the left, the score multiplier, the grind
+	// combo's parts, the pause button, and the boost start's buttons with its gauge panel
 	private static void BuildHUD(GameObject ui, Transform prefabs)
 	{
 		HUDEndlessPage hud = ui.GetComponentInChildren<HUDEndlessPage>(true);
@@ -120,7 +120,6 @@ public static partial class Program
 		hud.m_rightGrid = Widget<UIGrid>(hud.m_rightUI, "Grid");
 		hud.m_rightGrid.gameObject.AddComponent<TweenPosition>();
 		hud.m_centerUI = Widget<UIWidget>(panel, "Center").transform;
-		hud.m_FriendChaseAnchor = Widget<TweenPosition>(hud.m_rightUI, "FriendChase").gameObject;
 		hud.m_grindPanel = Widget<UIWidget>(hud.m_centerUI, "Grind").transform;
 		Set(hud, "m_TotalGrindLabel", Widget<UILabel>(hud.m_grindPanel, "Total"));
 		Widget<UISprite>(hud.m_grindPanel, "ManagedSprite GrindManual");
@@ -136,13 +135,6 @@ public static partial class Program
 		hud.m_pickupBarNoSkateboards = PickupBarPrefab(prefabs, "PickupBarNoSkateboards");
 		hud.m_grindScoreCarrier = CarrierPrefab(prefabs, "GrindScoreCarrier");
 		hud.m_subScoreCarrier = CarrierPrefab(prefabs, "SubScoreCarrier");
-		FriendChaserController chase = Widget<FriendChaserController>(prefabs, "FriendChase");
-		Widget<TweenPosition>(chase, "Transform");
-		Set(chase, "m_Score", Widget<UILabel>(chase, "Transform/Score"));
-		Set(chase, "m_Texture", Widget<UITexture>(chase, "Transform/Photo"));
-		Set(chase, "m_ProgressBar", Widget<UISprite>(chase, "Transform/Progress"));
-		Set(chase, "m_DialRotation", Widget<UIWidget>(chase, "Transform/Dial").gameObject);
-		hud.m_friendChasePrefab = chase.gameObject;
 		hud.m_distancePopup = Widget<UIWidget>(prefabs, "DistancePopup").gameObject;
 		Widget<TweenPosition>(hud.m_distancePopup.transform, "Slide").duration = 2.5f;
 		Widget<UILabel>(hud.m_distancePopup.transform, "Slide/Label");
