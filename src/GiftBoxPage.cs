@@ -2,7 +2,7 @@ using UnityEngine;
 
 //! The end of a run that found a gift box: a mystery-box prize to give to a friend. Gift opens the friend list
 //! (GiftBoxGive); once the gift is sent the page closes and the end flow goes on.
-public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
+public class GiftBoxPage : EndFlowPage<GiftBoxPage>
 {
 	public UILabel m_PrizeLabel;
 
@@ -27,7 +27,7 @@ public class GiftBoxPage : UISingletonScreen<GiftBoxPage>
 		{
 			if (lSent)
 			{
-				HideMenu();
+				Next();
 			}
 		});
 		GiftBoxGive.Instance.Display(m_Prize);

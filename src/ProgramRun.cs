@@ -79,11 +79,6 @@ public static partial class Program
 		Button(gems, "SaveMeGems/Close", gems, "HideMenu", "Close");
 
 		BuildScoreEndFlow(ui);
-		// The end-of-run pages that show when the run gave them something (tokens, letters, missions done)
-		foreach (UIScreen page in new UIScreen[] { Screen<CelebrityScoopEndFlow>(ui, "CelebrityScoopEndFlow", 21), Screen<DailyChallengeEndScreen>(ui, "DailyChallengeEndScreen", 21), Screen<GoalsEndScreen>(ui, "GoalsEndScreen", 21) })
-		{
-			Button(page.transform.Find(page.ScreenName), "Continue", page, "HideMenu", "Continue");
-		}
 
 		TopRunResults top = Screen<TopRunResults>(ui, "TopRunResultsInternal", 30);
 		panel = top.transform.Find("TopRunResultsInternal");

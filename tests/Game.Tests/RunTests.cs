@@ -238,7 +238,7 @@ public class RunTests : SceneTest
 		Until(() => !SaveMeScreen.Instance.IsScreenActive);
 		for (int i = 0; i < 5 && UIScreen.TopScreen != ScoreEndFlow.Instance; i++)
 		{
-			EngineLoop.Execute("click Continue");
+			EngineLoop.Execute("click Next");
 		}
 		Assert.Same(ScoreEndFlow.Instance, UIScreen.TopScreen);
 		Assert.Equal(score, User.Instance.BestScore);
