@@ -21,7 +21,7 @@ public static partial class Program
 			typeof(MiderelAdverts), typeof(MiderelVideoRecorder), typeof(FFAchievementManager), typeof(BulletinManager), typeof(FlashSaleMgr),
 			typeof(PushSaleMgr), typeof(DailyEventManager), typeof(MissionManager), typeof(LetterPickupManager), typeof(ChallengeManager),
 			typeof(MysteryBoxManager), typeof(OutfitPowerManager), typeof(WeeklyHuntManager), typeof(PickupManager), typeof(CameraController),
-			typeof(EffectsManager), typeof(AudioPoolManager), typeof(MyGamezSDKHelper), typeof(SwipeInterpreter), typeof(FacebookLoginManager),
+			typeof(EffectsManager), typeof(AudioPoolManager), typeof(MyGamezSDKHelper), typeof(SwipeInterpreter), typeof(FacebookLoginManager), typeof(HTR2GlobalConfig),
 		})
 		{
 			game.AddComponent(service);

@@ -42,7 +42,7 @@ public class SkateboardDay1Offer : UISingletonScreen<SkateboardDay1Offer>, IMess
 
 	private void VideoReward(AdvertDisplayResult obj)
 	{
-		if (obj != AdvertDisplayResult.FINISHED)
+		if (obj != AdvertDisplayResult.Watched)
 		{
             Message.Instance.DisplaySimpleMessage(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("Error_Title"),
 				                                      SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("NoAd"));

@@ -35,39 +35,3 @@ public static class AnonymousIdentifierManager
 		lDone();
 	}
 }
-
-//! The weekly token hunt (the celebrity scoop): tokens collected this week towards the week's target, and the weeks
-//! towards the grand prize.
-public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
-{
-	public int m_WeeklyTarget = 30;
-	public int m_Weeks = 4;
-	public int WeeklyHuntGrandPrizeTokenQuantity = 100;
-
-	private static int Setting(string lKey)
-	{
-		int value;
-		User.Instance.GetSetting(lKey, out value);
-		return value;
-	}
-
-	public bool IsComplete()
-	{
-		return Setting("HuntWeekTokens") >= m_WeeklyTarget;
-	}
-
-	public bool AreAllWeeksDone()
-	{
-		return Setting("HuntWeeksDone") >= m_Weeks;
-	}
-
-	public bool IsOverallComplete()
-	{
-		return Setting("HuntOverall") >= WeeklyHuntGrandPrizeTokenQuantity;
-	}
-
-	public bool CanUpsellReward()
-	{
-		return !IsOverallComplete() && !AreAllWeeksDone();
-	}
-}
