@@ -132,6 +132,25 @@ public class CharacterManager : SingletonMonoBehaviour<CharacterManager>
 		return Array.FindAll(gear.Items, i => i.Name.StartsWith(prefix, StringComparison.Ordinal) && (User.Instance.CheckPurchase(i.ItemId) || (lIncludeFree && IsFree(i))));
 	}
 
+	//! A character with nothing on yet wears the first free item of each front that is made for it
+	public void SetDefaultOutfits()
+	{
+		for (int i = 0; i < CharacterNames.Length; i++)
+		{
+			foreach (string front in k_Fronts)
+			{
+				string key = string.Format("Outfit_{0}_{1}", CharacterNames[i], front), worn;
+				StoreFront items = StoreManager.Instance.FindStoreFront(front);
+				StoreItem free = items == null ? null : Array.Find(items.Items, item => item.ItemEnabled && IsFree(item) && item.CheckCharacter(CharacterNames[i]));
+				if (free != null && !User.Instance.GetSetting(key, out worn))
+				{
+					User.Instance.SetSetting(key, free.Name);
+				}
+			}
+		}
+		RefreshCharacter();
+	}
+
 	private static bool IsFree(StoreItem lItem)
 	{
 		return lItem.Costs.Length == 0 || (lItem.Costs[0] is CoinPackage && ((CoinPackage)lItem.Costs[0]).Coins == 0);

@@ -80,6 +80,7 @@ public static partial class Program
 		needMore.m_ItemTile = Tile(needMore.transform.Find("NeedMorePopup"), "Offer");
 
 		BuildPopups(ui);
+		BuildShop(ui, prefabs);
 	}
 
 	// The panels UI shows by name: the fade, the wait spinner with its cancel button, the run's flashes, the grind combo,
@@ -151,7 +152,7 @@ public static partial class Program
 		windows.m_WindowMovemnt_In = windows.m_WindowMovemnt_Out = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		windows.m_WindowAudioIn = Widget<AudioPoolClip>(windows, "AudioIn");
 		windows.m_WindowAudioOut = Widget<AudioPoolClip>(windows, "AudioOut");
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < 6; i++)
 		{
 			Transform frame = Widget<UIPanel>(windows, "Frame " + i).transform;
 			Widget<UIWidget>(frame, "Background");
@@ -212,17 +213,6 @@ public static partial class Program
 		CurrencyContainerBase counter = Widget<CurrencyContainerBase>(panel, path);
 		Set(counter, "m_Currency", currency);
 		counter.m_Label = Widget<UILabel>(counter, label);
-	}
-
-	// A store tile: the item's name, its price and a buy button
-	private static StoreItemTile Tile(Transform parent, string name)
-	{
-		StoreItemTile tile = Widget<StoreItemTile>(parent, name);
-		tile.m_NameLabel = Widget<UILabel>(tile, "Name");
-		tile.m_Details = Widget<UIWidget>(tile, "Details").gameObject;
-		tile.m_BuyButton = Widget<UIButton>(tile, "Buy");
-		tile.m_Price = Price(tile.m_BuyButton.transform, "Price");
-		return tile;
 	}
 
 	// A price: the amount and the icon of its currency
@@ -360,7 +350,6 @@ public static partial class Program
 		Button(afford, "CanAffordPopup/Close", afford, "HideMenu", "Close");
 		Screen<HUDEndlessPage>(ui, "HUDInternal", 8);
 		Screen<SaveMeScreen>(ui, "SaveMeInternal", 15);
-		Screen<Character>(ui, "CharacterHeader", 6);
 		PurchaseTutorial tutorial = Screen<PurchaseTutorial>(ui, "PurchaseTutorial", 50);
 		tutorial.Tutorials = new PurchaseTutorial.Tutorial[0];
 		tutorial.blackoutPrefab = Widget<UIWidget>(tutorial, "Blackout").gameObject;

@@ -23,6 +23,7 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 	public void InitStore(StoreFront[] lStoreFronts)
 	{
 		StoreFrontList = lStoreFronts;
+		CharacterManager.Instance.SetDefaultOutfits();
 	}
 
 	public StoreFront FindStoreFront(string lName)
@@ -110,6 +111,7 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 			UI.Instance.MainMenuFacebookCallback();
 			return false;
 		}
+		UI.Instance.DisplayWaitPanelWithCancelButton(true);
 		InAppPurchaseManager.Instance.Purchase(lItem, (cost as InAppPurchaseCost).ProductIdentifier, OnInAppPurchase);
 		return false;
 	}
@@ -150,6 +152,7 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 
 	private void OnInAppPurchase(StoreItem lItem, bool lPaid)
 	{
+		UI.Instance.DisplayWaitPanelWithCancelButton(false);
 		if (!lPaid)
 		{
 			if (PurchaseFailed != null)
@@ -185,6 +188,16 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 	{
 		Debug.Log("[Store] Rewards of " + lFront + "/" + lItem.Name);
 		ProcessItemRewards(lItem);
+		if (lItem.Name.StartsWith("MysteryBox_", StringComparison.Ordinal))
+		{
+			// A mystery box bought opens at once, over the screen it was bought from
+			bool super = lItem.Name.EndsWith("Super", StringComparison.Ordinal);
+			MiderelController.Instance.MysteryBoxesCollected++;
+			MiderelController.Instance.SuperMysteryBoxesCollected += super ? 1 : 0;
+			MysteryBoxRewardsPage.SetType(super ? MysteryBoxManager.EMysteryBoxType.Super : MysteryBoxManager.EMysteryBoxType.Standard);
+			MysteryBoxRewardsPage.Instance.m_Popup = true;
+			MysteryBoxRewardsPage.Instance.ShowMenu();
+		}
 	}
 
 	public void MarkAsPurchased(StoreItem lItem)

@@ -11,6 +11,7 @@ public class Unibiller : MonoBehaviour
 	{
 		{ "com.miderel.starterpack", "¥12.00" }, { "com.miderel.doublecoins", "¥18.00" }, { "com.miderel.skateboardpack", "¥6.00" },
 		{ "com.miderel.gems1", "¥6.00" }, { "com.miderel.gems2", "¥30.00" }, { "com.miderel.saveme", "¥2.00" },
+		{ "com.miderel.agentpack", "¥25.00" }, { "com.miderel.runnerpack", "¥12.00" },
 	};
 	private static Unibiller s_Runner;
 	private static bool s_PayNext;

@@ -125,7 +125,7 @@ public class CoreTests : SceneTest
 		EngineLoop.Execute("key Escape");
 		User.Instance.SetSetting("Currency_Gems", 5);
 		EngineLoop.Execute("click Change name");
-		Assert.Contains("NeedMorePopup/Offer/Name: 20 gems", Shown());
+		Assert.Contains("NeedMorePopup/Offer/Pack/Titled/Name: 20 gems", Shown());
 		Assert.Equal("Troll2", UsernameEntryPage.Instance.Username);
 	}
 

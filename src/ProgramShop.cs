@@ -1,0 +1,214 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// The start, continued: the shop, the mini shop, the character screen, the offers and the mystery boxes, and the
+// main-menu buttons that open them (shared/gaps/store_social.md).
+public static partial class Program
+{
+	private static void BuildShop(GameObject ui, Transform prefabs)
+	{
+		MainMenuScreen menu = ui.GetComponentInChildren<MainMenuScreen>(true);
+		ShopPage shop = Screen<ShopPage>(ui, "Shop", 14);
+		Button(shop, "Shop/Close", shop, "HideMenu", "Close");
+		UIScrollView wheel = Widget<UIScrollView>(Widget<UIPanel>(shop, "Shop Menu"), "Scroll View");
+		wheel.movement = UIScrollView.Movement.Horizontal;
+		shop.m_RadialGrid = Widget<FFGridWrap>(wheel, "Grid");
+		foreach (string tab in new[] { "Boosts", "Shop", "IAPPacks" })
+		{
+			Button(shop.m_RadialGrid, tab + "Button", null, null, "Shop_" + tab).gameObject.AddComponent<UICenterOnClick>();
+		}
+		shop.m_Window = Widget<FFWindow>(Widget<UIPanel>(shop, "Shop Window"), "Window");
+		shop.m_Window.m_Width = shop.m_Window.m_Height = 600;
+		StoreGrid(shop, shop.m_Window.transform, prefabs);
+		shop.m_IAPPackPrefab = Pack(prefabs);
+		Button(menu.m_MainContent, "ManagedButton Shop", shop, "ShowMenu", "Shop");
+
+		MiniShopPopup mini = Screen<MiniShopPopup>(ui, "MiniShop", 26);
+		Text(mini, "MiniShop/Title", "Shop_Shop");
+		Button(mini, "MiniShop/Close", mini, "HideMenu", "Close");
+		StoreGrid(mini, mini.transform.Find("MiniShop"), prefabs);
+		Button(menu.transform.Find("MainMenu/TopRightBar/Coins"), "Add", menu.GetComponentInChildren<CoinsContainer>(true), "AddCoinsCallback", null);
+
+		BuildCharacterScreen(ui, prefabs, menu);
+
+		var packs = new List<Mission> { new Mission { m_Name = "RunnerPackMission", m_Description = "Mission_CollectCoins", m_ObjectiveType = Mission.EObjectiveType.k_collectCoins, m_Target = 500 } };
+		Set(Object.FindObjectOfType<MissionManager>(), "m_IAPPackPool", packs);
+	}
+
+	// A shop's grid of store tiles in a vertical scroll view, its tile made from the prefab
+	private static void StoreGrid<T>(ShopBaseSingleton<T> shop, Transform parent, Transform prefabs) where T : class
+	{
+		UIScrollView scroll = Widget<UIScrollView>(parent, "Scroll View");
+		scroll.movement = UIScrollView.Movement.Vertical;
+		scroll.gameObject.AddComponent<SpringPanel>().enabled = false;
+		shop.m_storeGrid = Widget<UIGrid>(scroll, "Grid");
+		shop.m_storeGrid.gameObject.AddComponent<UICenterOnChild>().enabled = false;
+		shop.m_TilePrefab = prefabs.Find("StoreTile") != null ? prefabs.Find("StoreTile").gameObject : Tile(prefabs, "StoreTile").gameObject;
+	}
+
+	// A store tile: a top that opens its details; a boost or upgrade with its count or level, details and buy button,
+	// or a pack with its name and price on its buy button
+	private static StoreItemTile Tile(Transform parent, string name)
+	{
+		StoreItemTile tile = Widget<StoreItemTile>(parent, name);
+		Button(tile, "TopContent", tile, "Toggle", null);
+		ExpandableLayout boost = tile.m_Expandable = Widget<ExpandableLayout>(tile, "Boost");
+		foreach (string[] field in new[] { new[] { "m_NameLabel", "Name" }, new[] { "m_ShortDescription", "Short" }, new[] { "m_LongDescription", "Details" }, new[] { "m_IconCountLabel", "Count" } })
+		{
+			Set(boost, field[0], Widget<UILabel>(boost, field[1]));
+		}
+		Set(boost, "m_UpgradeBar", Widget<UIWidget>(boost, "Level").gameObject);
+		GameObject[] segments = new GameObject[5];
+		for (int i = 0; i < segments.Length; i++)
+		{
+			segments[i] = Widget<UISprite>(boost, "Level/Segment" + i).gameObject;
+		}
+		Set(boost, "m_UpgradeSegments", segments);
+		tile.m_BuyButton = Button(boost, "Buy", null, null, "Buy");
+		Set(boost, "m_PrimaryButton", tile.m_BuyButton.gameObject);
+		Set(boost, "m_PrimaryButtonLabel", tile.m_BuyButton.transform.Find("Label").GetComponent<UILabel>());
+		Set(boost, "m_Cost", Price(tile.m_BuyButton.transform, "Price"));
+		tile.m_Details = boost.transform.Find("Details").gameObject;
+		NonExpandableLayout pack = tile.m_NonExpandable = Widget<NonExpandableLayout>(tile, "Pack");
+		Set(pack, "m_TitleLabel", Widget<UILabel>(pack, "Titled/Name"));
+		Set(pack, "m_TitledDescriptionLabel", Widget<UILabel>(pack, "Titled/Text"));
+		Set(pack, "m_TitledGroup", pack.transform.Find("Titled").gameObject);
+		Set(pack, "m_DescriptionLabel", Widget<UILabel>(pack, "Untitled/Text"));
+		foreach (string group in new[] { "Untitled", "TwoButtons", "SingleIAP", "SingleEarn" })
+		{
+			Set(pack, "m_" + group + (group == "Untitled" ? "Group" : string.Empty), Widget<Transform>(pack, group).gameObject);
+		}
+		UIButton buy = Button(pack, "Buy", null, null, null);
+		Set(pack, "m_SingleButton", buy.gameObject);
+		Set(pack, "m_PriceRewardLabel", Price(buy.transform, "Price"));
+		return tile;
+	}
+
+	// The tile of a pack that a mission unlocks: its name, the mission and its progress, a padlock until the mission is
+	// complete, then the buy button with the price; the rewards it holds
+	private static GameObject Pack(Transform prefabs)
+	{
+		IAPPackItemTile pack = Widget<IAPPackItemTile>(prefabs, "PackTile");
+		Button(pack, "Top", pack, "Toggle", null);
+		Set(pack, "m_ProductName", Widget<UILabel>(pack, "Name"));
+		Set(pack, "m_objective", Widget<UILabel>(pack, "Objective"));
+		ClippedProgressBar progress = Widget<ClippedProgressBar>(pack, "Progress");
+		progress.foregroundWidget = Widget<UISprite>(progress, "Foreground");
+		Set(pack, "m_progress", progress);
+		UIButton buy = Button(pack, "Bottom/Buy", pack, "BuyButtonPressed", null);
+		Price(buy.transform, "Price");
+		Set(pack, "m_BuyButton", buy);
+		Set(pack, "m_bottomPanel", pack.transform.Find("Bottom").gameObject);
+		Set(pack, "m_DisableIfClosed", new[] { buy });
+		Set(pack, "m_rewardGrid", Widget<UIGrid>(pack, "Rewards"));
+		Transform reward = Widget<UISprite>(prefabs, "PackReward").transform;
+		Widget<UILabel>(reward, "Label");
+		Set(pack, "m_rewardPrefab", reward.gameObject);
+		Set(pack, "m_expandBadge", Widget<BadgeComponent>(pack, "Top"));
+		Set(pack, "m_purchaseBadge", Widget<BadgeComponent>(pack, "Bottom/Buy"));
+		Set(pack, "m_OnToggle", new List<EventDelegate>());
+		return pack.gameObject;
+	}
+
+	// The character screen: three wheels of the character's items (boards along the bottom, gear on the right, headgear
+	// at the top), each with the button that opens its info window (name, price or upgrade, buy button, the powers of
+	// the upgrades); the "+" to the mini shop. The carpet behind the character, which the board window speeds up.
+	private static void BuildCharacterScreen(GameObject ui, Transform prefabs, MainMenuScreen menu)
+	{
+		Character character = Screen<Character>(ui, "CharacterHeader", 6);
+		Text(character, "CharacterHeader/Title", "Character_Title");
+		character.m_ButtonsScreen = Widget<UIPanel>(character, "MenuButtons");
+		Button(character.m_ButtonsScreen, "ManagedButton Back", character, "HideMenu", "Close");
+		Button(character.m_ButtonsScreen, "ManagedButton MiniStore", character, "ShowMiniStore", null);
+		Widget<UIPanel>(character, "CharacterScreenLeft").gameObject.SetActive(false);
+		string[][] wheels = { new[] { "CharacterScreenBottom", "BottomExpand", "NavButton_Bottom", "Skateboard" }, new[] { "CharacterScreenRight", "RightExpand", "NavButton_Right", "Gear" },
+			new[] { "CharacterScreenTop", "ManagedButton AccessoryInfoOpen", "NavButton_Top", "Headgear" } };
+		character.m_ItemGrids = new Transform[3];
+		character.m_ItemPenels = new GameObject[3];
+		character.m_SubCameraPosition = new Transform[3];
+		TweenPosition[] navigation = new TweenPosition[3];
+		for (int i = 0; i < 3; i++)
+		{
+			UIPanel panel = Widget<UIPanel>(character, wheels[i][0]);
+			Transform slide = Widget<TweenPosition>(panel, i == 1 ? "Anchor/Slide" : "Slide").transform;
+			UIScrollView scroll = Widget<UIScrollView>(slide, "Scroll View");
+			scroll.movement = i == 1 ? UIScrollView.Movement.Vertical : UIScrollView.Movement.Horizontal;
+			character.m_ItemGrids[i] = Widget<FFGridWrap>(scroll, "Grid").transform;
+			character.m_ItemGrids[i].gameObject.AddComponent<UICenterOnChild>();
+			navigation[i] = Button(panel, wheels[i][1], character, wheels[i][2], "Character_" + wheels[i][3]).gameObject.AddComponent<TweenPosition>();
+			panel.gameObject.SetActive(false);
+			character.m_SubCameraPosition[i] = Widget<Transform>(character, "Camera " + i);
+			UITexture item = Widget<UITexture>(prefabs, "CharacterItem " + i);
+			item.gameObject.AddComponent<UICenterOnClick>();
+			item.gameObject.AddComponent<BadgeComponent>();
+			foreach (string mark in new[] { "Sprite Locked", "Sprite DailyEvent" })
+			{
+				Widget<UISprite>(item, mark).gameObject.SetActive(false);
+			}
+			Widget<UILabel>(item, "Label Discount").gameObject.SetActive(false);
+			character.m_ItemPenels[i] = item.gameObject;
+		}
+		character.m_ButtonTweenBottom = navigation[0];
+		character.m_ButtonTweenRight = navigation[1];
+		character.m_ButtonTweenTop = navigation[2];
+		character.m_StickerColorList = new[] { Color.white, Color.green, Color.yellow };
+		character.m_Gear_ToolTip = InfoWindow(character, "Outfit InfoWindow", "ManagedLabel GearName", "ManagedButton GearBuyUpgrade", "ManagedLabel GearTooltip", 0, 3);
+		character.m_Headgear_ToolTip = InfoWindow(character, "Accessory InfoWindow", "ManagedLabel HeadGearName", "ManagedButton HeadGearBuyUpgrade", "ManagedLabel HeadGearTooltip", 1, 2);
+		InfoWindow(character, "Skateboard InfoWindow", "ManagedLable SkateboardName", "ManagedButton SkateboardBuyUpgrade", null, 0, 3);
+		Button(menu.m_MainContent, "Celebrity", character, "ShowMenu", "Character_Title");
+
+		OutfitPowerManager powers = Object.FindObjectOfType<OutfitPowerManager>();
+		powers.m_OutfitPowers.Add(new OutfitPowerManager.OutfitPower { m_ItemName = "RonCharacter_Agent_Legs", m_PowerType = eOutfitPower.PointsDuckJump, m_Value = 5 });
+		powers.m_OutfitPowers.Add(new OutfitPowerManager.OutfitPower { m_ItemName = "RonCharacter_Normal_Headgear_Upgrade1", m_PowerType = eOutfitPower.MagnetTimer, m_Value = 10 });
+		eSkateboardPower[] boards = { eSkateboardPower.TrailEffect, eSkateboardPower.Magnet, eSkateboardPower.SpeedBoost };
+		for (int i = 0; i < boards.Length; i++)
+		{
+			powers.m_SkateboardPowers.Add(new OutfitPowerManager.SkateboardPower { m_ItemName = "JalraniaCharacter_Skateboard00_Upgrade" + i, m_PowerType = boards[i], m_Value = 10 * (i + 1) });
+		}
+		IntroModelController intro = Widget<IntroModelController>(ui.transform, "IntroModel");
+		Widget<MeshRenderer>(intro, "Carpet").material = new Material();
+		Set(intro, "_UVAnimator", intro.transform.Find("Carpet").gameObject.AddComponent<AnimateUVs>());
+		GameController.Instance.introController = intro;
+	}
+
+	// An info window of the character screen: the item's name, its buy button (price, free, trial, collect or tokens),
+	// the upgrade points lFirst..lEnd-1 with their powers, and the tooltip of a power
+	private static TweenPosition InfoWindow(Character character, string panel, string name, string buy, string tooltip, int lFirst, int lEnd)
+	{
+		UIPanel info = Widget<UIPanel>(character, panel);
+		FFWindow window = Widget<FFWindow>(info, "Window");
+		window.m_Width = window.m_Height = 300;
+		Widget<UILabel>(window, name);
+		Transform buttons = Widget<UIWidget>(window, "Buy").transform;
+		UIButton button = Button(buttons, buy, null, null, null);
+		Widget<UILabel>(button, "BuyUpgradeLabel");
+		string[][] prices = { new[] { "Label Collect", "Collect" }, new[] { "Label Trial", "Trial" }, new[] { "LabelFree", "Free" }, new[] { "Label Free", "Free" } };
+		foreach (string[] price in prices)
+		{
+			Text(button, "PriceInfo/" + price[0], price[1]);
+		}
+		Widget<UILabel>(button, "PriceInfo/Label Cost");
+		Widget<UILabel>(button, "PriceInfo/Label DiscountCost");
+		Widget<UISprite>(button, "PriceInfo/Sprite Icon");
+		Text(buttons, "FullyUpgraded", "FullyUpgraded");
+		Text(buttons, "NoUpgrades", "NoUpgrades");
+		Widget<UILabel>(buttons, "Tokens/Label Tokens");
+		Widget<UISprite>(buttons, "Tokens/Sprite Icon");
+		for (int i = lFirst; i < lEnd; i++)
+		{
+			UIButton point = Button(window, "Upgrades/UpgradesWidget/Upgrade_" + i, character, tooltip != null ? "DisplayUpgradeDescription" : "SkateboardPreviewCallback", null);
+			foreach (string sprite in new[] { "UpgradePoint_GreenFill", "UpgradePoint_Timer", "UpgradePoint_SpritePower" })
+			{
+				Widget<UISprite>(point, sprite);
+			}
+			Widget<UILabel>(point, "UpgradePoint_AmountLabel");
+		}
+		TweenPosition tip = tooltip == null ? null : Widget<TweenPosition>(window, "Tooltip/Tip");
+		if (tip != null)
+		{
+			Widget<UILabel>(tip, tooltip);
+		}
+		info.gameObject.SetActive(false);
+		return tip;
+	}
+}
