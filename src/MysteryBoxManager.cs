@@ -19,6 +19,8 @@ public class MysteryBoxPrizeDistribution
 	{
 		public string m_Id;
 		public Color m_CategoryColour;
+		//! The least probability of the prizes this rare
+		public float m_MinProbability;
 	}
 }
 
@@ -32,6 +34,11 @@ public class MysteryBoxManager : SingletonMonoBehaviour<MysteryBoxManager>
 	public GameObject m_PrizeModel;
 
 	private MysteryBoxResponse m_Prizes;
+
+	public MysteryBoxPrize[] PrizeList
+	{
+		get { return m_Prizes == null ? new MysteryBoxPrize[0] : m_Prizes.PrizeList; }
+	}
 
 	private void Start()
 	{

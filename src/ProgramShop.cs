@@ -30,6 +30,7 @@ public static partial class Program
 		Button(menu.transform.Find("MainMenu/TopRightBar/Coins"), "Add", menu.GetComponentInChildren<CoinsContainer>(true), "AddCoinsCallback", null);
 
 		BuildCharacterScreen(ui, prefabs, menu);
+		BuildOffers(ui, prefabs, menu);
 
 		var packs = new List<Mission> { new Mission { m_Name = "RunnerPackMission", m_Description = "Mission_CollectCoins", m_ObjectiveType = Mission.EObjectiveType.k_collectCoins, m_Target = 500 } };
 		Set(Object.FindObjectOfType<MissionManager>(), "m_IAPPackPool", packs);
@@ -210,5 +211,111 @@ public static partial class Program
 		}
 		info.gameObject.SetActive(false);
 		return tip;
+	}
+
+	// The offers: double coins, the skateboard popups (one board for coins, the day-1 video, the pack in a run), the
+	// celebrity scoop's prize, the flash sale's prices, the mystery boxes and their prizes, the Facebook-login reward,
+	// and save-me with gems
+	private static void BuildOffers(GameObject ui, Transform prefabs, MainMenuScreen menu)
+	{
+		DoubleCoinsPromoPopup promo = ui.GetComponentInChildren<DoubleCoinsPromoPopup>(true);
+		promo.m_TimerLabel = Widget<UILabel>(promo, "DoubleCoinsPromo/Timer");
+		Button(promo, "DoubleCoinsPromo/Offer", promo, "OpenOffer", "Offer");
+		DoubleCoinPopup doubleCoins = Popup<DoubleCoinPopup>(ui, "DoubleCoinsPopup", "Store_DoubleCoins", "PurchaseProduct");
+		doubleCoins.priceTag = Widget<UILabel>(doubleCoins, "DoubleCoinsPopup/Buy/Price");
+
+		SkateboardPopup board = Popup<SkateboardPopup>(ui, "SkateboardPopup", "Store_Skateboard_1", "PurchaseProduct");
+		board.quantityRemain = Widget<UILabel>(board, "SkateboardPopup/Quantity");
+		board.priceTag = Widget<UILabel>(board, "SkateboardPopup/Buy/Price");
+		board.priceIcon = Widget<UISprite>(board, "SkateboardPopup/Buy/Icon");
+		Button(menu.transform.Find("MainMenu/TopRightBar/Boards"), "Add", board, "ShowMenu", null);
+		SkateboardDay1Offer day1 = Popup<SkateboardDay1Offer>(ui, "SkateboardDay1Reward", "Day1IncentiveNotification", "WatchVideo", "Watch");
+		day1.quantity = Widget<UILabel>(day1, "SkateboardDay1Reward/Quantity");
+		SkateboardUpsellPopup upsell = Popup<SkateboardUpsellPopup>(ui, "SkateboardUpsell", "Store_SkateboardPack", "PurchaseProduct");
+		Set(upsell, "m_PriceLabel", Widget<UILabel>(upsell, "SkateboardUpsell/Buy/Price"));
+		upsell.m_QuantityLabel = Widget<UILabel>(upsell, "SkateboardUpsell/Quantity");
+
+		CelebrityScoopUpsellPopup scoop = Popup<CelebrityScoopUpsellPopup>(ui, "ScoopUpsellInner", null, "PurchaseProduct");
+		scoop.m_TitleLabel = Widget<UILabel>(scoop, "ScoopUpsellInner/Title");
+		scoop.m_OfferLabel = Widget<UILabel>(scoop, "ScoopUpsellInner/Offer");
+		scoop.m_PowerupLabel = Widget<UILabel>(scoop, "ScoopUpsellInner/Power");
+		scoop.m_overallProgressBar = Widget<ClippedProgressBar>(scoop, "ScoopUpsellInner/Progress");
+		scoop.m_overallProgressBar.foregroundWidget = Widget<UISprite>(scoop.m_overallProgressBar, "Foreground");
+		scoop.m_overallProgressText = Widget<UILabel>(scoop, "ScoopUpsellInner/Progress/Tokens");
+		scoop.m_timeRemain = Widget<UILabel>(scoop, "ScoopUpsellInner/TimeLeft");
+		scoop.m_BuyLabel = Widget<UILabel>(scoop, "ScoopUpsellInner/Buy/Label");
+		scoop.m_price = Price(scoop.transform.Find("ScoopUpsellInner/Buy"), "Price");
+		Set(scoop, "m_DisplayData", new CharacterManager.WindowDisplayData());
+		WeeklyHuntManager hunt = Object.FindObjectOfType<WeeklyHuntManager>();
+		hunt.m_GrandPrize = new ScoopPrizeData { ItemName = "AgentOutfitPack", ProductCategory = "BoostIAP", IsOutfit = true };
+		Set(hunt.m_GrandPrize, "m_AvailableLocalization", LocalisationEnum.WeeklyHuntCollectPrompt);
+		Set(hunt.m_GrandPrize, "m_UnlockedLocalization", LocalisationEnum.WeeklyHuntComplete);
+
+		FlashSalePopup flash = ui.GetComponentInChildren<FlashSalePopup>(true);
+		flash.m_OldPrice = Price(flash.transform.Find("FlashSale"), "OldPrice");
+		flash.m_Price = Price(Button(flash, "FlashSale/Buy", flash, "BuyPressed", null).transform, "Price");
+
+		MysteryBoxRewardsPage boxes = Screen<MysteryBoxRewardsPage>(ui, "MysteryBoxInternal", 27);
+		Transform page = Widget<UIPanel>(boxes.transform.Find("MysteryBoxInternal"), "MysteryBox").transform;
+		string[][] buttons = { new[] { "m_CollectButton", "MysteryBoxCollect", "Collect" }, new[] { "m_ContinueButton", "MysteryBoxTapToContinue", "Continue" }, new[] { "m_PrizesButton", "OpenPrizePanel", "MysteryBox_Prizes" } };
+		foreach (string[] button in buttons)
+		{
+			Set(boxes, button[0], Button(page, button[1], boxes, button[1], button[2]).gameObject);
+		}
+		Set(boxes, "m_RewardLabel", Widget<UILabel>(page, "Reward"));
+		boxes.tokenProgress = Widget<UIProgressBar>(page, "Tokens");
+		boxes.tokenProgressText = Widget<UILabel>(boxes.tokenProgress, "Count");
+		boxes.tokenProgressSprite = Widget<UITexture>(boxes.tokenProgress, "Next");
+		boxes.mysteryBoxScaleAnimation = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		Transform box = MiderelController.Instance.m_CutsceneMysteryBox.transform;
+		foreach (string model in new[] { "Mystery_Box", "Mystery_Box_Green", "Mystery_Box_Gold" })
+		{
+			Widget<Transform>(box, model);
+		}
+		Widget<ParticleSystem>(box, "OpenEffect");
+		box.gameObject.SetActive(false);
+
+		MysteryBoxPrizePopup prizes = Popup<MysteryBoxPrizePopup>(ui, "MysteryBoxPrize", "MysteryBox_Prizes", null);
+		prizes.m_Grid = Widget<UIGrid>(prizes, "MysteryBoxPrize/Categories");
+		prizes.m_PanelPrefab = Widget<MysteryBoxPanel>(prefabs, "PrizeCategory");
+		prizes.m_PanelPrefab.categoryName = Widget<UILabel>(prizes.m_PanelPrefab, "Name");
+		prizes.m_PanelPrefab.commonGrid = Widget<UIGrid>(prizes.m_PanelPrefab, "Prizes");
+		prizes.m_PanelPrefab.categoryItemPrefab = Widget<UILabel>(prefabs, "PrizeName").gameObject;
+		prizes.m_Categories = new[]
+		{
+			new MysteryBoxPrizeDistribution.Rarities { m_Id = "MysteryBox_Common", m_CategoryColour = Color.white, m_MinProbability = 0.2f },
+			new MysteryBoxPrizeDistribution.Rarities { m_Id = "MysteryBox_Special", m_CategoryColour = Color.green, m_MinProbability = 0.1f },
+			new MysteryBoxPrizeDistribution.Rarities { m_Id = "MysteryBox_Rare", m_CategoryColour = Color.yellow },
+		};
+
+		FacebookReward facebook = Popup<FacebookReward>(ui, "FacebookReward", "FacebookReward_Title", "ApplyRewards", "Collect");
+		GameController.Instance.facebookLoginRewards = new[]
+		{
+			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kRewardCoins, quantity = 1000 },
+			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kRewardGems, quantity = 10 },
+			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kRewardBoards, quantity = 3 },
+			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kGoldLuckyDice, quantity = 1 },
+		};
+
+		SaveMeGemsPopup saveMe = Popup<SaveMeGemsPopup>(ui, "SaveMeGems", "SaveMe_Gems", "GetGems", "GetGems");
+		saveMe.m_CostLabel = Widget<UILabel>(saveMe, "SaveMeGems/Cost");
+		saveMe.transform.Find("SaveMeGems/Close").GetComponent<UIButton>().onClick = new List<EventDelegate> { new EventDelegate(saveMe, "Cancel") };
+		ui.AddComponent<UIAdvert>();
+	}
+
+	// A popup over the menus: its title, its action button and a close button
+	private static T Popup<T>(GameObject ui, string panel, string title, string action, string caption = "Buy") where T : UIScreen
+	{
+		T popup = Screen<T>(ui, panel, 25);
+		if (title != null)
+		{
+			Text(popup, panel + "/Title", title);
+		}
+		if (action != null)
+		{
+			Button(popup, panel + "/" + (action == "PurchaseProduct" ? "Buy" : action), popup, action, caption);
+		}
+		Button(popup, panel + "/Close", popup, "HideMenu", "Close");
+		return popup;
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using EvneDor;
 using EvneDor.MiderelTrollRace2.GameBulletins;
 using EvneDor.Store.Core;
@@ -10,7 +11,24 @@ public class DoubleCoinsPromoPopup : UISingletonScreen<DoubleCoinsPromoPopup>, I
 {
 	private const double k_OfferHours = 24;
 
+	public UILabel m_TimerLabel;
+
 	protected override string m_ScreenName { get { return "DoubleCoinsPromo"; } }
+
+	private void Update()
+	{
+		if (IsScreenActive)
+		{
+			m_TimerLabel.text = GetTimeRemainingAsString();
+		}
+	}
+
+	//! The offer itself: its price and its purchase
+	public void OpenOffer()
+	{
+		HideMenu();
+		DoubleCoinPopup.Instance.ShowMenu();
+	}
 
 	private static DateTime? OfferStart
 	{
@@ -65,15 +83,50 @@ public class FlashSalePopup : UISingletonScreen<FlashSalePopup>, IMessage
 {
 	public UILabel m_TitleLabel;
 	public UILabel m_TimerLabel;
+	public PriceRewardLabel m_OldPrice;
+	public PriceRewardLabel m_Price;
 
 	private SalesBulletin m_Sale;
 
 	protected override string m_ScreenName { get { return "FlashSale"; } }
 
+	//! The item on sale as the catalogue sells it
+	private StoreItem Item
+	{
+		get { return StoreManager.Instance.FindItemID(m_Sale.RewardItem.ItemId); }
+	}
+
 	public void SetupFromBulletin(SalesBulletin lSale)
 	{
 		m_Sale = lSale;
 		m_TitleLabel.text = LocalisationManager.Instance.GetLocalisation("Store_" + lSale.RewardItem.Name);
+		m_OldPrice.gameObject.SetActive(lSale.OldCosts != null && lSale.OldCosts.Length > 0);
+		if (m_OldPrice.gameObject.activeSelf)
+		{
+			m_OldPrice.SetFromItem(new StoreItem { Costs = lSale.OldCosts });
+		}
+	}
+
+	public override void ShowMenu()
+	{
+		base.ShowMenu();
+		if (m_Sale != null && Item != null)
+		{
+			m_Price.SetFromItem(Item);
+		}
+	}
+
+	public void BuyPressed()
+	{
+		StoreManager.Instance.PurchaseComplete -= OnPurchaseComplete;
+		StoreManager.Instance.PurchaseComplete += OnPurchaseComplete;
+		StoreManager.Instance.ShopBuyCallback(Item, StoreManager.Instance.FindStoreFront(Item.ItemId).Name);
+	}
+
+	private void OnPurchaseComplete(object lSender, StoreItem lItem)
+	{
+		StoreManager.Instance.PurchaseComplete -= OnPurchaseComplete;
+		HideMenu();
 	}
 
 	public bool IsReadyToDisplay()
@@ -150,10 +203,34 @@ public class PushSaleMgr : SingletonMonoBehaviour<PushSaleMgr>
 	}
 }
 
-//! The prize of a mystery box, shown over the box opened
+//! The prizes a mystery box may hold, over the box opened: a panel for each rarity, listing the prizes of the
+//! server's list that are that rare
 public class MysteryBoxPrizePopup : UISingletonScreen<MysteryBoxPrizePopup>
 {
+	public MysteryBoxPrizeDistribution.Rarities[] m_Categories = new MysteryBoxPrizeDistribution.Rarities[0];
+	public UIGrid m_Grid;
+	public MysteryBoxPanel m_PanelPrefab;
+
 	protected override string m_ScreenName { get { return "MysteryBoxPrize"; } }
+
+	public override void ShowMenu()
+	{
+		base.ShowMenu();
+		Generic.DestroyChildren(m_Grid.transform);
+		List<EvneDor.MiderelTrollRace2.MysteryBox.MysteryBoxPrize> prizes = new List<EvneDor.MiderelTrollRace2.MysteryBox.MysteryBoxPrize>(MysteryBoxManager.Instance.PrizeList);
+		foreach (MysteryBoxPrizeDistribution.Rarities category in m_Categories)
+		{
+			MysteryBoxPanel panel = NGUITools.AddChild(m_Grid.gameObject, m_PanelPrefab.gameObject).GetComponent<MysteryBoxPanel>();
+			panel.name = category.m_Id;
+			panel.InitWithCategory(category, m_Grid.cellHeight);
+			foreach (var prize in prizes.FindAll(p => p.probability >= category.m_MinProbability))
+			{
+				NGUITools.AddChild(panel.commonGrid.gameObject, panel.categoryItemPrefab).GetComponent<UILabel>().text = LocalisationManager.Instance.GetLocalisationPlural(prize.prizeName, 2);
+				prizes.Remove(prize);
+			}
+		}
+		m_Grid.repositionNow = true;
+	}
 }
 
 //! Asks the player to rate the game
@@ -173,11 +250,27 @@ public class SaveMeGemsPopup : UISingletonScreen<SaveMeGemsPopup>
 {
 	public UILabel m_CostLabel;
 
+	private int m_Gems;
+
 	protected override string m_ScreenName { get { return "SaveMeGems"; } }
 
 	public void ShowMenu(int lGems)
 	{
+		m_Gems = lGems;
 		ShowMenu();
 		m_CostLabel.text = lGems.ToString();
+	}
+
+	//! The gems the save-me lacks from the need-more popup, then the save-me is paid
+	public void GetGems()
+	{
+		HideMenu();
+		NeedMorePopup.Instance.DisplayPanel(NeedMorePopup.ECurrencyType.Gems, m_Gems, SaveMeScreen.Instance.SaveMeWithGems);
+	}
+
+	public void Cancel()
+	{
+		HideMenu();
+		SaveMeScreen.Instance.ResumeTimer();
 	}
 }

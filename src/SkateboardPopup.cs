@@ -42,12 +42,12 @@ public class SkateboardPopup : UISingletonScreen<SkateboardPopup> {
 		if (_storeItem.Costs[0] is CoinPackage)
 		{
 			priceTag.text = ((CoinPackage)_storeItem.Costs[0]).Coins.ToString();
-            priceIcon.name = "Icon_Graphic_Coin";
+            priceIcon.spriteName = "Icon_Graphic_Coin";
 		}
 		else if(_storeItem.Costs[0] is GemPackage)
 		{
 			priceTag.text = ((GemPackage)_storeItem.Costs[0]).Gems.ToString();
-            priceIcon.name = "Icon_Graphic_Gem";
+            priceIcon.spriteName = "Icon_Graphic_Gem";
         }
 	}
 

@@ -76,9 +76,12 @@ public class User : SingletonMonoBehaviour<User>
 		return value + amount;
 	}
 
+	//! Takes the amount off, unless the setting holds less: then nothing is taken and the result is below zero
 	public int DecrementSetting(string key, int amount)
 	{
-		return IncrementSetting(key, -amount);
+		int value;
+		GetSetting(key, out value);
+		return value < amount ? value - amount : IncrementSetting(key, -amount);
 	}
 
 	public void ClearSetting(string key)
