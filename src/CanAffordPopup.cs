@@ -178,7 +178,7 @@ public class CanAffordPopup : UISingletonScreen<CanAffordPopup>, IMessage
 		}
 
 		eAvatar lChar = (eAvatar)SingletonMonoBehaviour<CharacterManager>.Instance.CharacterIndex;
-        SingletonMonoBehaviour<User>.Instance.SetSetting("Outfit_" + lChar.ToString() + "_" + SingletonMonoBehaviour<StoreManager>.Instance.FindStoreFront(m_Item.ItemId).Name, m_Item.Name);
+        SingletonMonoBehaviour<User>.Instance.SetSetting("Outfit_" + SingletonMonoBehaviour<CharacterManager>.Instance.CharacterNames[(int)lChar] + "_" + SingletonMonoBehaviour<StoreManager>.Instance.FindStoreFront(m_Item.ItemId).Name, m_Item.Name);
 		
 		HideMenu();
 	}

@@ -819,7 +819,7 @@ public class OutfitPromoPopup : UISingletonScreen<OutfitPromoPopup>, IMessage
 
                 if (storeFront != null)
                 {
-                    SingletonMonoBehaviour<User>.Instance.SetSetting(string.Format("Outfit_{0}_{1}", character.ToString(), storeFront.Name), storeItem.Name);
+                    SingletonMonoBehaviour<User>.Instance.SetSetting(string.Format("Outfit_{0}_{1}", SingletonMonoBehaviour<CharacterManager>.Instance.CharacterNames[(int)character], storeFront.Name), storeItem.Name);
                 }
             }
             else

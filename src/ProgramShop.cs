@@ -300,6 +300,9 @@ public static partial class Program
 		SaveMeGemsPopup saveMe = Popup<SaveMeGemsPopup>(ui, "SaveMeGems", "SaveMe_Gems", "GetGems", "GetGems");
 		saveMe.m_CostLabel = Widget<UILabel>(saveMe, "SaveMeGems/Cost");
 		saveMe.transform.Find("SaveMeGems/Close").GetComponent<UIButton>().onClick = new List<EventDelegate> { new EventDelegate(saveMe, "Cancel") };
+		MeetCharacterPopup meet = ui.GetComponentInChildren<MeetCharacterPopup>(true);
+		meet.m_NameLabel = Widget<UILabel>(meet, "MeetCharacter/Name");
+		Button(meet, "MeetCharacter/PlayAs", meet, "PlayAs", "Play");
 		ui.AddComponent<UIAdvert>();
 	}
 

@@ -165,9 +165,18 @@ public class FlashSalePopup : UISingletonScreen<FlashSalePopup>, IMessage
 //! Meet a character: shown once for each character the player has not played yet, when it is unlocked
 public class MeetCharacterPopup : UISingletonScreen<MeetCharacterPopup>, IMessage
 {
+	public UILabel m_NameLabel;
+
 	protected override string m_ScreenName { get { return "MeetCharacter"; } }
 
 	private int m_Character = -1;
+
+	//! The player takes the new character for the next run
+	public void PlayAs()
+	{
+		HideMenu();
+		MainMenuScreen.Instance.Character_Force(m_Character);
+	}
 
 	public void CreateMessage()
 	{
@@ -187,19 +196,28 @@ public class MeetCharacterPopup : UISingletonScreen<MeetCharacterPopup>, IMessag
 	bool IMessage.IsScreenActive { get { return IsScreenActive; } }
 	public void MessageSetup(MessageManager.MessageData pMsg) { }
 	public bool ReadyToDisplayMessage() { return m_Character >= 0; }
-	public void OnMessageManagerWillShow() { User.Instance.SetSetting("MetCharacter_" + m_Character, true); }
+	public void OnMessageManagerWillShow()
+	{
+		User.Instance.SetSetting("MetCharacter_" + m_Character, true);
+		m_NameLabel.text = LocalisationManager.Instance.GetLocalisation("CharacterName" + m_Character);
+	}
 	public void OnTestMessage(out object pMessageData) { pMessageData = m_Character; }
 }
 
-//! A push sale: a sale the phone announces as a notification while it lasts
+//! A push sale: a flash sale that the phone also announces as a notification, once for each sale
 public class PushSaleMgr : SingletonMonoBehaviour<PushSaleMgr>
 {
 	public PushSalesBulletin activeSale { get; private set; }
 
 	public void OnBulletin(PushSalesBulletin lSale)
 	{
+		if (activeSale != null && activeSale.Identifier == lSale.Identifier)
+		{
+			return;
+		}
 		activeSale = lSale;
-		Debug.Log("[Push] Sale notification scheduled: " + lSale.Identifier);
+		Debug.Log("[Push] Sale notification: " + LocalisationManager.Instance.GetLocalisation("Store_" + lSale.RewardItem.Name));
+		FlashSaleMgr.Instance.OnBulletin(lSale);
 	}
 }
 

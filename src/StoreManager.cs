@@ -129,9 +129,10 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 		return Paid(lItem);
 	}
 
+	//! Tokens are collected towards a total (the character's "x/100"): an item priced in tokens unlocks once the
+	//! character has collected that many, and none are spent
 	private bool PayTokens(StoreItem lItem, int lPrice)
 	{
-		string key = "Tokens_" + CharacterManager.Instance.CharacterName;
 		int tokens = CharacterManager.Instance.GetCharacterTokens(null);
 		if (tokens < lPrice)
 		{
@@ -140,7 +141,6 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 				string.Format(text.GetLocalisation("Need_More_Msg"), text.GetLocalisation("MysteryBox_Tokens"), lPrice - tokens));
 			return false;
 		}
-		User.Instance.DecrementSetting(key, lPrice);
 		return Paid(lItem);
 	}
 

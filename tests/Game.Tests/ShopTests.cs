@@ -137,6 +137,7 @@ public class ShopTests : SceneTest
 		Do("click CanAffordPopup/Buy");
 		Assert.Equal(5, Setting("Currency_Gems"));
 		Assert.True(User.Instance.CheckPurchase(201));
+		Assert.Equal("RonCharacter_Agent", Text("Outfit_Jalrania_Gear"));
 		Assert.False(CanAffordPopup.Instance.IsScreenActive);
 	}
 
@@ -266,7 +267,7 @@ public class ShopTests : SceneTest
 		Assert.Contains("Message/Text: You need 40 more tokens.", Shown());
 		User.Instance.SetSetting("Tokens_Jalrania", 100);
 		Assert.True(StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(103)));
-		Assert.Equal(0, Setting("Tokens_Jalrania"));
+		Assert.Equal(100, Setting("Tokens_Jalrania"));
 		Assert.False(StoreManager.Instance.Purchase(StoreManager.Instance.FindItemID(405)));
 		Assert.False(User.Instance.CheckPurchase(405));
 		Assert.Equal(-5, User.Instance.DecrementSetting("Currency_Coins", 1005));
