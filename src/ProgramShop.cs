@@ -111,17 +111,18 @@ public static partial class Program
 		return pack.gameObject;
 	}
 
-	// The character screen: three wheels of the character's items (boards along the bottom, gear on the right, headgear
+	// The character screen: its header, and beside it the panels it shows: three wheels of the character's items (boards along the bottom, gear on the right, headgear
 	// at the top), each with the button that opens its info window (name, price or upgrade, buy button, the powers of
 	// the upgrades); the "+" to the mini shop. The carpet behind the character, which the board window speeds up.
 	private static void BuildCharacterScreen(GameObject ui, Transform prefabs, MainMenuScreen menu)
 	{
 		Character character = Screen<Character>(ui, "CharacterHeader", 6);
 		Text(character, "CharacterHeader/Title", "Character_Title");
-		character.m_ButtonsScreen = Widget<UIPanel>(character, "MenuButtons");
+		character.m_ButtonsScreen = Widget<UIPanel>(ui.transform, "MenuButtons");
+		character.m_ButtonsScreen.gameObject.SetActive(false);
 		Button(character.m_ButtonsScreen, "ManagedButton Back", character, "HideMenu", "Close");
 		Button(character.m_ButtonsScreen, "ManagedButton MiniStore", character, "ShowMiniStore", null);
-		Widget<UIPanel>(character, "CharacterScreenLeft").gameObject.SetActive(false);
+		Widget<UIPanel>(ui.transform, "CharacterScreenLeft").gameObject.SetActive(false);
 		string[][] wheels = { new[] { "CharacterScreenBottom", "BottomExpand", "NavButton_Bottom", "Skateboard" }, new[] { "CharacterScreenRight", "RightExpand", "NavButton_Right", "Gear" },
 			new[] { "CharacterScreenTop", "ManagedButton AccessoryInfoOpen", "NavButton_Top", "Headgear" } };
 		character.m_ItemGrids = new Transform[3];
@@ -130,7 +131,7 @@ public static partial class Program
 		TweenPosition[] navigation = new TweenPosition[3];
 		for (int i = 0; i < 3; i++)
 		{
-			UIPanel panel = Widget<UIPanel>(character, wheels[i][0]);
+			UIPanel panel = Widget<UIPanel>(ui.transform, wheels[i][0]);
 			Transform slide = Widget<TweenPosition>(panel, i == 1 ? "Anchor/Slide" : "Slide").transform;
 			UIScrollView scroll = Widget<UIScrollView>(slide, "Scroll View");
 			scroll.movement = i == 1 ? UIScrollView.Movement.Vertical : UIScrollView.Movement.Horizontal;
@@ -176,9 +177,10 @@ public static partial class Program
 	// the upgrade points lFirst..lEnd-1 with their powers, and the tooltip of a power
 	private static TweenPosition InfoWindow(Character character, string panel, string name, string buy, string tooltip, int lFirst, int lEnd)
 	{
-		UIPanel info = Widget<UIPanel>(character, panel);
+		UIPanel info = Widget<UIPanel>(character.transform.parent, panel);
 		FFWindow window = Widget<FFWindow>(info, "Window");
 		window.m_Width = window.m_Height = 300;
+		window.m_Animate = true;
 		Widget<UILabel>(window, name);
 		Transform buttons = Widget<UIWidget>(window, "Buy").transform;
 		UIButton button = Button(buttons, buy, null, null, null);
