@@ -216,8 +216,8 @@ public static partial class Program
 	}
 
 	// The offers: double coins, the skateboard popups (one board for coins, the day-1 video, the pack in a run), the
-	// celebrity scoop's prize, the flash sale's prices, the mystery boxes and their prizes, the Facebook-login reward,
-	// and save-me with gems
+	// celebrity scoop's prize, the flash sale's prices, the mystery boxes and their prizes, and
+	// save-me with gems
 	private static void BuildOffers(GameObject ui, Transform prefabs, MainMenuScreen menu)
 	{
 		DoubleCoinsPromoPopup promo = ui.GetComponentInChildren<DoubleCoinsPromoPopup>(true);
@@ -288,15 +288,6 @@ public static partial class Program
 			new MysteryBoxPrizeDistribution.Rarities { m_Id = "MysteryBox_Common", m_CategoryColour = Color.white, m_MinProbability = 0.2f },
 			new MysteryBoxPrizeDistribution.Rarities { m_Id = "MysteryBox_Special", m_CategoryColour = Color.green, m_MinProbability = 0.1f },
 			new MysteryBoxPrizeDistribution.Rarities { m_Id = "MysteryBox_Rare", m_CategoryColour = Color.yellow },
-		};
-
-		FacebookReward facebook = Popup<FacebookReward>(ui, "FacebookReward", "FacebookReward_Title", "ApplyRewards", "Collect");
-		GameController.Instance.facebookLoginRewards = new[]
-		{
-			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kRewardCoins, quantity = 1000 },
-			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kRewardGems, quantity = 10 },
-			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kRewardBoards, quantity = 3 },
-			new GameController.FacebookSigninRewards { rewardType = GameController.FacebookSigninRewards.ERewardType.kGoldLuckyDice, quantity = 1 },
 		};
 
 		SaveMeGemsPopup saveMe = Popup<SaveMeGemsPopup>(ui, "SaveMeGems", "SaveMe_Gems", "GetGems", "GetGems");

@@ -222,17 +222,15 @@ public class ShopTests : SceneTest
 	}
 
 	[Fact]
-	public void ThePlusOnTheCoinsOpensTheMiniShopAndTheFacebookRewardGivesItsRewards()
+	public void ThePlusOnTheCoinsOpensTheMiniShopOfCurrencyPacks()
 	{
 		Boot("Currency_Coins", 10, "Currency_Gems", 10);
 		Do("click TopRightBar/Coins/Add");
 		Assert.Contains("MiniShop/Scroll View/Grid/Tile_902/Pack/Buy/Price/Label: 10", Shown());
-		Do("click Tile_902/Pack/Buy", "key Escape", "tap FacebookReward.ShowMenu", "click FacebookReward/ApplyRewards");
-		Assert.Equal(6010, Setting("Currency_Coins"));
-		Assert.Equal(10, Setting("Currency_Gems"));
-		Assert.Equal(3, Setting("Boost_Skateboard"));
-		Assert.True(MysteryBoxRewardsPage.Instance.IsScreenActive);
-		Assert.False(FacebookReward.Instance.IsScreenActive);
+		Do("click Tile_902/Pack/Buy");
+		Assert.Equal(5010, Setting("Currency_Coins"));
+		Assert.Equal(0, Setting("Currency_Gems"));
+		Assert.True(MiniShopPopup.Instance.IsScreenActive);
 	}
 
 	[Fact]
