@@ -82,7 +82,7 @@ public class GoalsEndScreen : EndFlowPage<GoalsEndScreen>
 			string line = mission.GetMissionText();
 			if (mission.m_MissionType == Mission.EMissionType.Rare)
 			{
-				line += " " + string.Format(text.GetLocalisation(LocalisationEnum.Missions_Reward), mission.m_BonusCount, text.GetLocalisation(mission.m_Bonus.ToString()));
+				line += " " + text.GetLocalisation(LocalisationEnum.Missions_Reward) + ": " + mission.m_BonusCount + " " + text.GetLocalisation(mission.m_Bonus.ToString());
 			}
 			lines.Add(line);
 			missions.PostGameComplete(mission);

@@ -146,7 +146,7 @@ public class MissionTests : SceneTest
 		GameController.Instance.ExitGame(() => { });
 		UI.Instance.SetupEndGameFlow();
 		Wait(0.1f);
-		Assert.Contains("GoalsEndScreen/Missions: Collect 100 coins in one run Bonus: 250 coins", Shown());
+		Assert.Contains("GoalsEndScreen/Missions: Collect 100 coins in one run Reward: 250 coins", Shown());
 		Assert.Contains("GoalsEndScreen/Level: Multiplier x2", Shown());
 		Assert.Equal(2, MiderelController.Instance.CurrentScoreMultiplier);
 		Assert.Equal(250, Setting("Currency_Coins"));
