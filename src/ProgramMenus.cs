@@ -21,7 +21,7 @@ public static partial class Program
 			typeof(MiderelAdverts), typeof(MiderelVideoRecorder), typeof(FFAchievementManager), typeof(BulletinManager), typeof(FlashSaleMgr),
 			typeof(PushSaleMgr), typeof(DailyEventManager), typeof(MissionManager), typeof(LetterPickupManager), typeof(ChallengeManager),
 			typeof(MysteryBoxManager), typeof(OutfitPowerManager), typeof(WeeklyHuntManager), typeof(PickupManager), typeof(CameraController),
-			typeof(EffectsManager), typeof(AudioPoolManager), typeof(MyGamezSDKHelper), typeof(SwipeInterpreter), typeof(FacebookLoginManager),
+			typeof(EffectsManager), typeof(AudioPoolManager), typeof(MyGamezSDKHelper), typeof(SwipeInterpreter), typeof(FacebookLoginManager), typeof(HTR2GlobalConfig),
 		})
 		{
 			game.AddComponent(service);
@@ -82,6 +82,7 @@ public static partial class Program
 
 		BuildPopups(ui);
 		BuildRunScreens(ui, prefabs);
+		BuildShop(ui, prefabs);
 		BuildSocial(ui, prefabs);
 		BuildGoals(ui, prefabs);
 	}
@@ -142,7 +143,7 @@ public static partial class Program
 		windows.m_WindowMovemnt_In = windows.m_WindowMovemnt_Out = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		windows.m_WindowAudioIn = Widget<AudioPoolClip>(windows, "AudioIn");
 		windows.m_WindowAudioOut = Widget<AudioPoolClip>(windows, "AudioOut");
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < 6; i++)
 		{
 			Transform frame = Widget<UIPanel>(windows, "Frame " + i).transform;
 			Widget<UIWidget>(frame, "Background");
@@ -203,17 +204,6 @@ public static partial class Program
 		CurrencyContainerBase counter = Widget<CurrencyContainerBase>(panel, path);
 		Set(counter, "m_Currency", currency);
 		counter.m_Label = Widget<UILabel>(counter, label);
-	}
-
-	// A store tile: the item's name, its price and a buy button
-	private static StoreItemTile Tile(Transform parent, string name)
-	{
-		StoreItemTile tile = Widget<StoreItemTile>(parent, name);
-		tile.m_NameLabel = Widget<UILabel>(tile, "Name");
-		tile.m_Details = Widget<UIWidget>(tile, "Details").gameObject;
-		tile.m_BuyButton = Widget<UIButton>(tile, "Buy");
-		tile.m_Price = Price(tile.m_BuyButton.transform, "Price");
-		return tile;
 	}
 
 	// A price: the amount and the icon of its currency
@@ -351,7 +341,6 @@ public static partial class Program
 		Button(afford, "CanAffordPopup/Close", afford, "HideMenu", "Close");
 		Screen<HUDEndlessPage>(ui, "HUDInternal", 8);
 		Screen<SaveMeScreen>(ui, "SaveMeInternal", 15);
-		Screen<Character>(ui, "CharacterHeader", 6);
 		PurchaseTutorial tutorial = Screen<PurchaseTutorial>(ui, "PurchaseTutorial", 50);
 		tutorial.Tutorials = new PurchaseTutorial.Tutorial[0];
 		tutorial.blackoutPrefab = Widget<UIWidget>(tutorial, "Blackout").gameObject;

@@ -76,7 +76,7 @@ public class User : SingletonMonoBehaviour<User>
 		return value + amount;
 	}
 
-	//! Takes the amount away when there is that much; a negative result tells there was not (nothing is taken then)
+	//! Takes the amount off, unless the setting holds less: then nothing is taken and the result is below zero
 	public int DecrementSetting(string key, int amount)
 	{
 		int value;
