@@ -73,10 +73,6 @@ public static partial class Program
 		Set(saveMe, "m_TopTile", Widget<SaveMeTile>(panel, "Tiles/Top"));
 		Set(saveMe, "m_BottomTile", Widget<SaveMeTile>(panel, "Tiles/Bottom"));
 		Set(saveMe, "m_SkipIncrement", 1f);
-		SaveMeGemsPopup gems = Screen<SaveMeGemsPopup>(ui, "SaveMeGems", 26);
-		Text(gems, "SaveMeGems/Title", "SaveMe_NeedGems");
-		gems.m_CostLabel = Widget<UILabel>(gems, "SaveMeGems/Cost");
-		Button(gems, "SaveMeGems/Close", gems, "HideMenu", "Close");
 
 		BuildScoreEndFlow(ui);
 
