@@ -33,6 +33,9 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 	public float m_PipeTiltMax = 4f;
 	public float m_PipeRadius = 6f;
 	public int m_maxScoreMultiplier = 30;
+	//! The controls a new player's first run teaches, in turn (each the panel UI shows by that name), and the swipe each asks for
+	private static readonly string[] k_TutorialSteps = { "Tutorial_SwipeLeft", "Tutorial_SwipeRight", "Tutorial_SwipeUp", "Tutorial_SwipeDown" };
+	private static readonly Vector2[] k_TutorialSwipes = { Vector2.left, Vector2.right, Vector2.up, Vector2.down };
 
 	public Transform m_MiderelTransform;
 	public Transform m_MiderelAnimationTransform;
@@ -57,6 +60,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 	private bool m_Grinding;
 	private int m_GrindRails;
 	private float m_GrindComboLeft;
+	private int m_TutorialStep = -1;
 
 	public float Distance { get; private set; }
 	public float DistanceUnscaled { get; private set; }
@@ -178,6 +182,10 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		{
 			return;
 		}
+		if (m_TutorialStep >= 0 && pDirection == k_TutorialSwipes[m_TutorialStep])
+		{
+			NextTutorialStep();
+		}
 		if (pDirection.x != 0f)
 		{
 			int lane = Mathf.Clamp(m_Lane + (int)pDirection.x, 0, 2);
@@ -198,6 +206,36 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		else
 		{
 			UseSkateboard();
+		}
+	}
+
+	//! The step of the tutorial done: the next one shows; after the last the tutorial is complete and the HUD shows all it has
+	void NextTutorialStep()
+	{
+		DisplayTutorialStep(false);
+		if (++m_TutorialStep < k_TutorialSteps.Length)
+		{
+			DisplayTutorialStep(true);
+			return;
+		}
+		m_TutorialStep = -1;
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		UI.Instance.GetHUDEndlessPage.TutorialComplete();
+	}
+
+	void DisplayTutorialStep(bool lShow)
+	{
+		if (m_TutorialStep < 0)
+		{
+			return;
+		}
+		if (lShow)
+		{
+			UI.Instance.TutorialDisplay(k_TutorialSteps[m_TutorialStep]);
+		}
+		else
+		{
+			UI.Instance.DisplayPanel(k_TutorialSteps[m_TutorialStep], false);
 		}
 	}
 
@@ -224,7 +262,11 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		}
 		if (!UI.Instance.UseSkateboard())
 		{
-			UI.Instance.GetHUDEndlessPage.ShowNoSkateboards();
+			// The bar is on the HUD's left side, which shows once the tutorial is done
+			if (GameController.Instance.tutorialComplete)
+			{
+				UI.Instance.GetHUDEndlessPage.ShowNoSkateboards();
+			}
 			return;
 		}
 		PickupManager.Instance.OnPickup(null, "Pickup_Skateboard", true);
@@ -334,6 +376,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		ControlState = eControlState.Off;
 		DrivingVelocity = DrivingVelocityDelta = 0f;
 		PlayAnimationInstant("Death");
+		DisplayTutorialStep(false);
 		GameController.Instance.Death();
 	}
 
@@ -430,18 +473,22 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		ControlState = eControlState.Off;
 	}
 
-	//! The intro is over: the run begins
+	//! The intro is over: the run begins; a new player's (or one who asked to replay it) teaches the controls first
 	public void StartRunning()
 	{
 		MiderelState = eState.Running;
 		ControlState = eControlState.Normal;
 		PlayAnimation("Run");
+		m_TutorialStep = GameController.Instance.tutorialComplete ? -1 : 0;
+		DisplayTutorialStep(true);
 	}
 
 	//! Out of the run: standing, nothing run (the track behind the menu starts again from its start)
 	public void EndGame()
 	{
 		EndGrindCombo(true);
+		DisplayTutorialStep(false);
+		m_TutorialStep = -1;
 		CurrentVelocity = Distance = DistanceUnscaled = 0f;
 		MiderelState = eState.Idle;
 		ControlState = eControlState.Off;
@@ -459,6 +506,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		m_Y = m_VerticalVelocity = 0f;
 		GameController.Instance.endlessController.DestroyLaneItems(30f, 2f, 0f, TrackNodeLayerMgr.DestroyType.SkateboardCollision, TrackLayer.RangeType.Partial);
 		PlayAnimation("Run");
+		DisplayTutorialStep(true);
 	}
 
 	//! Back in control, unharmed by obstacles for a while

@@ -83,6 +83,7 @@ public static partial class Program
 		BuildPopups(ui);
 		BuildRunScreens(ui, prefabs);
 		BuildShop(ui, prefabs);
+		BuildTutorials(ui);
 		BuildSocial(ui, prefabs);
 		BuildGoals(ui, prefabs);
 	}
@@ -283,7 +284,7 @@ public static partial class Program
 	}
 
 	// The promo popups the main menu asks for (each shown by MessageManager when its time comes), and the screens
-	// the UI reaches: the run's HUD and save-me, the character screen, the purchase tutorial.
+	// the UI reaches: the run's HUD and save-me, the character screen.
 	private static void BuildPopups(GameObject ui)
 	{
 		StarterPackPromoPopup starter = Screen<StarterPackPromoPopup>(ui, "StarterPackPromo", 24);
@@ -341,11 +342,6 @@ public static partial class Program
 		Button(afford, "CanAffordPopup/Close", afford, "HideMenu", "Close");
 		Screen<HUDEndlessPage>(ui, "HUDInternal", 8);
 		Screen<SaveMeScreen>(ui, "SaveMeInternal", 15);
-		PurchaseTutorial tutorial = Screen<PurchaseTutorial>(ui, "PurchaseTutorial", 50);
-		tutorial.Tutorials = new PurchaseTutorial.Tutorial[0];
-		tutorial.blackoutPrefab = Widget<UIWidget>(tutorial, "Blackout").gameObject;
-		tutorial.blackoutPrefab.SetActive(false);
-		tutorial.gameObject.SetActive(false);
 	}
 
 	// A label showing the text of that key

@@ -116,6 +116,37 @@ public class RunTests : SceneTest
 		Assert.Equal(UI.Instance.m_Distance, (int)UI.Instance.m_Score);
 	}
 
+	// A new player's first run shows each control in turn until the player swipes as it asks (another swipe, even the
+	// board's with none in stock, goes on to the next); then the HUD shows its left side and the tutorial is done
+	[Fact]
+	public void ANewPlayersFirstRunTeachesTheSwipesOneByOneThenTheTutorialIsDone()
+	{
+		Wait(1.5f);
+		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
+		{
+			EngineLoop.Execute("key Escape");
+			Wait(0.1f);
+		}
+		EngineLoop.Execute("click Play");
+		Until(() => State == GameController.State.Endless);
+		EngineLoop.Execute("swipe down");
+		EngineLoop.RunFrames(3);
+		foreach (string swipe in new[] { "Left", "Right", "Up", "Down" })
+		{
+			Assert.Contains("Tutorial_Swipe" + swipe + "/Label: Swipe " + swipe.ToLower(), Shown());
+			Assert.False(HUDEndlessPage.Instance.m_leftUI.gameObject.activeSelf);
+			EngineLoop.Execute("swipe " + swipe.ToLower());
+			EngineLoop.RunFrames(3);
+		}
+		Assert.DoesNotContain("Tutorial_Swipe", Shown());
+		Assert.True(GameController.Instance.tutorialComplete);
+		Assert.True(HUDEndlessPage.Instance.m_leftUI.gameObject.activeSelf);
+		Wait(1f);
+		EngineLoop.Execute("swipe down");
+		EngineLoop.RunFrames(3);
+		Assert.Contains("PickupBarNoSkateboards(Clone)/Slide/Quantity: 0", Shown());
+	}
+
 	[Fact]
 	public void CoinsAndPickupsAreCollectedTheMagnetPullsCoinsAndTheBoostFlies()
 	{
