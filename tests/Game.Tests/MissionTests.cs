@@ -400,4 +400,41 @@ public class MissionTests : SceneTest
 		Wait(1.5f);
 		Assert.DoesNotContain("NewContent", Shown());
 	}
+
+	// Once the run's tutorial is done, the shop first darkens and shows the rocket upgrade on top: a tap opens it, the
+	// next buys it for nothing; then the character screen does the same with the board and its first upgrade
+	[Fact]
+	public void ThePurchaseTutorialStepsThroughTheFirstPurchasesForFree()
+	{
+		Boot();
+		EngineLoop.Execute("click ManagedButton Shop");
+		Wait(1.5f);
+		Assert.True(PurchaseTutorial.Instance.blackoutPrefab.activeSelf);
+		Assert.Contains("UI/PurchaseTutorial/Tile_610/Boost/Name: Rocket upgrade", Shown());
+		Assert.False(PurchaseTutorial.Instance.IsPurchaseFree());
+		EngineLoop.Execute("click Tile_610/TopContent");
+		Wait(1f);
+		Assert.Contains("UI/PurchaseTutorial/Tile_610/Boost/Buy/Label: Free sample", Shown());
+		Assert.Equal(1, Setting("UITutorialStep"));
+		EngineLoop.Execute("click Tile_610/Boost/Buy");
+		Wait(0.2f);
+		Assert.Equal(1, Setting("Upgrade_Rocket"));
+		Assert.False(PurchaseTutorial.Instance.blackoutPrefab.activeSelf);
+		Assert.Equal(1, Setting("UITutorialValue"));
+		EngineLoop.Execute("click Tile_610/Boost/Buy");
+		Assert.True(NeedMorePopup.Instance.IsScreenActive);
+
+		Restart();
+		Boot();
+		EngineLoop.Execute("click Celebrity");
+		Wait(1.5f);
+		EngineLoop.Execute("click ManagedButton SkateboardBuyUpgrade");
+		Wait(1.5f);
+		Assert.Contains("UI/PurchaseTutorial/ManagedButton SkateboardBuyUpgrade/PriceInfo/Label Cost: 1000", Shown());
+		EngineLoop.Execute("click ManagedButton SkateboardBuyUpgrade");
+		Wait(0.2f);
+		Assert.True(User.Instance.CheckPurchase(401));
+		Assert.Equal(0, Setting("Currency_Coins"));
+		Assert.True(PurchaseTutorial.Instance.IsTutorialComplete());
+	}
 }
