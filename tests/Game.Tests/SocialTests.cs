@@ -165,7 +165,7 @@ public class SocialTests : SceneTest
 		Assert.Equal(gift.Quantity.ToString(), Setting(keys[gift.GiftType]));
 	}
 
-	// The chase of the HUD (shown, the tutorial done): the nearest friend's best above the player's score, within reach
+	// The HUD of a run, shown by hand with the tutorial done
 	private static void ShowHUD()
 	{
 		UI.Instance.DisplayPanel("HUDInternal", true);
@@ -187,19 +187,29 @@ public class SocialTests : SceneTest
 		Wait(0.1f);
 	}
 
+	// Runs in the middle lane (clear of obstacles) until the score passes that many points
+	private static void RunTo(int points)
+	{
+		for (int i = 0; i < 900 && UI.Instance.m_Score <= points; i++)
+		{
+			EngineLoop.Frame();
+		}
+	}
+
+	// A run, at 30 points a metre: the nearest friend's best above the score (Jun's 2500) shows from the start with the
+	// points left to beat it; once beaten it goes, and the next (Mei's 9000) shows when within 5000 points
 	[Fact]
 	public void TheFriendChaseOfARunShowsTheNextFriendsScoreToBeat()
 	{
-		Boot();
-		ShowHUD();
-		Score(1000);
-		Assert.Contains("FriendChaseAnchor/FriendChase(Clone)/Transform/Score: 1500", Shown());
-		Assert.Equal(1500, HUDEndlessPage.Instance.m_FriendScore);
-		Score(2000);
+		Boot("MissionLevel", 30);
+		Do("tap MainMenuScreen.Callback_StartGame", 6f);
+		Assert.Equal(GameController.State.Endless, GameController.Instance.state);
+		Assert.InRange(int.Parse(Chase()) + (int)UI.Instance.m_Score, 2500, 2560);
+		RunTo(2500);
 		Wait(1.5f);
 		Assert.Null(Chase());
-		Score(1500);
-		Assert.Equal("4500", Chase());
+		RunTo(4100);
+		Assert.InRange(int.Parse(Chase()) + (int)UI.Instance.m_Score, 9000, 9060);
 	}
 
 	[Fact]
