@@ -223,6 +223,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		UI.Instance.GetHUDEndlessPage.TutorialComplete();
 	}
 
+	//! The panel of the tutorial's step shown or hidden, when a step is on
 	void DisplayTutorialStep(bool lShow)
 	{
 		if (m_TutorialStep < 0)

@@ -3,7 +3,8 @@ using UnityEngine;
 // The start, continued: the tutorials. The panels of the first run's steps (MiderelController shows them through
 // UI.TutorialDisplay), and the purchase tutorial: once the run's tutorial is done, the first visit to the shop makes
 // the rocket's first upgrade a free sample, then the first visit to the character screen the board and its first
-// upgrade; each step darkens the screen and shows a clone of the item on top, whose button buys it.
+// upgrade; each step darkens the screen (the back button does nothing meanwhile) and shows a clone of the item on top,
+// whose button buys it.
 public static partial class Program
 {
 	private static void BuildTutorials(GameObject ui)
@@ -18,6 +19,7 @@ public static partial class Program
 
 		PurchaseTutorial tutorial = Screen<PurchaseTutorial>(ui, "PurchaseTutorial", 50);
 		tutorial.blackoutPrefab = Widget<UIWidget>(tutorial, "Blackout").gameObject;
+		tutorial.blackoutPrefab.AddComponent<PurchaseTutorialBackBlocker>();
 		tutorial.blackoutPrefab.SetActive(false);
 		tutorial.tapInstruction = Widget<UIPanel>(tutorial, "TapInstruction");
 		Text(Widget<UISprite>(tutorial.tapInstruction, "Hand"), "Label", "Tutorial_IAP_Tap");

@@ -34,10 +34,12 @@ public class ShopTests : SceneTest
 		return value;
 	}
 
-	// A returning player with these settings, on the main menu once the popups it queued (if lPopups) are closed
+	// A returning player (the run's and the purchase tutorials done) with these settings, on the main menu once the
+	// popups it queued (if lPopups) are closed
 	private static void Boot(params object[] settings)
 	{
 		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		User.Instance.SetSetting("UITutorialValue", 2);
 		for (int i = 0; i < settings.Length; i += 2)
 		{
 			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
