@@ -34,12 +34,17 @@ public static partial class Program
 		}
 	}
 
-	// The level's layers laid out in the scene for their authors, one shown at a time by LayerDevelopmentHelper (tap
-	// LayerDevelopmentHelper.CycleNext ...), apart from the layer assets the track is built from.
+	// The level's layers laid out for their authors away behind the track, apart from the layer assets the track is built
+	// from: none shown until LayerDevelopmentHelper shows them one at a time (tap LayerDevelopmentHelper.CycleNext ...).
 	private static void BuildLayerDevelopment(Transform layers, Transform scene)
 	{
 		GameObject development = Object.Instantiate(layers.gameObject, scene);
 		development.name = "Layer Development";
+		development.transform.position = new Vector3(0f, 0f, -1000f);
+		foreach (Transform layer in development.transform)
+		{
+			layer.gameObject.SetActive(false);
+		}
 		development.AddComponent<LayerDevelopmentHelper>();
 	}
 }

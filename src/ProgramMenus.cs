@@ -21,7 +21,7 @@ public static partial class Program
 			typeof(MiderelAdverts), typeof(MiderelVideoRecorder), typeof(FFAchievementManager), typeof(BulletinManager), typeof(FlashSaleMgr),
 			typeof(PushSaleMgr), typeof(DailyEventManager), typeof(MissionManager), typeof(LetterPickupManager), typeof(ChallengeManager),
 			typeof(MysteryBoxManager), typeof(OutfitPowerManager), typeof(WeeklyHuntManager), typeof(PickupManager), typeof(CameraController),
-			typeof(EffectsManager), typeof(AudioPoolManager), typeof(MyGamezSDKHelper), typeof(SwipeInterpreter), typeof(FacebookLoginManager),
+			typeof(EffectsManager), typeof(AudioPoolManager), typeof(MyGamezSDKHelper), typeof(SwipeInterpreter), typeof(FacebookLoginManager), typeof(HTR2GlobalConfig),
 		})
 		{
 			game.AddComponent(service);
@@ -81,6 +81,9 @@ public static partial class Program
 		needMore.m_ItemTile = Tile(needMore.transform.Find("NeedMorePopup"), "Offer");
 
 		BuildPopups(ui);
+		BuildRunScreens(ui, prefabs);
+		BuildShop(ui, prefabs);
+		BuildTutorials(ui);
 		BuildSocial(ui, prefabs);
 		BuildGoals(ui, prefabs);
 	}
@@ -113,7 +116,7 @@ public static partial class Program
 		grind.grindCombos = new GameObject[8];
 		for (int i = 0; i < grind.grindCombos.Length; i++)
 		{
-			grind.grindCombos[i] = Widget<UIWidget>(grind, "Combo" + i).gameObject;
+			grind.grindCombos[i] = Widget<UILabel>(grind, "Combo" + i).gameObject;
 		}
 		Widget<UILabel>(grind, "RailScore");
 		UIPanel offline = Widget<UIPanel>(ui.transform, "OfflineIndicator");
@@ -141,7 +144,7 @@ public static partial class Program
 		windows.m_WindowMovemnt_In = windows.m_WindowMovemnt_Out = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		windows.m_WindowAudioIn = Widget<AudioPoolClip>(windows, "AudioIn");
 		windows.m_WindowAudioOut = Widget<AudioPoolClip>(windows, "AudioOut");
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < 6; i++)
 		{
 			Transform frame = Widget<UIPanel>(windows, "Frame " + i).transform;
 			Widget<UIWidget>(frame, "Background");
@@ -202,17 +205,6 @@ public static partial class Program
 		CurrencyContainerBase counter = Widget<CurrencyContainerBase>(panel, path);
 		Set(counter, "m_Currency", currency);
 		counter.m_Label = Widget<UILabel>(counter, label);
-	}
-
-	// A store tile: the item's name, its price and a buy button
-	private static StoreItemTile Tile(Transform parent, string name)
-	{
-		StoreItemTile tile = Widget<StoreItemTile>(parent, name);
-		tile.m_NameLabel = Widget<UILabel>(tile, "Name");
-		tile.m_Details = Widget<UIWidget>(tile, "Details").gameObject;
-		tile.m_BuyButton = Widget<UIButton>(tile, "Buy");
-		tile.m_Price = Price(tile.m_BuyButton.transform, "Price");
-		return tile;
 	}
 
 	// A price: the amount and the icon of its currency
@@ -292,7 +284,7 @@ public static partial class Program
 	}
 
 	// The promo popups the main menu asks for (each shown by MessageManager when its time comes), and the screens
-	// the UI reaches: the run's HUD and save-me, the character screen, the purchase tutorial.
+	// the UI reaches: the run's HUD and save-me, the character screen.
 	private static void BuildPopups(GameObject ui)
 	{
 		StarterPackPromoPopup starter = Screen<StarterPackPromoPopup>(ui, "StarterPackPromo", 24);
@@ -350,12 +342,6 @@ public static partial class Program
 		Button(afford, "CanAffordPopup/Close", afford, "HideMenu", "Close");
 		Screen<HUDEndlessPage>(ui, "HUDInternal", 8);
 		Screen<SaveMeScreen>(ui, "SaveMeInternal", 15);
-		Screen<Character>(ui, "CharacterHeader", 6);
-		PurchaseTutorial tutorial = Screen<PurchaseTutorial>(ui, "PurchaseTutorial", 50);
-		tutorial.Tutorials = new PurchaseTutorial.Tutorial[0];
-		tutorial.blackoutPrefab = Widget<UIWidget>(tutorial, "Blackout").gameObject;
-		tutorial.blackoutPrefab.SetActive(false);
-		tutorial.gameObject.SetActive(false);
 	}
 
 	// A label showing the text of that key

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// A layer of the UI that a sequencer event may name (USNGUIFadeScreenEvent.uiLayer); the event shows its panel through UI.
+//! A layer of the UI (its root and camera) that sequencer events such as the NGUI fade name
 public class UILayer : MonoBehaviour
 {
 }

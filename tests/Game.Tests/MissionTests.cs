@@ -146,12 +146,12 @@ public class MissionTests : SceneTest
 		GameController.Instance.ExitGame(() => { });
 		UI.Instance.SetupEndGameFlow();
 		Wait(0.1f);
-		Assert.Contains("GoalsEndScreen/Missions: Collect 100 coins in one run Bonus: 250 coins", Shown());
+		Assert.Contains("GoalsEndScreen/Missions: Collect 100 coins in one run Reward: 250 coins", Shown());
 		Assert.Contains("GoalsEndScreen/Level: Multiplier x2", Shown());
 		Assert.Equal(2, MiderelController.Instance.CurrentScoreMultiplier);
 		Assert.Equal(250, Setting("Currency_Coins"));
 		EngineLoop.Execute("click GoalsEndScreen/Next");
-		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+		Assert.Same(ScoreEndFlow.Instance, UIScreen.TopScreen);
 
 		Restart();
 		Boot();
@@ -159,11 +159,11 @@ public class MissionTests : SceneTest
 		Assert.Equal("Grind3", Groups()[0].Missions[1].m_Name);
 		Assert.Equal(2, MissionManager.Instance.CurrentLevel);
 		Assert.Equal(1, MissionManager.Instance.GetTotalCompleteMissions());
-		Assert.Equal(250, Setting("Currency_Coins"));
+		Assert.Equal(250 + 100, Setting("Currency_Coins"));
 	}
 
 	[Fact]
-	public void TheEndOfARunShowsTheGoalsTheDailyWordAndTheScoopPagesInTurnBackToTheMainMenu()
+	public void TheEndOfARunShowsTheGoalsTheDailyWordAndTheScoopPagesInTurnThenTheScore()
 	{
 		SavedMissions("Coins100 Lane15 Grind3", "Points5000 Spend2000 Revive1", "Magnet2 BoostStart2 Coins500");
 		Boot("HuntWeekTokens", 12);
@@ -181,7 +181,7 @@ public class MissionTests : SceneTest
 		Assert.Contains("CelebrityScoopEndFlow/Tokens: +3", Shown());
 		Assert.Contains("CelebrityScoopEndFlow/Week: 12/30", Shown());
 		EngineLoop.Execute("click CelebrityScoopEndFlow/Next");
-		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+		Assert.Same(ScoreEndFlow.Instance, UIScreen.TopScreen);
 	}
 
 	[Fact]
@@ -399,5 +399,42 @@ public class MissionTests : SceneTest
 		Restart();
 		Wait(1.5f);
 		Assert.DoesNotContain("NewContent", Shown());
+	}
+
+	// Once the run's tutorial is done, the shop first darkens and shows the rocket upgrade on top: a tap opens it, the
+	// next buys it for nothing; then the character screen does the same with the board and its first upgrade
+	[Fact]
+	public void ThePurchaseTutorialStepsThroughTheFirstPurchasesForFree()
+	{
+		Boot();
+		EngineLoop.Execute("click ManagedButton Shop");
+		Wait(1.5f);
+		Assert.True(PurchaseTutorial.Instance.blackoutPrefab.activeSelf);
+		Assert.Contains("UI/PurchaseTutorial/Tile_610/Boost/Name: Rocket upgrade", Shown());
+		Assert.False(PurchaseTutorial.Instance.IsPurchaseFree());
+		EngineLoop.Execute("click Tile_610/TopContent");
+		Wait(1f);
+		Assert.Contains("UI/PurchaseTutorial/Tile_610/Boost/Buy/Label: Free sample", Shown());
+		Assert.Equal(1, Setting("UITutorialStep"));
+		EngineLoop.Execute("click Tile_610/Boost/Buy");
+		Wait(0.2f);
+		Assert.Equal(1, Setting("Upgrade_Rocket"));
+		Assert.False(PurchaseTutorial.Instance.blackoutPrefab.activeSelf);
+		Assert.Equal(1, Setting("UITutorialValue"));
+		EngineLoop.Execute("click Tile_610/Boost/Buy");
+		Assert.True(NeedMorePopup.Instance.IsScreenActive);
+
+		Restart();
+		Boot();
+		EngineLoop.Execute("click Celebrity");
+		Wait(1.5f);
+		EngineLoop.Execute("click ManagedButton SkateboardBuyUpgrade");
+		Wait(1.5f);
+		Assert.Contains("UI/PurchaseTutorial/ManagedButton SkateboardBuyUpgrade/PriceInfo/Label Cost: 1000", Shown());
+		EngineLoop.Execute("click ManagedButton SkateboardBuyUpgrade");
+		Wait(0.2f);
+		Assert.True(User.Instance.CheckPurchase(401));
+		Assert.Equal(0, Setting("Currency_Coins"));
+		Assert.True(PurchaseTutorial.Instance.IsTutorialComplete());
 	}
 }
