@@ -1,7 +1,11 @@
+using System;
+using System.Buffers.Binary;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The cutscenes the start builds, played over time, the quality level chosen for the device at start, the run's replay.
+// The cutscenes the start builds, played over time, the quality level chosen for the device at start; a run's replay
+// and the score screen's screenshot, shared.
 public class CutsceneTests : SceneTest
 {
 	[Fact]
@@ -52,21 +56,50 @@ public class CutsceneTests : SceneTest
 	[Fact]
 	public void TheRunIsRecordedWithoutItsPauseSharedAndWatchedFromTheMenu()
 	{
-		Wait(1.5f);
-		// What the intro's end does as the run starts (UI.IntroCutsceneEndCallback).
-		MiderelVideoRecorder.Instance.StartRecording();
+		StartRun();
+		Wait(2f);
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
 		Wait(3f);
-		UI.Instance.Pause();
-		Wait(5f);
-		UI.Instance.Unpause(false);
+		EngineLoop.Execute("click Resume");
 		Wait(1f);
+		// The HUD's Everyplay button: the recording stops and is offered to share over the pause menu
 		EngineLoop.Execute("tap UI.EveryplayStopAndShare");
-		Assert.False(MiderelVideoRecorder.Instance.IsRecording);
+		Assert.True(PauseMenu.Instance.IsScreenActive);
+		EngineLoop.Execute("click Quit");
+		EngineLoop.Execute("click Yes");
+		Wait(1f);
 		EngineLoop.Execute("tap MainMenuScreen.WatchReplaysFrontend");
-		Wait(3.9f);
+		Wait(2.9f);
 		Assert.True(Everyplay.IsPlaying());
 		Wait(0.2f);
 		Assert.False(Everyplay.IsPlaying());
+	}
+
+	[Fact]
+	public void TheScoreScreenCapturesTheScreenToAFileAndSharesIt()
+	{
+		StartRun();
+		EngineLoop.Execute("tap GameController.Death");
+		Until(() => SaveMeScreen.Instance.IsScreenActive);
+		for (int i = 0; i < 5 && SaveMeScreen.Instance.IsScreenActive; i++)
+		{
+			EngineLoop.Execute("tap SaveMeScreen.SaveMeSkip");
+		}
+		for (int i = 0; i < 5 && UIScreen.TopScreen != ScoreEndFlow.Instance; i++)
+		{
+			EngineLoop.Execute("click Next");
+		}
+		Wait(5f);
+		string path = Path.Combine(Application.persistentDataPath, "SuperStarsShare.png");
+		byte[] png = File.ReadAllBytes(path);
+		Assert.Equal(Screen.width, BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)));
+		Assert.Equal(Screen.height, BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20)));
+		TextWriter log = Console.Error;
+		var shared = new StringWriter();
+		Console.SetError(shared);
+		EngineLoop.Execute("click Share");
+		Console.SetError(log);
+		Assert.Contains("[Features] Share \"Superstars description\" with " + path, shared.ToString());
 	}
 
 	[Fact]
@@ -106,5 +139,28 @@ public class CutsceneTests : SceneTest
 		effect.SetActive(true);
 		EngineLoop.Frame();
 		return effect;
+	}
+
+	// A returning player's Play from the main menu: the run starts after the intro
+	private static void StartRun()
+	{
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		Wait(1.5f);
+		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
+		{
+			EngineLoop.Execute("key Escape");
+			Wait(0.1f);
+		}
+		EngineLoop.Execute("tap MainMenuScreen.Callback_StartGame");
+		Until(() => GameController.Instance.state == GameController.State.Endless);
+	}
+
+	private static void Until(Func<bool> done)
+	{
+		for (int i = 0; i < 300 && !done(); i++)
+		{
+			EngineLoop.Frame();
+		}
+		Assert.True(done());
 	}
 }
