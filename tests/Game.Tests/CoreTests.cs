@@ -12,15 +12,6 @@ using Xunit;
 // button, the connection to the server stand-in, bulletins, and the store's purchases underneath.
 public class CoreTests : SceneTest
 {
-	private static string Shown()
-	{
-		StringWriter shown = new StringWriter();
-		EngineLoop.Out = shown;
-		EngineLoop.Execute("show");
-		EngineLoop.Out = Console.Out;
-		return shown.ToString();
-	}
-
 	// A returning player (the tutorial done) with these settings, up to the main menu with its popups closed.
 	private static void Boot(params object[] settings)
 	{
@@ -36,12 +27,6 @@ public class CoreTests : SceneTest
 			Wait(0.1f);
 		}
 		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
-	}
-
-	private static void Restart()
-	{
-		EngineLoop.Reset();
-		Program.BuildScene();
 	}
 
 	[Fact]
@@ -67,7 +52,7 @@ public class CoreTests : SceneTest
 		EngineLoop.Execute("click Info");
 		Wait(0.1f);
 		Assert.Contains("ManagedLabel CharacterInfoName: Monkey", Shown());
-		Restart();
+		Start();
 		Assert.Equal("Monkey", CharacterManager.Instance.CharacterName);
 	}
 
@@ -82,7 +67,7 @@ public class CoreTests : SceneTest
 		Wait(0.1f);
 		Assert.Contains("Toggle/Text: Music: off", Shown());
 		Assert.False(MusicBehaviour.Instance.OnOff);
-		Restart();
+		Start();
 		Boot();
 		Assert.False(AudioController.Instance.musicEnabled);
 		Assert.False(MusicBehaviour.Instance.OnOff);
@@ -199,7 +184,7 @@ public class CoreTests : SceneTest
 		EngineLoop.RunFrames(1);
 		User.Instance.SetSetting("SelnoRelIdentifier", "friend-wei");
 		User.Instance.Purchase(102);
-		Restart();
+		Start();
 		Boot();
 		Assert.StartsWith("StarterPackSale", FlashSaleMgr.Instance.activeSale.Identifier);
 		Assert.True(OutfitPromoPopup.Instance.HasBulletinData);

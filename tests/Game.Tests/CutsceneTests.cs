@@ -154,13 +154,4 @@ public class CutsceneTests : SceneTest
 		EngineLoop.Execute("tap MainMenuScreen.Callback_StartGame");
 		Until(() => GameController.Instance.state == GameController.State.Endless);
 	}
-
-	private static void Until(Func<bool> done)
-	{
-		for (int i = 0; i < 300 && !done(); i++)
-		{
-			EngineLoop.Frame();
-		}
-		Assert.True(done());
-	}
 }

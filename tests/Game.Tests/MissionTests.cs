@@ -13,15 +13,6 @@ using Xunit;
 // Missions and goals, the daily event, the daily word, badges and the new-content popup, as the start joins them.
 public class MissionTests : SceneTest
 {
-	private static string Shown()
-	{
-		StringWriter shown = new StringWriter();
-		EngineLoop.Out = shown;
-		EngineLoop.Execute("show");
-		EngineLoop.Out = Console.Out;
-		return shown.ToString();
-	}
-
 	// A returning player (the tutorial done, the new content seen) with these settings, up to the main menu with its
 	// popups closed.
 	private static void Boot(params object[] settings)
@@ -39,26 +30,6 @@ public class MissionTests : SceneTest
 			Wait(0.1f);
 		}
 		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
-	}
-
-	// A new start of the program: BadgeManager keeps the buttons that carry badges in a static list, which a new
-	// process starts empty.
-	public MissionTests()
-	{
-		ForgetBadgedButtons();
-	}
-
-	private static void ForgetBadgedButtons()
-	{
-		var references = typeof(BadgeManager.ScreenButtonReferenceWithCallback.ScreenButtonReference).GetField("m_activeReferences", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-		((System.Collections.IList)references.GetValue(null)).Clear();
-	}
-
-	private static void Restart()
-	{
-		EngineLoop.Reset();
-		ForgetBadgedButtons();
-		Program.BuildScene();
 	}
 
 	private static int Setting(string key)
@@ -153,7 +124,7 @@ public class MissionTests : SceneTest
 		EngineLoop.Execute("click GoalsEndScreen/Next");
 		Assert.Same(ScoreEndFlow.Instance, UIScreen.TopScreen);
 
-		Restart();
+		Start();
 		Boot();
 		Assert.Equal("Lane15", Top(0).m_Name);
 		Assert.Equal("Grind3", Groups()[0].Missions[1].m_Name);
@@ -354,7 +325,7 @@ public class MissionTests : SceneTest
 		EngineLoop.Execute("click DailyChallengeEndScreen/Next");
 		letters.GiveReward();
 		Assert.Equal(750, Setting("Currency_Coins"));
-		Restart();
+		Start();
 		Boot();
 		OpenGoals("DailyChallenge");
 		Assert.Contains("DailyChallenge/WordComplete: Today's word is complete. Come back tomorrow!", Shown());
@@ -372,7 +343,7 @@ public class MissionTests : SceneTest
 		relter.Send(new SendGift { GiftType = "MysteryBox_Coin", Quantity = 250, TargetIdentifier = "friend-wei" });
 		EngineLoop.RunFrames(1);
 		User.Instance.SetSetting("SelnoRelIdentifier", "friend-wei");
-		Restart();
+		Start();
 		Boot("Purchases", 102);
 		Assert.Contains("LeftGrid/DailyEvent/Badge(Clone)/Count: 1", Shown());
 		Assert.Contains("ManagedButton Leaderboards/Badge(Clone)/Count: 1", Shown());
@@ -396,7 +367,7 @@ public class MissionTests : SceneTest
 		Assert.Contains("NewContent/Outfit: New: the New Year outfit for Jalrania!", Shown());
 		EngineLoop.Execute("click NewContent/Close");
 		Assert.False(NewContent.Instance.IsScreenActive);
-		Restart();
+		Start();
 		Wait(1.5f);
 		Assert.DoesNotContain("NewContent", Shown());
 	}
@@ -424,7 +395,7 @@ public class MissionTests : SceneTest
 		EngineLoop.Execute("click Tile_610/Boost/Buy");
 		Assert.True(NeedMorePopup.Instance.IsScreenActive);
 
-		Restart();
+		Start();
 		Boot();
 		EngineLoop.Execute("click Celebrity");
 		Wait(1.5f);

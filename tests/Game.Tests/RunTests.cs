@@ -14,24 +14,6 @@ public class RunTests : SceneTest
 	static MiderelController Runner { get { return MiderelController.Instance; } }
 	static GameController.State State { get { return GameController.Instance.state; } }
 
-	static string Shown()
-	{
-		var shown = new StringWriter();
-		EngineLoop.Out = shown;
-		EngineLoop.Execute("show");
-		EngineLoop.Out = Console.Out;
-		return shown.ToString();
-	}
-
-	static void Until(Func<bool> done, float seconds = 10f)
-	{
-		for (int i = 0; i < seconds * 30 && !done(); i++)
-		{
-			EngineLoop.Frame();
-		}
-		Assert.True(done());
-	}
-
 	// A returning player with these settings on the main menu, its popups closed
 	static void Boot(params object[] settings)
 	{

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,11 +16,40 @@ public abstract class SceneTest
 	{
 		string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
-		EngineLoop.Reset();
 		PlayerPrefs.DeleteAll();
 		Server.Reset();
-		game = Program.BuildScene();
+		game = Start();
+	}
+
+	// A new start of the program on the same data: the game's static lists start empty, as in a new process.
+	protected static GameObject Start()
+	{
+		EngineLoop.Reset();
+		const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+		((IList)typeof(BadgeManager.ScreenButtonReferenceWithCallback.ScreenButtonReference).GetField("m_activeReferences", statics).GetValue(null)).Clear();
+		typeof(GiftBoxGive).GetField("_friendCount", statics).SetValue(null, -1);
+		return Program.BuildScene();
 	}
 
 	protected static void Wait(float seconds) { EngineLoop.RunSeconds(seconds); }
+
+	// Frames until done, ten seconds at the most.
+	protected static void Until(Func<bool> done, float seconds = 10f)
+	{
+		for (int i = 0; i < seconds * EngineLoop.FramesPerSecond && !done(); i++)
+		{
+			EngineLoop.Frame();
+		}
+		Assert.True(done());
+	}
+
+	// What `show` prints.
+	protected static string Shown()
+	{
+		StringWriter shown = new StringWriter();
+		EngineLoop.Out = shown;
+		EngineLoop.Execute("show");
+		EngineLoop.Out = Console.Out;
+		return shown.ToString();
+	}
 }

@@ -9,15 +9,6 @@ using Xunit;
 // the purchase rules they rest on.
 public class ShopTests : SceneTest
 {
-	private static string Shown()
-	{
-		StringWriter shown = new StringWriter();
-		EngineLoop.Out = shown;
-		EngineLoop.Execute("show");
-		EngineLoop.Out = Console.Out;
-		return shown.ToString();
-	}
-
 	private static void Do(params string[] commands)
 	{
 		foreach (string command in commands)

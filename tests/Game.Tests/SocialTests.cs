@@ -11,21 +11,6 @@ using Xunit;
 // gift box to a friend, the friend chase of a run, friend challenges and the Facebook sign-in, on the server stand-in.
 public class SocialTests : SceneTest
 {
-	public SocialTests()
-	{
-		// A new start of the game: the friend list of the gift page is not known yet
-		typeof(GiftBoxGive).GetField("_friendCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
-	}
-
-	private static string Shown()
-	{
-		StringWriter shown = new StringWriter();
-		EngineLoop.Out = shown;
-		EngineLoop.Execute("show");
-		EngineLoop.Out = Console.Out;
-		return shown.ToString();
-	}
-
 	private static string Setting(string key)
 	{
 		string value;
@@ -53,9 +38,7 @@ public class SocialTests : SceneTest
 	// The same player starting the game again, or another player (the identifier of a friend on the server).
 	private static void Restart(params object[] settings)
 	{
-		EngineLoop.Reset();
-		typeof(GiftBoxGive).GetField("_friendCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, -1);
-		Program.BuildScene();
+		Start();
 		Boot(settings);
 	}
 

@@ -6,15 +6,6 @@ using Xunit;
 // The UI as the start builds it: the loading screen, the screen stack and the back button, the language, the message box.
 public class UITests : SceneTest
 {
-	private static string Shown()
-	{
-		StringWriter shown = new StringWriter();
-		EngineLoop.Out = shown;
-		EngineLoop.Execute("show");
-		EngineLoop.Out = Console.Out;
-		return shown.ToString();
-	}
-
 	[Fact]
 	public void TheLoadingScreenShowsAHintAndItsProgressUntilTheMainMenu()
 	{
