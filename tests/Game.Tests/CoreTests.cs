@@ -12,23 +12,6 @@ using Xunit;
 // button, the connection to the server stand-in, bulletins, and the store's purchases underneath.
 public class CoreTests : SceneTest
 {
-	// A returning player (the tutorial done) with these settings, up to the main menu with its popups closed.
-	private static void Boot(params object[] settings)
-	{
-		User.Instance.SetSetting("Tutorial_Tilt", 1);
-		for (int i = 0; i < settings.Length; i += 2)
-		{
-			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
-		}
-		Wait(1.5f);
-		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
-		{
-			EngineLoop.Execute("key Escape");
-			Wait(0.1f);
-		}
-		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
-	}
-
 	[Fact]
 	public void TheGameBootsToTheMainMenuShowingThePlayersCurrencies()
 	{

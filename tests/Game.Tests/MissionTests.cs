@@ -13,23 +13,11 @@ using Xunit;
 // Missions and goals, the daily event, the daily word, badges and the new-content popup, as the start joins them.
 public class MissionTests : SceneTest
 {
-	// A returning player (the tutorial done, the new content seen) with these settings, up to the main menu with its
-	// popups closed.
-	private static void Boot(params object[] settings)
+	// ... who has also seen the new content.
+	private new static void Boot(params object[] settings)
 	{
-		User.Instance.SetSetting("Tutorial_Tilt", 1);
 		User.Instance.SetSetting("LastAppVersion", "1.03.00.4639");
-		for (int i = 0; i < settings.Length; i += 2)
-		{
-			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
-		}
-		Wait(1.5f);
-		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
-		{
-			EngineLoop.Execute("key Escape");
-			Wait(0.1f);
-		}
-		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+		SceneTest.Boot(settings);
 	}
 
 	private static int Setting(string key)

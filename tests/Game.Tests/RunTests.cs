@@ -14,22 +14,6 @@ public class RunTests : SceneTest
 	static MiderelController Runner { get { return MiderelController.Instance; } }
 	static GameController.State State { get { return GameController.Instance.state; } }
 
-	// A returning player with these settings on the main menu, its popups closed
-	static void Boot(params object[] settings)
-	{
-		User.Instance.SetSetting("Tutorial_Tilt", 1);
-		for (int i = 0; i < settings.Length; i += 2)
-		{
-			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
-		}
-		Wait(1.5f);
-		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
-		{
-			EngineLoop.Execute("key Escape");
-			Wait(0.1f);
-		}
-	}
-
 	// Play: the run starts after the intro
 	static void StartRun(params object[] settings)
 	{

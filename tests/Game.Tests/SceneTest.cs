@@ -31,6 +31,23 @@ public abstract class SceneTest
 		return Program.BuildScene();
 	}
 
+	// A returning player (the tutorial done) with these settings, up to the main menu with its popups closed.
+	protected static void Boot(params object[] settings)
+	{
+		User.Instance.SetSetting("Tutorial_Tilt", 1);
+		for (int i = 0; i < settings.Length; i += 2)
+		{
+			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
+		}
+		Wait(1.5f);
+		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
+		{
+			EngineLoop.Execute("key Escape");
+			Wait(0.1f);
+		}
+		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+	}
+
 	protected static void Wait(float seconds) { EngineLoop.RunSeconds(seconds); }
 
 	// Frames until done, ten seconds at the most.

@@ -25,22 +25,11 @@ public class ShopTests : SceneTest
 		return value;
 	}
 
-	// A returning player (the run's and the purchase tutorials done) with these settings, on the main menu once the
-	// popups it queued (if lPopups) are closed
-	private static void Boot(params object[] settings)
+	// ... who has also done the purchase tutorial.
+	private new static void Boot(params object[] settings)
 	{
-		User.Instance.SetSetting("Tutorial_Tilt", 1);
 		User.Instance.SetSetting("UITutorialValue", 2);
-		for (int i = 0; i < settings.Length; i += 2)
-		{
-			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
-		}
-		Wait(1.5f);
-		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
-		{
-			Do("key Escape");
-		}
-		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+		SceneTest.Boot(settings);
 	}
 
 	[Fact]

@@ -18,23 +18,6 @@ public class SocialTests : SceneTest
 		return value;
 	}
 
-	// A returning player with these settings, up to the main menu with its popups closed.
-	private static void Boot(params object[] settings)
-	{
-		User.Instance.SetSetting("Tutorial_Tilt", 1);
-		for (int i = 0; i < settings.Length; i += 2)
-		{
-			User.Instance.SetSetting((string)settings[i], settings[i + 1].ToString());
-		}
-		Wait(1.5f);
-		for (int i = 0; i < 8 && UIScreen.TopScreen != MainMenuScreen.Instance; i++)
-		{
-			EngineLoop.Execute("key Escape");
-			Wait(0.1f);
-		}
-		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
-	}
-
 	// The same player starting the game again, or another player (the identifier of a friend on the server).
 	private static void Restart(params object[] settings)
 	{
