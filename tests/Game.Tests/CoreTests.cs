@@ -158,13 +158,7 @@ public class CoreTests : SceneTest
 	[Fact]
 	public void TheBulletinsOfTheBootGoToTheirManagers()
 	{
-		var relter = new AuthenticatedSelnoRelter { endPointUrls = new List<string> { "local://server" } };
-		var signIn = new AnonymousSignIn();
-		relter.Send(signIn);
-		EngineLoop.RunFrames(1);
-		relter.Session = ((AnonymousSignInResponse)signIn.selnorelResponse).Session;
-		relter.Send(new SendGift { GiftType = "MysteryBox_Coin", Quantity = 250, TargetIdentifier = "friend-wei" });
-		EngineLoop.RunFrames(1);
+		SendCoinsGift("friend-wei");
 		User.Instance.SetSetting("SelnoRelIdentifier", "friend-wei");
 		User.Instance.Purchase(102);
 		Start();

@@ -323,13 +323,7 @@ public class MissionTests : SceneTest
 	[Fact]
 	public void BadgesOnTheMainMenuShowANewDailyEventAndGiftsAndClearWhenSeen()
 	{
-		var relter = new AuthenticatedSelnoRelter { endPointUrls = new List<string> { "local://server" } };
-		var signIn = new AnonymousSignIn();
-		relter.Send(signIn);
-		EngineLoop.RunFrames(1);
-		relter.Session = ((AnonymousSignInResponse)signIn.selnorelResponse).Session;
-		relter.Send(new SendGift { GiftType = "MysteryBox_Coin", Quantity = 250, TargetIdentifier = "friend-wei" });
-		EngineLoop.RunFrames(1);
+		SendCoinsGift("friend-wei");
 		User.Instance.SetSetting("SelnoRelIdentifier", "friend-wei");
 		Start();
 		Boot("Purchases", 102);

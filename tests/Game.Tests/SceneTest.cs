@@ -1,5 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using EvneDor;
+using EvneDor.MiderelTrollRace2.Gifting;
+using EvneDor.SignIn.Request;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -58,6 +62,18 @@ public abstract class SceneTest
 			EngineLoop.Frame();
 		}
 		Assert.True(done());
+	}
+
+	// Another player, signed in on the server stand-in, sends this player a gift of 250 coins.
+	protected static void SendCoinsGift(string target)
+	{
+		var relter = new AuthenticatedSelnoRelter { endPointUrls = new List<string> { "local://server" } };
+		var signIn = new AnonymousSignIn();
+		relter.Send(signIn);
+		EngineLoop.RunFrames(1);
+		relter.Session = ((AnonymousSignInResponse)signIn.selnorelResponse).Session;
+		relter.Send(new SendGift { GiftType = "MysteryBox_Coin", Quantity = 250, TargetIdentifier = target });
+		EngineLoop.RunFrames(1);
 	}
 
 	// What `show` prints.
