@@ -1,4 +1,4 @@
-// Stand-in for NGUI's input: UIButton runs its onClick list when clicked (OnClick), UIEventTrigger its lists,
+// Stand-in for NGUI's input: UIButton runs its onClick list when clicked (OnClick), UIEventTrigger its onClick list,
 // UIInput keeps its value, validates what is typed and submits; UICamera counts the touches. Nothing is drawn or heard.
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,12 +7,7 @@ public class UIButtonColor : UIWidgetContainer
 {
 	public enum State { Normal, Hover, Pressed, Disabled }
 
-	public GameObject tweenTarget;
-	protected State mState = State.Normal;
-
-	public State state { get { return mState; } set { SetState(value, false); } }
-
-	public virtual void SetState(State state, bool instant) { mState = state; }
+	public virtual void SetState(State state, bool instant) { }
 }
 
 public class UIButton : UIButtonColor
@@ -63,7 +58,6 @@ public class UIEventTrigger : MonoBehaviour
 	public List<EventDelegate> onDoubleClick = new List<EventDelegate>();
 
 	private void OnClick() { Run(onClick); }
-	private void OnDoubleClick() { Run(onDoubleClick); }
 
 	private void Run(List<EventDelegate> list)
 	{
@@ -79,7 +73,6 @@ public class UIEventTrigger : MonoBehaviour
 public class UIPlaySound : MonoBehaviour
 {
 	public AudioClip audioClip;
-	public float volume = 1f;
 }
 
 public class UIInput : MonoBehaviour

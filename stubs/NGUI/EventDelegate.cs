@@ -54,8 +54,6 @@ public class EventDelegate
 	public EventDelegate(Callback call) { Set(call); }
 	public EventDelegate(MonoBehaviour target, string methodName) { Set(target, methodName); }
 
-	public MonoBehaviour target { get { return mTarget; } }
-	public string methodName { get { return mMethodName; } }
 	public bool isValid { get { return mCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
 
 	public Parameter[] parameters
@@ -218,24 +216,6 @@ public class EventDelegate
 			list.Add(ev);
 		}
 	}
-
-	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
-	{
-		list.Clear();
-		return Add(list, callback);
-	}
-
-	public static bool Remove(List<EventDelegate> list, Callback callback)
-	{
-		int i = list.FindIndex(d => d != null && d.Equals(callback));
-		if (i >= 0)
-		{
-			list.RemoveAt(i);
-		}
-		return i >= 0;
-	}
-
-	public static bool Remove(List<EventDelegate> list, EventDelegate ev) { return list.Remove(ev); }
 }
 
 // A field or property of a component, read and written by name.
@@ -248,8 +228,6 @@ public class PropertyReference
 	public PropertyReference() { }
 	public PropertyReference(Component target, string fieldName) { mTarget = target; mName = fieldName; }
 
-	public Component target { get { return mTarget; } set { mTarget = value; } }
-	public string name { get { return mName; } set { mName = value; } }
 	public bool isValid { get { return mTarget != null && !string.IsNullOrEmpty(mName) && (Field != null || Property != null); } }
 
 	const BindingFlags k_Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;

@@ -178,14 +178,6 @@ public class UIScrollView : MonoBehaviour
 		panel.cachedTransform.localPosition = mStartPosition;
 		panel.clipOffset = mStartOffset;
 	}
-
-	// Moves the content, keeping the clip region on the same place on the screen.
-	public void MoveRelative(Vector3 relative)
-	{
-		Transform t = panel.cachedTransform;
-		t.localPosition += relative;
-		panel.clipOffset = new Vector2(panel.clipOffset.x - relative.x, panel.clipOffset.y - relative.y);
-	}
 }
 
 public class UIDragScrollView : MonoBehaviour
@@ -201,8 +193,6 @@ public class UICenterOnChild : MonoBehaviour
 	public SpringPanel.OnFinished onFinished;
 	public OnCenterCallback onCenter;
 	private GameObject mCenteredObject;
-
-	public GameObject centeredObject { get { return mCenteredObject; } }
 
 	// Springs the scroll view's panel so that the target sits in the middle of its visible region.
 	public void CenterOn(Transform target)

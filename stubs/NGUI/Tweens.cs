@@ -42,7 +42,6 @@ public abstract class UITweener : MonoBehaviour
 		}
 	}
 
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 	public AnimationOrTween.Direction direction { get { return amountPerDelta < 0f ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward; } }
 
 	protected virtual void Start() { Update(); }
@@ -126,7 +125,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
-	public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
 	public void RemoveOnFinished(EventDelegate del) { onFinished.Remove(del); }
 
 	public virtual void SetStartToCurrentValue() { }

@@ -60,7 +60,6 @@ public class UIWidget : UIRect
 	public int width { get { return mWidth; } set { mWidth = Mathf.Max(value, 2); } }
 	public int height { get { return mHeight; } set { mHeight = Mathf.Max(value, 2); } }
 	public int depth { get { return mDepth; } set { mDepth = value; } }
-	public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
 
 	// The pivot as a fraction of the size: (0,0) is the bottom-left corner.
 	public Vector2 pivotOffset
@@ -81,8 +80,6 @@ public class UIWidget : UIRect
 			return new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) };
 		}
 	}
-
-	public Bounds CalculateBounds() { return CalculateBounds(null); }
 
 	public Bounds CalculateBounds(Transform relativeParent)
 	{
@@ -135,29 +132,21 @@ public class UIWidget : UIRect
 
 public class UILabel : UIWidget
 {
-	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
-
 	[SerializeField] private string mText = "";
 	[SerializeField] private Color mGradientBottom = new Color(0.7f, 0.7f, 0.7f, 1f);
-	[SerializeField] private int mFontSize = 16;
-	public Overflow overflowMethod = Overflow.ShrinkContent;
 
 	public string text { get { return mText; } set { mText = value ?? ""; } }
 	public Color gradientBottom { get { return mGradientBottom; } set { mGradientBottom = value; } }
-	public int fontSize { get { return mFontSize; } set { mFontSize = value; } }
 }
 
 public class UIBasicSprite : UIWidget
 {
 	public enum Flip { Nothing, Horizontally, Vertically, Both }
-	public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
 
 	[SerializeField] protected Flip mFlip = Flip.Nothing;
-	[SerializeField] protected Type mType = Type.Simple;
 	[SerializeField] protected float mFillAmount = 1f;
 
 	public Flip flip { get { return mFlip; } set { mFlip = value; } }
-	public Type type { get { return mType; } set { mType = value; } }
 	public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
 }
 
@@ -192,7 +181,6 @@ public class UIPanel : UIRect
 	public override float alpha { get { return mAlpha; } set { mAlpha = Mathf.Clamp01(value); } }
 	public int depth { get { return mDepth; } set { mDepth = value; } }
 	public Vector2 clipOffset { get { return mClipOffset; } set { mClipOffset = value; } }
-	public Vector4 baseClipRegion { get { return mClipRange; } set { mClipRange = value; } }
 
 	// The visible region: the clip region moved by the clip offset, or the whole screen when the panel does not clip.
 	public override Vector3[] localCorners
@@ -211,14 +199,11 @@ public class UIPanel : UIRect
 public class UISpriteData
 {
 	public string name = "Sprite";
-	public int x, y, width, height;
 }
 
 public class UIAtlas : MonoBehaviour
 {
 	[SerializeField] private List<UISpriteData> mSprites = new List<UISpriteData>();
-
-	public List<UISpriteData> spriteList { get { return mSprites; } set { mSprites = value; } }
 
 	public UISpriteData GetSprite(string name) { return mSprites.Find(s => s.name == name); }
 }

@@ -62,50 +62,6 @@ namespace UnityEngine
 
         public int length => m_Keys.Count;
 
-        public Keyframe this[int index] => m_Keys[index];
-
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index >= 0 && m_Keys.Count > 1) SmoothTangents(index, 0f);
-            return index;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            int index = 0;
-            while (index < m_Keys.Count && m_Keys[index].time < key.time) index++;
-            if (index < m_Keys.Count && m_Keys[index].time == key.time) return -1;
-            m_Keys.Insert(index, key);
-            return index;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            Keyframe old = m_Keys[index];
-            m_Keys.RemoveAt(index);
-            if (m_Keys.Exists(k => k.time == key.time)) key.time = old.time;
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-
-        public void SmoothTangents(int index, float weight)
-        {
-            Keyframe key = m_Keys[index];
-            bool hasPrev = index > 0, hasNext = index < m_Keys.Count - 1;
-            float slopeIn = hasPrev ? Slope(m_Keys[index - 1], key) : 0f;
-            float slopeOut = hasNext ? Slope(key, m_Keys[index + 1]) : 0f;
-            if (!hasPrev) slopeIn = slopeOut;
-            if (!hasNext) slopeOut = slopeIn;
-            float m = (1f + weight) * 0.5f * slopeIn + (1f - weight) * 0.5f * slopeOut;
-            key.inTangent = m;
-            key.outTangent = m;
-            m_Keys[index] = key;
-        }
-
-        static float Slope(Keyframe a, Keyframe b) => b.time != a.time ? (b.value - a.value) / (b.time - a.time) : 0f;
-
         public float Evaluate(float time)
         {
             int count = m_Keys.Count;
@@ -155,14 +111,5 @@ namespace UnityEngine
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-            => new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
     }
 }

@@ -7,16 +7,12 @@ using System.IO.Compression;
 namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
 	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -36,10 +32,7 @@ namespace UnityEngine
 
 		public TextureFormat format { get; private set; }
 
-		public Color GetPixel(int x, int y) { return m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color; }
-		public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
-		public void SetPixels(Color[] colors) { m_Pixels = (Color[])colors.Clone(); }
 
 		// Nothing is rendered, so what is read from the screen is blank.
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -54,15 +47,6 @@ namespace UnityEngine
 		}
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-
-		public bool Resize(int width, int height)
-		{
-			this.width = width;
-			this.height = height;
-			m_Pixels = new Color[width * height];
-			return true;
-		}
 
 		// A PNG of the pixels, 8-bit RGBA, its top row (the texture's last) first.
 		public byte[] EncodeToPNG()
@@ -123,21 +107,16 @@ namespace UnityEngine
 
 		public static RenderTexture active { get; set; }
 		public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
 		public void DiscardContents() { }
-		public void Release() { }
 	}
 
 	public class Shader : Object
 	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
 	}
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
-
 		public Material() { }
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; }
@@ -145,16 +124,12 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		public Texture mainTexture { get; set; }
 		public Color color { get; set; } = Color.white;
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
-		public void SetTextureOffset(string name, Vector2 offset) { m_Offsets[name] = offset; }
-		public Vector2 GetTextureOffset(string name) { return m_Offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
+		public void SetTextureOffset(string name, Vector2 offset) { }
 	}
 
 	public struct BoneWeight
 	{
-		public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-		public float weight0, weight1, weight2, weight3;
 	}
 
 	public class Mesh : Object
@@ -215,16 +190,6 @@ namespace UnityEngine
 			foreach (Vector3 v in m_Vertices) b.Encapsulate(v);
 			bounds = b;
 		}
-
-		public void RecalculateNormals() { normals = new Vector3[m_Vertices.Length]; }
-
-		public void Clear()
-		{
-			m_Vertices = new Vector3[0];
-			subMeshCount = 1;
-			m_Indices[0] = new int[0];
-			bounds = new Bounds();
-		}
 	}
 
 	public static class Resources
@@ -263,7 +228,6 @@ namespace UnityEngine
 		public TextAsset() { }
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; internal set; } = "";
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
 	}
 
 	public class Font : Object
@@ -272,10 +236,4 @@ namespace UnityEngine
 	}
 
 	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-
-	public class Sprite : Object
-	{
-		public Texture2D texture { get; set; }
-		public Rect rect { get; set; }
-	}
 }

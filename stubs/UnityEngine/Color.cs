@@ -21,12 +21,7 @@ namespace UnityEngine
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
-
-        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -45,66 +40,6 @@ namespace UnityEngine
 
         public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
         public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            Color c = white;
-            if (S == 0f) { c.r = V; c.g = V; c.b = V; return c; }
-            if (V == 0f) { c.r = 0f; c.g = 0f; c.b = 0f; return c; }
-            c.r = 0f; c.g = 0f; c.b = 0f;
-            float h6 = H * 6f;
-            int sector = (int)Math.Floor(h6);
-            float f = h6 - sector;
-            float p = V * (1f - S);
-            float q = V * (1f - S * f);
-            float t = V * (1f - S * (1f - f));
-            switch (sector)
-            {
-                case -1: c.r = V; c.g = p; c.b = q; break;
-                case 0: c.r = V; c.g = t; c.b = p; break;
-                case 1: c.r = q; c.g = V; c.b = p; break;
-                case 2: c.r = p; c.g = V; c.b = t; break;
-                case 3: c.r = p; c.g = q; c.b = V; break;
-                case 4: c.r = t; c.g = p; c.b = V; break;
-                case 5: c.r = V; c.g = p; c.b = q; break;
-                case 6: c.r = V; c.g = t; c.b = p; break;
-            }
-            if (!hdr)
-            {
-                c.r = Mathf.Clamp01(c.r);
-                c.g = Mathf.Clamp01(c.g);
-                c.b = Mathf.Clamp01(c.b);
-            }
-            return c;
-        }
-
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            if (rgbColor.b > rgbColor.g && rgbColor.b > rgbColor.r) HSVHelper(4f, rgbColor.b, rgbColor.r, rgbColor.g, out H, out S, out V);
-            else if (rgbColor.g > rgbColor.r) HSVHelper(2f, rgbColor.g, rgbColor.b, rgbColor.r, out H, out S, out V);
-            else HSVHelper(0f, rgbColor.r, rgbColor.g, rgbColor.b, out H, out S, out V);
-        }
-
-        static void HSVHelper(float offset, float dominant, float one, float two, out float H, out float S, out float V)
-        {
-            V = dominant;
-            if (V != 0f)
-            {
-                float small = one > two ? two : one;
-                float diff = V - small;
-                if (diff != 0f) { S = diff / V; H = offset + (one - two) / diff; }
-                else { S = 0f; H = offset + (one - two); }
-                H /= 6f;
-                if (H < 0f) H += 1f;
-            }
-            else
-            {
-                S = 0f;
-                H = 0f;
-            }
-        }
 
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color c && Equals(c);

@@ -36,18 +36,12 @@ namespace UnityEngine
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public float aspect { get; set; } = (float)Screen.width / Screen.height;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
 		public int cullingMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; } = Color.black;
 		public RenderTexture targetTexture { get; set; }
 		public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 
 		public void ResetProjectionMatrix() { projectionMatrix = Matrix4x4.identity; }
-		public void ResetAspect() { aspect = (float)Screen.width / Screen.height; }
 		public void Render() { }
 	}
 
@@ -59,22 +53,9 @@ namespace UnityEngine
 		public bool receiveShadows { get; set; } = true;
 		public bool castShadows { get; set; } = true;
 		public bool useLightProbes { get; set; }
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = (Material[])value.Clone(); } }
-		public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
 		public Material sharedMaterial { get { return m_Materials.Length > 0 ? m_Materials[0] : null; } set { m_Materials = new[] { value }; } }
 		public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-
-		public Bounds bounds
-		{
-			get
-			{
-				MeshFilter filter = GetComponent<MeshFilter>();
-				Mesh mesh = filter != null ? filter.sharedMesh : this is SkinnedMeshRenderer s ? s.sharedMesh : null;
-				Bounds local = mesh != null ? mesh.bounds : new Bounds();
-				return new Bounds(transform.TransformPoint(local.center), Vector3.Scale(local.size, transform.lossyScale));
-			}
-		}
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -94,7 +75,6 @@ namespace UnityEngine
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
 	}
 
 	// A MonoBehaviour here so that the engine loop wakes it like a script.
@@ -118,7 +98,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying { get { return m_Playing && (loop || Time.time < m_PlayedAt + duration); } }
-		public bool isStopped { get { return !IsAlive(); } }
 
 		public void Play() { Play(true); }
 		public void Play(bool withChildren)
@@ -139,15 +118,12 @@ namespace UnityEngine
 			if (withChildren) foreach (ParticleSystem p in Children()) p.Stop(false);
 		}
 
-		public void Clear(bool withChildren = true) { m_StoppedAt = float.NegativeInfinity; }
-
 		public void Simulate(float t, bool withChildren = true, bool restart = true)
 		{
 			if (restart) m_PlayedAt = Time.time - t;
 		}
 
 		// Particles live on after the emission ends, for their lifetime.
-		public bool IsAlive() { return IsAlive(true); }
 		public bool IsAlive(bool withChildren)
 		{
 			float emissionEnd = m_Playing ? (loop ? float.PositiveInfinity : m_PlayedAt + duration) : m_StoppedAt;
@@ -181,9 +157,7 @@ namespace UnityEngine
 		public float time { get; set; }
 		public float speed { get; set; } = 1f;
 		public float length { get { return clip.length; } }
-		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 		public bool enabled { get; set; }
-		public float weight { get; set; } = 1f;
 		public WrapMode wrapMode { get; set; }
 	}
 
@@ -195,8 +169,6 @@ namespace UnityEngine
 		readonly Queue<string> m_Queue = new Queue<string>();
 
 		public AnimationClip clip { get; set; }
-		public bool playAutomatically { get; set; } = true;
-		public WrapMode wrapMode { get; set; }
 		public bool isPlaying { get { foreach (AnimationState s in m_States.Values) if (s.enabled) return true; return false; } }
 
 		public AnimationState this[string name] { get { return State(name); } }
@@ -205,8 +177,6 @@ namespace UnityEngine
 		{
 			m_States[newName] = new AnimationState { name = newName, clip = clip, wrapMode = clip.wrapMode };
 		}
-
-		public int GetClipCount() { return m_States.Count; }
 
 		AnimationState State(string name)
 		{
@@ -221,7 +191,6 @@ namespace UnityEngine
 		public bool IsPlaying(string name) { return m_States.TryGetValue(name, out AnimationState s) && s.enabled; }
 
 		public bool Play() { return clip == null || Play(clip.name); }
-		public bool Play(PlayMode mode) { return Play(); }
 		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
 
 		public bool Play(string animation, PlayMode mode)
@@ -236,7 +205,6 @@ namespace UnityEngine
 
 		public void CrossFade(string animation) { Play(animation); }
 		public void CrossFade(string animation, float fadeLength) { Play(animation); }
-		public void CrossFade(string animation, float fadeLength, PlayMode mode) { Play(animation); }
 
 		public AnimationState PlayQueued(string animation) { return PlayQueued(animation, QueueMode.CompleteOthers); }
 
@@ -248,9 +216,7 @@ namespace UnityEngine
 		}
 
 		public void Stop() { foreach (AnimationState s in m_States.Values) { s.enabled = false; s.time = 0f; } m_Queue.Clear(); }
-		public void Stop(string name) { if (m_States.TryGetValue(name, out AnimationState s)) { s.enabled = false; s.time = 0f; } }
 		public void Rewind() { foreach (AnimationState s in m_States.Values) s.time = 0f; }
-		public void Rewind(string name) { if (m_States.TryGetValue(name, out AnimationState s)) s.time = 0f; }
 		public void Sample() { }
 
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(m_States.Values).GetEnumerator(); }
@@ -279,14 +245,11 @@ namespace UnityEngine
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 		public bool isPlaying { get { return clip != null && (loop ? !float.IsNegativeInfinity(m_StartedAt) : Time.time < m_StartedAt + clip.length); } }
 
 		public void Play() { m_StartedAt = Time.time; }
 		public void Stop() { m_StartedAt = float.NegativeInfinity; }
 		public void Pause() { }
 		public void UnPause() { }
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 }

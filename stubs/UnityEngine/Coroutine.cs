@@ -49,16 +49,12 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; } = true;
-		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		readonly MonoBehaviour m_Owner;
 		readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
-		internal readonly IEnumerator m_Routine;
 		internal string m_MethodName;
 		object m_Waiting;
 		float m_ResumeAt;
@@ -68,7 +64,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
 			m_Owner = owner;
-			m_Routine = routine;
 			m_MethodName = methodName;
 			m_Stack.Push(routine);
 		}

@@ -78,7 +78,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
 		public bool activeInHierarchy
@@ -94,8 +93,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
 		public void SetActive(bool value)
 		{
 			if (m_ActiveSelf == value || m_Destroyed)
@@ -110,17 +107,6 @@ namespace UnityEngine
 				EngineLoop.HierarchyActiveChanged(this, nowActive);
 			}
 		}
-
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform child in m_Transform)
-			{
-				child.gameObject.SetActiveRecursively(state);
-			}
-			SetActive(state);
-		}
-
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -187,15 +173,8 @@ namespace UnityEngine
 			return (Component[])ToArray(type, list);
 		}
 
-		public void GetComponents<T>(List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponents<T>());
-		}
-
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -205,19 +184,12 @@ namespace UnityEngine
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { var list = new List<Component>(); Collect(typeof(T), list, true, includeInactive); return (T[])(object)ToArray(typeof(T), list); }
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
 			var list = new List<Component>();
 			Collect(type, list, true, includeInactive);
 			return (Component[])ToArray(type, list);
-		}
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponentsInChildren<T>(includeInactive));
 		}
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
@@ -237,8 +209,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
 
 		public T[] GetComponentsInParent<T>(bool includeInactive)
 		{
@@ -309,14 +279,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			for (Transform t = m_Transform; t != null; t = t.parent)
-			{
-				t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-			}
-		}
-
 		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
@@ -355,19 +317,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return s_All.FindAll(go => go.tag == tag && go.activeInHierarchy).ToArray();
 		}
 
 		internal override void DestroyNow()

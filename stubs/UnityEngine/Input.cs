@@ -9,7 +9,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public float deltaTime { get; set; }
@@ -37,16 +36,10 @@ namespace UnityEngine
 		}
 
 		static readonly Queue<FrameInput> s_Pending = new Queue<FrameInput>();
-		static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
-		static KeyCode s_Down, s_Up;
+		static KeyCode s_Down;
 		static Touch? s_Touch;
 
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static Vector3 acceleration { get { return Vector3.zero; } }
-		public static bool anyKey { get { return s_Held.Count > 0 || s_Touch.HasValue; } }
-		public static bool anyKeyDown { get { return s_Down != KeyCode.None || (s_Touch.HasValue && s_Touch.Value.phase == TouchPhase.Began); } }
 		public static int touchCount { get { return s_Touch.HasValue ? 1 : 0; } }
-		public static Touch[] touches { get { return s_Touch.HasValue ? new[] { s_Touch.Value } : new Touch[0]; } }
 		public static Vector3 mousePosition { get; private set; }
 
 		internal static int PendingFrames { get { return s_Pending.Count; } }
@@ -60,17 +53,7 @@ namespace UnityEngine
 			return s_Touch.Value;
 		}
 
-		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return key != KeyCode.None && s_Down == key; }
-		public static bool GetKeyUp(KeyCode key) { return key != KeyCode.None && s_Up == key; }
-		public static bool GetKey(string name) { return GetKey(Parse(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
-		public static bool GetMouseButton(int button) { return button == 0 && s_Touch.HasValue && s_Touch.Value.phase != TouchPhase.Ended; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && s_Touch.HasValue && s_Touch.Value.phase == TouchPhase.Began; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && s_Touch.HasValue && s_Touch.Value.phase == TouchPhase.Ended; }
-		public static float GetAxis(string axisName) { return 0f; }
-		public static float GetAxisRaw(string axisName) { return 0f; }
 
 		static KeyCode Parse(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
 
@@ -100,21 +83,12 @@ namespace UnityEngine
 
 		internal static void NextFrame()
 		{
-			s_Up = s_Down;
-			if (s_Down != KeyCode.None)
-			{
-				s_Held.Remove(s_Down);
-			}
 			s_Down = KeyCode.None;
 			s_Touch = null;
 			if (s_Pending.Count > 0)
 			{
 				FrameInput next = s_Pending.Dequeue();
 				s_Down = next.key;
-				if (s_Down != KeyCode.None)
-				{
-					s_Held.Add(s_Down);
-				}
 				s_Touch = next.touch;
 				if (s_Touch.HasValue)
 				{
@@ -126,8 +100,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			s_Pending.Clear();
-			s_Held.Clear();
-			s_Down = s_Up = KeyCode.None;
+			s_Down = KeyCode.None;
 			s_Touch = null;
 		}
 	}

@@ -56,12 +56,6 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -102,15 +96,6 @@ namespace UnityEngine
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
 
-        public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
-
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = v.x; m.m13 = v.y; m.m23 = v.z;
-            return m;
-        }
-
         public static Matrix4x4 Rotate(Quaternion q)
         {
             float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
@@ -132,18 +117,6 @@ namespace UnityEngine
             m.m02 *= s.z; m.m12 *= s.z; m.m22 *= s.z;
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                Matrix4x4 t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        t[r, c] = this[c, r];
-                return t;
-            }
         }
 
         public Matrix4x4 inverse
@@ -174,29 +147,6 @@ namespace UnityEngine
                 Matrix4x4 r = new Matrix4x4();
                 for (int i = 0; i < 16; i++) r[i] = inv[i] / det;
                 return r;
-            }
-        }
-
-        public Vector3 lossyScale
-        {
-            get
-            {
-                Vector3 c0 = GetColumn(0), c1 = GetColumn(1), c2 = GetColumn(2);
-                Vector3 s = new Vector3(c0.magnitude, c1.magnitude, c2.magnitude);
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0f) s.x = -s.x;
-                return s;
-            }
-        }
-
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 c0 = GetColumn(0), c1 = GetColumn(1), c2 = GetColumn(2);
-                if (Vector3.Dot(Vector3.Cross(c0, c1), c2) < 0f) c0 = -c0;
-                Vector3 f = c2.normalized, u = c1.normalized, r = c0.normalized;
-                if (f.sqrMagnitude == 0f || u.sqrMagnitude == 0f || r.sqrMagnitude == 0f) return Quaternion.identity;
-                return Quaternion.FromAxes(r, u, f);
             }
         }
 

@@ -73,12 +73,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static Object FindObjectOfType(Type type)
-		{
-			Object[] all = FindObjectsOfType(type);
-			return all.Length > 0 ? all[0] : null;
-		}
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return (T[])FindObjectsOfType(typeof(T));
@@ -113,17 +107,10 @@ namespace UnityEngine
 			return (Object[])result;
 		}
 
-		public static Object Instantiate(Object original) { return Clone(original, null, null, null); }
-		public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, null, null); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, null, null, instantiateInWorldSpace); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, position, rotation); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, position, rotation); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, null, null); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, null, null); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, position, rotation); }
+		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent); }
 
-		static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldSpace = false)
+		static Object Clone(Object original, Transform parent)
 		{
 			if (IsNull(original))
 			{
@@ -150,12 +137,7 @@ namespace UnityEngine
 			Transform t = root.transform;
 			if (parent != null)
 			{
-				t.SetParent(parent, worldSpace || position.HasValue);
-			}
-			if (position.HasValue)
-			{
-				t.position = position.Value;
-				t.rotation = rotation.Value;
+				t.SetParent(parent, false);
 			}
 			root.AfterClone(sourceRoot.activeSelf);
 			return (Object)map[original];

@@ -59,13 +59,10 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-		public Vector3 velocity { get; set; }
 	}
 
 	public class BoxCollider2D : Behaviour
 	{
-		public Vector2 offset { get; set; }
 		public Vector2 size { get; set; } = Vector2.one;
 	}
 
@@ -81,9 +78,6 @@ namespace UnityEngine
 
 	public class Collision
 	{
-		public Collider collider { get; internal set; }
-		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	public static class Physics
@@ -142,8 +136,8 @@ namespace UnityEngine
 			}
 			else if (enter)
 			{
-				a.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = b }, SendMessageOptions.DontRequireReceiver);
-				b.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = a }, SendMessageOptions.DontRequireReceiver);
+				a.gameObject.SendMessage("OnCollisionEnter", new Collision(), SendMessageOptions.DontRequireReceiver);
+				b.gameObject.SendMessage("OnCollisionEnter", new Collision(), SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}

@@ -13,12 +13,8 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		// The frames' clock, also running in real time within a frame, so that a loop waiting on it inside one frame ends.
 		public static float realtimeSinceStartup { get { return s_Realtime = Mathf.Max(s_Realtime, unscaledTime + (float)s_InFrame.Elapsed.TotalSeconds); } }
-		public static float timeSinceLevelLoad { get { return time; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static int frameCount { get; private set; }
-		public static int captureFramerate { get; set; }
 
 		public static float timeScale
 		{

@@ -28,7 +28,6 @@ namespace UnityEngine
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; } = new byte[0];
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
-		public bool isDone { get { return true; } }
 		public override bool keepWaiting { get { return false; } }
 		public Texture2D textureNonReadable { get { return new Texture2D(); } }
 
