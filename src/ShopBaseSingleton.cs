@@ -116,11 +116,10 @@ public class ShopBaseSingleton<T> : UISingletonScreen<T> where T : class
 		SelectTab(ETabs.IAPPacks, true, true);
 	}
 
-	//! The button pays for the item and gives it
+	//! The button pays for the item and gives it (a new list: a click that sets up this button again does not run it)
 	public void SetupBuyButtonFull(UIButton lButton, StoreItem lItem, string lStoreFront, PriceRewardLabel lPrice)
 	{
-		lButton.onClick.Clear();
-		lButton.onClick.Add(new EventDelegate(() => StoreManager.Instance.ShopBuyCallback(lItem, lStoreFront)));
+		lButton.onClick = new List<EventDelegate> { new EventDelegate(() => StoreManager.Instance.ShopBuyCallback(lItem, lStoreFront)) };
 		lPrice.SetFromItem(lItem);
 		SetupBuyButtonSounds(lButton, lItem);
 	}

@@ -73,6 +73,20 @@ public class ShopTests : SceneTest
 	}
 
 	[Fact]
+	public void NeedMoreWithTooFewGemsForItsPackOffersTheGemPackAndWaitsForItsOwnTap()
+	{
+		Boot("Currency_Coins", 100, "Currency_Gems", 5);
+		Do("click ManagedButton Shop", "wait 1", "click Tile_606/Boost/Buy");
+		Unibiller.PayNextPurchase();
+		Do("click NeedMorePopup/Offer/Pack/Buy");
+		Assert.Contains("NeedMorePopup/Offer/Pack/Titled/Name: 20 gems", Shown());
+		Assert.Equal(5, Setting("Currency_Gems"));
+		Do("click NeedMorePopup/Offer/Pack/Buy");
+		Assert.Equal(15, Setting("Currency_Gems"));
+		Assert.Equal(5100, Setting("Currency_Coins"));
+	}
+
+	[Fact]
 	public void TheCharacterScreenBrowsesEquipsAndSellsGearHeadgearAndBoards()
 	{
 		Boot("Currency_Coins", 5000, "Currency_Gems", 45);
