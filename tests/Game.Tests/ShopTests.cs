@@ -300,6 +300,9 @@ public class ShopTests : SceneTest
 		Assert.True(User.Instance.CheckPurchase(201));
 		Assert.Equal("RonCharacter_Agent", Text("Outfit_Jalrania_Gear"));
 		Assert.False(CelebrityScoopUpsellPopup.Instance.IsScreenActive);
+		Do("click Celebrity", "wait 1", "click ManagedButton AccessoryInfoOpen", "wait 1");
+		Assert.Contains("HeadGearName: Cap", Shown());
+		Assert.DoesNotContain("Label Collect", Shown());
 	}
 
 	[Fact]
