@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // Queues the game's popups (IMessage screens, named by their panel or class) and shows them one at a time over the
-// main menu, each when no other is shown and it says it is ready. A popup is shown once until the trigger is reset (on the main menu).
+// main menu, each when no other is shown and it says it is ready. A message (a popup and its data) is shown once until the trigger is
+// reset (on the main menu).
 public class MessageManager : SingletonMonoBehaviour<MessageManager>
 {
 	public class MessageData
@@ -12,7 +13,7 @@ public class MessageManager : SingletonMonoBehaviour<MessageManager>
 	}
 
 	private readonly List<MessageData> m_Queue = new List<MessageData>();
-	private readonly HashSet<string> m_Shown = new HashSet<string>();
+	private readonly List<MessageData> m_Shown = new List<MessageData>();
 
 	public void CreateMessage(string lType)
 	{
@@ -21,7 +22,7 @@ public class MessageManager : SingletonMonoBehaviour<MessageManager>
 
 	public void CreateMessage(string lType, object lData)
 	{
-		if (!m_Shown.Contains(lType) && !m_Queue.Exists(m => m.type == lType))
+		if (!m_Shown.Exists(m => m.type == lType && m.messageData == lData) && !m_Queue.Exists(m => m.type == lType))
 		{
 			m_Queue.Add(new MessageData { type = lType, messageData = lData });
 		}
@@ -66,7 +67,7 @@ public class MessageManager : SingletonMonoBehaviour<MessageManager>
 			if (message.ReadyToDisplayMessage())
 			{
 				m_Queue.Remove(data);
-				m_Shown.Add(data.type);
+				m_Shown.Add(data);
 				message.OnMessageManagerWillShow();
 				screen.ShowMenu();
 				return;

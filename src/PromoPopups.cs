@@ -86,9 +86,13 @@ public class FlashSalePopup : UISingletonScreen<FlashSalePopup>, IMessage
 	public PriceRewardLabel m_OldPrice;
 	public PriceRewardLabel m_Price;
 
-	private SalesBulletin m_Sale;
-
 	protected override string m_ScreenName { get { return "FlashSale"; } }
+
+	//! The sale is the one FlashSaleMgr holds, whether or not its message was shown
+	private SalesBulletin m_Sale
+	{
+		get { return FlashSaleMgr.Instance.activeSale; }
+	}
 
 	//! The item on sale as the catalogue sells it
 	private StoreItem Item
@@ -98,7 +102,6 @@ public class FlashSalePopup : UISingletonScreen<FlashSalePopup>, IMessage
 
 	public void SetupFromBulletin(SalesBulletin lSale)
 	{
-		m_Sale = lSale;
 		m_TitleLabel.text = LocalisationManager.Instance.GetLocalisation("Store_" + lSale.RewardItem.Name);
 		m_OldPrice.gameObject.SetActive(lSale.OldCosts != null && lSale.OldCosts.Length > 0);
 		if (m_OldPrice.gameObject.activeSelf)
@@ -112,6 +115,7 @@ public class FlashSalePopup : UISingletonScreen<FlashSalePopup>, IMessage
 		base.ShowMenu();
 		if (m_Sale != null && Item != null)
 		{
+			SetupFromBulletin(m_Sale);
 			m_Price.SetFromItem(Item);
 		}
 	}

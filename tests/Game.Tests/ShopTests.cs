@@ -218,6 +218,20 @@ public class ShopTests : SceneTest
 	}
 
 	[Fact]
+	public void APushSaleIsTheSaleThatTheFlashSalePopupAndItsTileShowAndSell()
+	{
+		Boot("Purchases", "102");
+		Do("tap BulletinManager.RequestBulletinsDebugDocument pushsale");
+		Until(() => FlashSalePopup.Instance.IsScreenActive);
+		string shown = Shown();
+		Assert.Contains("FlashSale/Title: Double coins", shown);
+		Assert.Contains("LeftGrid/FlashSale/Timer: 00:59:5", shown);
+		Unibiller.PayNextPurchase();
+		Do("click FlashSale/Buy");
+		Assert.True(User.Instance.CheckPurchase(701));
+	}
+
+	[Fact]
 	public void ThePlusOnTheCoinsOpensTheMiniShopOfCurrencyPacks()
 	{
 		Boot("Currency_Coins", 10, "Currency_Gems", 10);
