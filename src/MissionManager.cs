@@ -287,8 +287,21 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
         FindActiveMissionForIAPPack();
     }
 
+    //! The mission of the pack the shop offers next, with its saved progress; none once it is complete (its pack waits
+    //! to be bought)
     public void FindActiveMissionForIAPPack()
     {
+        StoreItem pack = ShopBaseSingleton<ShopPage>.Instance.GetActiveIAPPack();
+        m_ActiveIAPPackMission = pack == null ? null : GetMissionFromStoreItem(pack);
+        string json;
+        if (m_ActiveIAPPackMission != null && User.Instance.GetSetting("ActiveIAPMission", out json))
+        {
+            m_ActiveIAPPackMission.RestoreFromJSON(Json.Deserialize(json) as Dictionary<string, object>);
+        }
+        if (m_ActiveIAPPackMission != null && m_ActiveIAPPackMission.IsComplete())
+        {
+            m_ActiveIAPPackMission = null;
+        }
     }
 
 
