@@ -45,6 +45,7 @@ public class DoubleCoinsPromoPopup : UISingletonScreen<DoubleCoinsPromoPopup>, I
 		{
 			User.Instance.SetSetting("DoubleCoinsPromoStart", DateTime.UtcNow.Ticks);
 		}
+		MainMenuScreen.Instance.SetDoubleCoinPromoVisible(IsTimerValid() && !ItemsPurchased());
 	}
 
 	public static bool IsTimerValid()

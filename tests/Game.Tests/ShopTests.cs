@@ -144,7 +144,7 @@ public class ShopTests : SceneTest
 		string[][] offers =
 		{
 			new[] { "tap MainMenuScreen.OpenStarterPack", "StarterPackPromo/Buy/Price: ¥12.00", "click StarterPackPromo/Buy", "700" },
-			new[] { "tap MainMenuScreen.OpenDoublerPromoWindow", "DoubleCoinsPromo/Timer: 23:59", "click DoubleCoinsPromo/Offer", "701" },
+			new[] { "click LeftGrid/DoubleCoins", "DoubleCoinsPromo/Timer: 23:59", "click DoubleCoinsPromo/Offer", "701" },
 			new[] { "frames 1", "DoubleCoinsPopup/Buy/Price: ¥18.00", "click DoubleCoinsPopup/Buy", "701" },
 			new[] { "tap MainMenuScreen.OpenOutfitPromoWindow", "OutfitPromo/Buy/Price/Label: ¥25.00", "click OutfitPromo/Buy", "703" },
 			new[] { "tap SkateboardUpsellPopup.ShowMenuWhenReady", "SkateboardUpsell/Buy/Price: ¥6.00", "click SkateboardUpsell/Buy", "800" },
