@@ -4,14 +4,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	// A collider's settings are serialised fields, so that Instantiate copies them
 	public class Collider : Component
 	{
 		internal static readonly List<Collider> s_All = new List<Collider>();
 
 		public Collider() { s_All.Add(this); }
 
+		[SerializeField] bool m_IsTrigger;
+
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
+		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
 		// The bounds in local space; the world bounds enclose them after the transform.
@@ -36,8 +39,11 @@ namespace UnityEngine
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public Vector3 size { get; set; } = Vector3.one;
+		[SerializeField] Vector3 m_Center;
+		[SerializeField] Vector3 m_Size = Vector3.one;
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 		internal override Bounds LocalBounds { get { return new Bounds(center, size); } }
 	}
 
