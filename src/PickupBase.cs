@@ -41,9 +41,13 @@ public class PickupBase : MonoBehaviour
 	{
 	}
 
+	//! A pickup of PickupManager's list starts; one without (a ring of coins) only lets its coins be picked up
 	public virtual void OnPickup()
 	{
-		PickupManager.Instance.OnPickup(this, m_PickupName, true);
+		if (!string.IsNullOrEmpty(m_PickupName))
+		{
+			PickupManager.Instance.OnPickup(this, m_PickupName, true);
+		}
 	}
 
 	//! Moves towards the target, pStrength metres a second (the magnet's pull)

@@ -18,6 +18,7 @@ public static partial class Program
 		{ "Pickup_Skateboard", ePickups.Skateboard, 30f, 0f, true, false }, { "Pickup_DoubleJump", ePickups.DoubleJump, 10f, 2f, true, true },
 		{ "Pickup_CoinJump", ePickups.CoinJump, 10f, 2f, true, true }, { "Pickup_Letter", ePickups.LetterPickup, 0f, 0f, true, false },
 		{ "Pickup_MysteryBox", ePickups.MysteryBox, 0f, 0f, true, false }, { "Pickup_Token", ePickups.Token, 0f, 0f, true, false },
+		{ "Pickup_GiftBox", ePickups.GiftDice, 0f, 0f, true, false },
 	};
 
 	// The runner's body (a trigger the size of the troll, moved by script), its model's animations (the intro's lasts as
@@ -40,6 +41,14 @@ public static partial class Program
 			pickups.Add(new Pickup { m_Name = (string)kPickups[i, 0], m_Type = (ePickups)kPickups[i, 1], m_Duration = (float)kPickups[i, 2], m_UpgradeDuration = (float)kPickups[i, 3], m_Collect = (bool)kPickups[i, 4], m_AddTime = (bool)kPickups[i, 5] });
 		}
 		pickups[0].m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData { type = ePickups.Magnet, modelPath = kMagnet };
+		// The pickups that the track's placeholders show (kPlaceholderPickups, by their models): each from 200 m into a run,
+		// once its interval (m) is run since the last one placed
+		foreach (KeyValuePair<string, int> model in kPlaceholderPickups)
+		{
+			Pickup pickup = pickups.Find(p => p.m_Name == "Pickup_" + ResourceMan.ResMan.PrettyAssetName(model.Key));
+			pickup.m_Flags = Pickup.eFlags.PlaceholderPickup;
+			pickup.m_PlaceholderPickupData = new PlaceholderPickupMgr.PickupData { identifier = pickup.m_Name, type = pickup.m_Type, modelPath = model.Key, minDistance = 200, maxInterval = model.Value };
+		}
 		game.GetComponent<PickupManager>().m_Pickups = pickups.ToArray();
 		game.gameObject.AddComponent<PlaceholderPickupMgr>();
 

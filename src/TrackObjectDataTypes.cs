@@ -56,6 +56,16 @@ public class PickupPathData : TrackObjectData
 public class PlaceholderPickupData : TrackObjectData
 {
 	public List<string> validPickupModels = new List<string>();
+
+	//! Each pickup it may show is pooled
+	public override void AddAssetPoolRequirements(ref Dictionary<string, int> pAssetCounts, float pMaxViewableDistance)
+	{
+		base.AddAssetPoolRequirements(ref pAssetCounts, pMaxViewableDistance);
+		foreach (string model in validPickupModels)
+		{
+			AddAssetRequirement(ref pAssetCounts, model);
+		}
+	}
 }
 
 public class RespawnTriggerData : TrackObjectData

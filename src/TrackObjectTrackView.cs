@@ -8,6 +8,8 @@ public class TrackObjectTrackView : MonoBehaviour, ITrackObjectTrackView
 	protected TrackObjectData data;
 	protected IThemedAssetPool assetPools;
 	protected float scale;
+	//! The model shown (the data's, unless a view chooses another)
+	protected string modelPath;
 	AssetToken modelToken;
 	AssetToken collisionToken;
 
@@ -17,6 +19,7 @@ public class TrackObjectTrackView : MonoBehaviour, ITrackObjectTrackView
 		data = (TrackObjectData)pData;
 		assetPools = pAssetPools;
 		scale = pScale;
+		modelPath = data.modelPrefabPath;
 		Vector3 pos;
 		Quaternion rot;
 		GetPlacement(pTrack, data, pLayerLength, pScale, out pos, out rot);
@@ -48,8 +51,13 @@ public class TrackObjectTrackView : MonoBehaviour, ITrackObjectTrackView
 		bool show = HasAssetsInRange(pDist, pAssetRangeAhead, pAssetRangeBehind, TrackLayer.RangeType.Partial) && data.EvaluateBehaviours(track) == eTrackObjectBehaviour.Show;
 		if (show && modelToken == null && collisionToken == null)
 		{
-			modelToken = TakeAsset(data.modelPrefabPath);
+			modelToken = TakeAsset(modelPath);
 			collisionToken = TakeAsset(data.collisionPrefabPath);
+			TrackObjectCollision hit = collisionToken != null ? collisionToken.GetCachedComponent<TrackObjectCollision>() : null;
+			if (hit != null && !hit.preserveColliderNames)
+			{
+				hit.SetGrindGroup(data.contiguousGroup);
+			}
 		}
 		else if (!show)
 		{

@@ -8,7 +8,7 @@ public class TrackObjectTrackViewFactory
 
 	public Type ViewTypeForData(ITrackObjectData pData)
 	{
-		return pData is ScatterSplineData ? typeof(ScatterSplineTrackView) : typeof(TrackObjectTrackView);
+		return pData is ScatterSplineData ? typeof(ScatterSplineTrackView) : pData is PlaceholderPickupData ? typeof(PlaceholderPickupTrackView) : typeof(TrackObjectTrackView);
 	}
 
 	public ITrackObjectTrackView AddViewForData(GameObject pGameObject, ITrackObjectData pData)

@@ -172,6 +172,24 @@ public class MissionTests : SceneTest
 		Assert.Equal(5f, Top(2).CurrentCounter);
 	}
 
+	// From 200 m into a run the track's placeholders show a letter of today's word (to a player past the purchase
+	// tutorial): run through, it is collected in the daily word
+	[Fact]
+	public void ALetterOnTheTrackIsCollectedInTheDailyWord()
+	{
+		Boot("UITutorialValue", 2);
+		EngineLoop.Execute("click Play");
+		Until(() => LetterPickupManager.Instance.LettersThisRun == 1, 30f);
+		Assert.InRange(MiderelController.Instance.Distance, 200f, 300f);
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+		EngineLoop.Execute("click Quit");
+		EngineLoop.Execute("click Yes");
+		Wait(1f);
+		OpenGoals("DailyChallenge");
+		string word = LetterPickupManager.Instance.CurrentWord;
+		Assert.Contains("DailyChallenge/WordActive/Word/Collected: " + word[0] + new string('_', word.Length - 1), Shown());
+	}
+
 	[Fact]
 	public void SkippingAMissionCostsCoinsAndWithTooFewTheNeedMorePopupOpens()
 	{

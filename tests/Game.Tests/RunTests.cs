@@ -162,6 +162,35 @@ public class RunTests : SceneTest
 		Assert.True(SaveMeScreen.Instance.IsScreenActive);
 	}
 
+	// Running through a ring frees its eight coins, which fly to the runner and are taken; the pickups' models bob and spin
+	[Fact]
+	public void ARingsCoinsAreTakenAtOnceAndThePickupsModelsBobAndSpin()
+	{
+		StartRun();
+		Transform model = Ahead(new[] { "Magnet" }).Find("Model");
+		Vector3 position = model.localPosition;
+		Quaternion rotation = model.localRotation;
+		Transform ring = RunInto(false, "Ring");
+		Wait(0.2f);
+		Assert.NotEqual(position, model.localPosition);
+		Assert.NotEqual(rotation, model.localRotation);
+		Assert.Equal(8, ring.GetComponentsInChildren<CoinPickup>(true).Count(c => !c.gameObject.activeSelf));
+	}
+
+	// On a skateboard the runner grinds the two rails in the middle of a barrier piece, each a rail more in the combo,
+	// which is scored once the runner has been off the rails for a while
+	[Fact]
+	public void OnASkateboardTheRunnerGrindsTheRailsAndTheComboIsScored()
+	{
+		StartRun("Boost_Skateboard", 1);
+		EngineLoop.Execute("swipe down");
+		Until(() => Runner.GrindComboSessionMax >= 2, 20f);
+		Assert.True(HUDEndlessPage.Instance.m_grindPanel.gameObject.activeSelf);
+		Assert.Equal(UI.Instance.m_Distance + (int)UI.Instance.m_Coins, (int)UI.Instance.m_Score);
+		Until(() => Runner.SubGrindComboScore == 0, 20f);
+		Assert.True((int)UI.Instance.m_Score > UI.Instance.m_Distance + (int)UI.Instance.m_Coins + 20);
+	}
+
 	[Fact]
 	public void ABoostStartAndAScoreBoostComeFromThePlayersStock()
 	{

@@ -102,7 +102,8 @@ public class TrackTests : SceneTest
 		RunTo(2 * L + track.objectRangeBehind + 1f);
 		Assert.Equal(0, laneItems.activeViewCount);
 		Assert.Empty(Shown(NodeAt(L)));
-		Assert.DoesNotContain(Shown(NodeAt(2 * L)), t => t.position.z < runner.Distance - track.assetRangeBehind - 2f);
+		// (a rail, 12 m long, is shown while its far end is in range)
+		Assert.DoesNotContain(Shown(NodeAt(2 * L)), t => t.position.z < runner.Distance - track.assetRangeBehind - 8f);
 	}
 
 	[Fact]
