@@ -4,7 +4,9 @@ using UnityEngine;
 //! curve by distance), faster when boosting (high over the track), on three lanes; swipes move it across, make it jump,
 //! dive, or step on a skateboard. On a skateboard it grinds the rails it touches. Touching a pickup picks it up,
 //! touching an obstacle kills it unless it is boosting, recovering, or on a skateboard (which the crash breaks).
-//! Each metre run scores one point times the score multiplier, which grows with the mission level and in a run.
+//! Each metre run scores one point times the score multiplier, which grows with the mission level and in a run; the
+//! lane missions are timed while it runs (again from nought on each change of lane), the no-coin ones count the metres
+//! run before the run's first coin.
 //! Its animations play by name on its model.
 public class MiderelController : SingletonMonoBehaviour<MiderelController>
 {
@@ -165,6 +167,10 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		if (metres > m_ScoredMetres)
 		{
 			UI.Instance.AddScoreMultiplier(metres - m_ScoredMetres);
+			if ((int)UI.Instance.m_Coins == 0)
+			{
+				MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_noCoinsDistance, metres - m_ScoredMetres);
+			}
 			if ((int)(metres / m_DistanceMilestone) > (int)(m_ScoredMetres / m_DistanceMilestone))
 			{
 				UI.Instance.GetHUDEndlessPage.ShowDistance((int)(metres / m_DistanceMilestone) * m_DistanceMilestone);
@@ -376,6 +382,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		MiderelState = eState.Dead;
 		ControlState = eControlState.Off;
 		DrivingVelocity = DrivingVelocityDelta = 0f;
+		MissionManager.Instance.StopTimedMission(Mission.EObjectiveType.k_runInSameLane);
 		PlayAnimationInstant("Death");
 		DisplayTutorialStep(false);
 		GameController.Instance.Death();
@@ -482,6 +489,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		PlayAnimation("Run");
 		m_TutorialStep = GameController.Instance.tutorialComplete ? -1 : 0;
 		DisplayTutorialStep(true);
+		MissionManager.Instance.StartTimedMission(Mission.EObjectiveType.k_runInSameLane);
 	}
 
 	//! Out of the run: standing, nothing run (the track behind the menu starts again from its start)
@@ -489,6 +497,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 	{
 		EndGrindCombo(true);
 		DisplayTutorialStep(false);
+		MissionManager.Instance.StopTimedMission(Mission.EObjectiveType.k_runInSameLane);
 		m_TutorialStep = -1;
 		CurrentVelocity = Distance = DistanceUnscaled = 0f;
 		MiderelState = eState.Idle;
@@ -505,6 +514,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 	{
 		MiderelState = eState.Running;
 		m_Y = m_VerticalVelocity = 0f;
+		MissionManager.Instance.StartTimedMission(Mission.EObjectiveType.k_runInSameLane);
 		GameController.Instance.endlessController.DestroyLaneItems(30f, 2f, 0f, TrackNodeLayerMgr.DestroyType.SkateboardCollision, TrackLayer.RangeType.Partial);
 		PlayAnimation("Run");
 		DisplayTutorialStep(true);

@@ -172,6 +172,31 @@ public class MissionTests : SceneTest
 		Assert.Equal(5f, Top(2).CurrentCounter);
 	}
 
+	// In a run the lane missions are timed from the start, again from nought on each change of lane, and the no-coin ones
+	// count the metres before the first coin
+	[Fact]
+	public void FifteenSecondsOfARunInOneLaneCompleteTheLaneMission()
+	{
+		SavedMissions("Lane15 Coins100 Grind3", "NoCoins300 Spend2000 Revive1", "Coins500 BoostStart2 Magnet2");
+		Boot();
+		EngineLoop.Execute("click Play");
+		Until(() => GameController.Instance.state == GameController.State.Endless);
+		Wait(1f);
+		Assert.Equal((int)MiderelController.Instance.Distance, Top(1).CurrentCounter);
+		Wait(2f);
+		Assert.Equal(3f, Top(0).CurrentCounter, 0.1f);
+		EngineLoop.Execute("swipe right");
+		EngineLoop.Execute("swipe left");
+		EngineLoop.RunFrames(6);
+		Assert.True(Top(0).CurrentCounter < 0.3f);
+		Wait(14.5f);
+		Assert.Equal("Lane15", Top(0).m_Name);
+		Assert.True(UI.Instance.m_Coins > 0);
+		Assert.Equal(0f, Top(1).CurrentCounter);
+		Wait(1f);
+		Assert.Equal("Coins100", Top(0).m_Name);
+	}
+
 	// From 200 m into a run the track's placeholders show a letter of today's word (to a player past the purchase
 	// tutorial): run through, it is collected in the daily word
 	[Fact]
