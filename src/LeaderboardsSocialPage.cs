@@ -89,7 +89,8 @@ public class LeaderboardsSocialPage : SocialPageBase
 		else
 		{
 			int best = User.Instance.BestScore;
-			m_RankLabel.text = LeaderboardHelper.GetRankName(best) + ": " + string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.FromNextRank), LeaderboardHelper.GetScoreToNextRank(best));
+			LocalisationManager text = LocalisationManager.Instance;
+			m_RankLabel.text = LeaderboardHelper.GetRankName(best) + ": " + string.Format(text.GetLocalisation(LocalisationEnum.VariableAway), LeaderboardHelper.GetScoreToNextRank(best)) + " " + text.GetLocalisation(LocalisationEnum.FromNextRank);
 		}
 	}
 }

@@ -119,6 +119,7 @@ public class RunTests : SceneTest
 		StartRun();
 		Transform magnet = RunInto(false, "Magnet");
 		Assert.False(magnet.gameObject.activeSelf);
+		Assert.DoesNotContain(FormattableString.Invariant($"Magnet {magnet.position.x:0.#},{magnet.position.z:0.#}"), Shown("track"));
 		Assert.True(PickupManager.Instance.Magnet);
 		Assert.Single(HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>());
 		Wait(2f);
@@ -257,6 +258,8 @@ public class RunTests : SceneTest
 		int score = UI.Instance.m_Score, coins = UI.Instance.m_Coins, distance = UI.Instance.m_Distance;
 		Assert.True(coins > 0);
 		Until(() => SaveMeScreen.Instance.IsScreenActive);
+		Wait(0.3f);
+		Assert.Contains("SaveMeInternal/Tiles/Top/m_BottomLabel: from the next rank", Shown());
 		for (int i = 0; i < 5; i++)
 		{
 			EngineLoop.Execute("tap SaveMeScreen.SaveMeSkip");

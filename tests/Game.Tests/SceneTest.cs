@@ -76,12 +76,12 @@ public abstract class SceneTest
 		EngineLoop.RunFrames(1);
 	}
 
-	// What `show` prints.
-	protected static string Shown()
+	// What `show` (or another command) prints.
+	protected static string Shown(string command = "show")
 	{
 		StringWriter shown = new StringWriter();
 		EngineLoop.Out = shown;
-		EngineLoop.Execute("show");
+		EngineLoop.Execute(command);
 		EngineLoop.Out = Console.Out;
 		return shown.ToString();
 	}

@@ -84,7 +84,7 @@ public class SocialTests : SceneTest
 		Do("click ManagedButton Leaderboards", 1f);
 		Do("click Weekly");
 		Assert.Contains("LeaderboardEntry_1/Medal: Grinder", Shown());
-		Assert.Contains("Connected/Rank: Grinder: 20000 points to the next rank", Shown());
+		Assert.Contains("Connected/Rank: Grinder: 20000 away from the next rank", Shown());
 		Assert.Equal("Rookie", LeaderboardHelper.GetRankName(0));
 		Assert.Equal(5000, LeaderboardHelper.GetScoreToNextRank(0));
 		Assert.Equal(0, LeaderboardHelper.GetScoreToNextRank(250000));
