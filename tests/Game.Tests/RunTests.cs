@@ -119,6 +119,7 @@ public class RunTests : SceneTest
 		StartRun();
 		Transform magnet = RunInto(false, "Magnet");
 		Assert.False(magnet.gameObject.activeSelf);
+		Assert.DoesNotContain(FormattableString.Invariant($"Magnet {magnet.position.x:0.#},{magnet.position.z:0.#}"), Shown("track"));
 		Assert.True(PickupManager.Instance.Magnet);
 		Assert.Single(HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>());
 		Wait(2f);
@@ -160,6 +161,35 @@ public class RunTests : SceneTest
 		Wait(1.5f);
 		Assert.Equal(distance, Runner.Distance);
 		Assert.True(SaveMeScreen.Instance.IsScreenActive);
+	}
+
+	// Running through a ring frees its eight coins, which fly to the runner and are taken; the pickups' models bob and spin
+	[Fact]
+	public void ARingsCoinsAreTakenAtOnceAndThePickupsModelsBobAndSpin()
+	{
+		StartRun();
+		Transform model = Ahead(new[] { "Magnet" }).Find("Model");
+		Vector3 position = model.localPosition;
+		Quaternion rotation = model.localRotation;
+		Transform ring = RunInto(false, "Ring");
+		Wait(0.2f);
+		Assert.NotEqual(position, model.localPosition);
+		Assert.NotEqual(rotation, model.localRotation);
+		Assert.Equal(8, ring.GetComponentsInChildren<CoinPickup>(true).Count(c => !c.gameObject.activeSelf));
+	}
+
+	// On a skateboard the runner grinds the two rails in the middle of a barrier piece, each a rail more in the combo,
+	// which is scored once the runner has been off the rails for a while
+	[Fact]
+	public void OnASkateboardTheRunnerGrindsTheRailsAndTheComboIsScored()
+	{
+		StartRun("Boost_Skateboard", 1);
+		EngineLoop.Execute("swipe down");
+		Until(() => Runner.GrindComboSessionMax >= 2, 20f);
+		Assert.True(HUDEndlessPage.Instance.m_grindPanel.gameObject.activeSelf);
+		Assert.Equal(UI.Instance.m_Distance + (int)UI.Instance.m_Coins, (int)UI.Instance.m_Score);
+		Until(() => Runner.SubGrindComboScore == 0, 20f);
+		Assert.True((int)UI.Instance.m_Score > UI.Instance.m_Distance + (int)UI.Instance.m_Coins + 20);
 	}
 
 	[Fact]
@@ -228,6 +258,8 @@ public class RunTests : SceneTest
 		int score = UI.Instance.m_Score, coins = UI.Instance.m_Coins, distance = UI.Instance.m_Distance;
 		Assert.True(coins > 0);
 		Until(() => SaveMeScreen.Instance.IsScreenActive);
+		Wait(0.3f);
+		Assert.Contains("SaveMeInternal/Tiles/Top/m_BottomLabel: from the next rank", Shown());
 		for (int i = 0; i < 5; i++)
 		{
 			EngineLoop.Execute("tap SaveMeScreen.SaveMeSkip");
