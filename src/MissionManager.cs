@@ -688,6 +688,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
             Debug.Log("Level up triggered!");
             m_CurrentLevel = Mathf.Min(m_CurrentLevel + 1, MiderelController.Instance.m_maxScoreMultiplier);
             m_CurrentScore -= levelUpThreshold;
+            User.Instance.SetSetting(SCORE_KEY, m_CurrentScore);
             User.Instance.SetSetting(LEVEL_KEY, m_CurrentLevel);
 
             if(CurrentLevel >= DifficultyThresholds[0] && ((CurrentLevel - 1) < DifficultyThresholds[0]))

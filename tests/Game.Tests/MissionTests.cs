@@ -117,6 +117,7 @@ public class MissionTests : SceneTest
 		Assert.Equal("Lane15", Top(0).m_Name);
 		Assert.Equal("Grind3", Groups()[0].Missions[1].m_Name);
 		Assert.Equal(2, MissionManager.Instance.CurrentLevel);
+		Assert.Equal(4 - 3, MissionManager.Instance.CurrentScore);
 		Assert.Equal(1, MissionManager.Instance.GetTotalCompleteMissions());
 		Assert.Equal(250 + 100, Setting("Currency_Coins"));
 	}
