@@ -147,6 +147,7 @@ public static partial class Program
 		daily.footballTexture = new Texture2D(64, 64);
 		daily.layoutRootSprite = Widget<DailyEventLayouts.DefaultLayout>(daily.eventGroup.transform, "Sprite");
 		daily.layoutRootTexture = Widget<DailyEventLayouts.DefaultLayout>(daily.eventGroup.transform, "Texture");
+		daily.layoutRootTexture.bodyTexture = Widget<UITexture>(daily.layoutRootTexture, "Body");
 		daily.layoutRootMultiSprite = Widget<DailyEventLayouts.ItemDiscountsLayout>(daily.eventGroup.transform, "MultiSprite");
 		daily.layoutRootMultiTexture = Widget<DailyEventLayouts.ItemDiscountsLayout>(daily.eventGroup.transform, "MultiTexture");
 		daily.layoutRootMultiSprite.layoutSprites = Enumerable.Range(0, 4).Select(i => Widget<UISprite>(daily.layoutRootMultiSprite, "Sprite" + i)).ToArray();

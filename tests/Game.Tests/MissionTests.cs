@@ -267,13 +267,37 @@ public class MissionTests : SceneTest
 		Assert.Equal(6, MiderelController.Instance.CurrentScoreMultiplier);
 		GameController.Instance.ExitGame(() => { });
 
-		CharacterManager.Instance.InitCharacter(2, false);
+		CharacterManager.Instance.InitCharacter(0, false);
 		DailyEvent trial = DailyEventOfType(eDailyEventType.ItemTrial);
-		Assert.True(trial.IsItemTrial(207));
-		Assert.False(trial.IsItemTrial(201));
-		EngineLoop.Execute("click DailyEvent");
-		Wait(1.2f);
-		Assert.Contains("DailyEvent/Event/Description: Try the Cool outfit for free today!", Shown());
+		Assert.True(trial.IsItemTrial(201));
+		Assert.False(trial.IsItemTrial(207));
+	}
+
+	// The page of each kind for the default character: its title, text and picture, and where its Show me goes
+	[Fact]
+	public void TheDailyEventPageOfEachKindShowsItsPictureAndShowMeGoesWhereItSays()
+	{
+		Boot("Purchases", 102);
+		string[,] kinds = {
+			{ "ItemTrial", "Free trial", "Try the Agent outfit for free today!", "Jalrania/Thumbnails/RonCharacter_Agent", "GearName: Agent outfit" },
+			{ "TemporaryItem", "Cap", "The Cap is yours to use today!", "Jalrania/Thumbnails/RonCharacter_Cap_Headgear", "HeadGearName: Cap" },
+			{ "CharacterBonus", "Monkey's day", "Run as Monkey today for a x5 score multiplier!", "Monkey/Thumbnails/MonkeyCharacter_No_Headgear", "MainMenu/" } };
+		for (int i = 0; i < kinds.GetLength(0); i++)
+		{
+			DailyEvent daily = DailyEventOfType(Enum.Parse<eDailyEventType>(kinds[i, 0]));
+			EngineLoop.Execute("click DailyEvent");
+			Wait(1.2f);
+			Assert.Contains("InnerGoalsMenu/DailyEvent/Title: " + kinds[i, 1] + " " + daily.dayOfWeek, Shown());
+			Assert.Contains("DailyEvent/Event/Description: " + kinds[i, 2], Shown());
+			Assert.Equal("Characters/" + kinds[i, 3], UnityEngine.Object.FindObjectOfType<DailyEventPage>().layoutRootTexture.bodyTexture.mainTexture.name);
+			EngineLoop.Execute("click ShowMe");
+			Wait(1f);
+			Assert.Contains(kinds[i, 4], Shown());
+			Assert.DoesNotContain("InnerGoalsMenu", Shown());
+			EngineLoop.Execute("key Escape");
+			Wait(1f);
+		}
+		Assert.Equal(1, CharacterManager.Instance.CharacterIndex);
 	}
 
 	[Fact]
