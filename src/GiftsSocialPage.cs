@@ -40,11 +40,13 @@ public class GiftsSocialPage : SocialPageBase
 			GiftBulletin gift = gifts[i];
 			GameObject tile = Instantiate(m_ListTemplate);
 			tile.name = string.Format("GiftEntry_{0}", i);
+			tile.GetComponent<BadgeComponent>().BadgeIdentifier = tile.name;
 			tile.SetActive(true);
 			Generic.ObjectAttach(tile.transform, m_FFGrid.transform);
 			tile.GetComponent<GiftListTile>().Init(gift, new EventDelegate(() => _Collect(gift)));
 		}
 		m_ItemTable.repositionNow = true;
+		BadgeManager.Instance.RefreshBadgesForScreen(GetComponent<UIPanel>());
 	}
 
 	private void _Collect(GiftBulletin lGift)

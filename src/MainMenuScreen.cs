@@ -145,7 +145,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 		var charBadge = SingletonMonoBehaviour<BadgeManager>.Instance.AddPath("MainMenu", "Celebrity", BadgeManager.EBadgeType.BasicBadge);
 		var accBadge = charBadge.AddPath("CharacterScreenTop","Headgear_"+item.ItemId);
 
-		accBadge.AddPath("CharacterScreenTop","ManagedButton AccessoryInfoOpen",r=>lPage.BadgeActiveHandler_CurrentSkateboardItem(item)).AddPath("Accessory InfoWindow","Purchase").FinalizePath();
+		accBadge.AddPath("CharacterScreenTop","ManagedButton AccessoryInfoOpen",r=>lPage.BadgeActiveHandler_CurrentAccessoryItem(item)).AddPath("Accessory InfoWindow","Purchase").FinalizePath();
 	}
 	
 	public static void AddSkateboardBadge(EvneDor.Store.Core.StoreItem item, string buttonName = "Collect")
@@ -337,6 +337,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 	{
 		GetLabel("ManagedLabel MainMenuBoards").text = UI.Instance.m_Skateboards.ToString();		
 		PopulateCharacterMenu();
+		CheckForCharacterGifts();
 	}
 	
 	/// <summary>

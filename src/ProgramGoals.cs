@@ -81,13 +81,15 @@ public static partial class Program
 	// A badge shown on the button (on its background) while a path of BadgeManager ends or passes there (the
 	// identifier: the name of the button, or the object's own name when null, as the carousel's tiles are named
 	// after their item).
-	private static void Badge(Transform button, string identifier)
+	private static BadgeComponent Badge(Transform button, string identifier)
 	{
 		if (button.GetComponent<UIWidget>() == null)
 		{
 			button.gameObject.AddComponent<UISprite>();
 		}
-		button.gameObject.AddComponent<BadgeComponent>().BadgeIdentifier = identifier;
+		BadgeComponent badge = button.gameObject.AddComponent<BadgeComponent>();
+		badge.BadgeIdentifier = identifier;
+		return badge;
 	}
 
 	// Each goal's text, progress and skip button, the mission level and its points

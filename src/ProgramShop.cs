@@ -16,12 +16,16 @@ public static partial class Program
 		foreach (string tab in new[] { "Boosts", "Shop", "IAPPacks" })
 		{
 			Button(shop.m_RadialGrid, tab + "Button", null, null, "Shop_" + tab).gameObject.AddComponent<UICenterOnClick>();
+			Badge(shop.m_RadialGrid.transform.Find(tab + "Button"), tab + "Button");
 		}
 		shop.m_Window = Widget<FFWindow>(Widget<UIPanel>(shop, "Shop Window"), "Window");
 		shop.m_Window.m_Width = shop.m_Window.m_Height = 600;
+		wheel.transform.parent.gameObject.SetActive(false);
+		shop.m_Window.transform.parent.gameObject.SetActive(false);
 		StoreGrid(shop, shop.m_Window.transform, prefabs);
 		shop.m_IAPPackPrefab = Pack(prefabs);
 		Button(menu.m_MainContent, "ManagedButton Shop", shop, "ShowMenu", "Shop");
+		Badge(menu.m_MainContent.transform.Find("ManagedButton Shop"), "Store");
 
 		MiniShopPopup mini = Screen<MiniShopPopup>(ui, "MiniShop", 26);
 		Text(mini, "MiniShop/Title", "Shop_Shop");
@@ -105,8 +109,8 @@ public static partial class Program
 		Transform reward = Widget<UISprite>(prefabs, "PackReward").transform;
 		Widget<UILabel>(reward, "Label");
 		Set(pack, "m_rewardPrefab", reward.gameObject);
-		Set(pack, "m_expandBadge", Widget<BadgeComponent>(pack, "Top"));
-		Set(pack, "m_purchaseBadge", Widget<BadgeComponent>(pack, "Bottom/Buy"));
+		Set(pack, "m_expandBadge", Badge(pack.transform.Find("Top"), null));
+		Set(pack, "m_purchaseBadge", Badge(buy.transform, null));
 		Set(pack, "m_OnToggle", new List<EventDelegate>());
 		return pack.gameObject;
 	}
@@ -131,13 +135,14 @@ public static partial class Program
 		TweenPosition[] navigation = new TweenPosition[3];
 		for (int i = 0; i < 3; i++)
 		{
-			UIPanel panel = Widget<UIPanel>(ui.transform, wheels[i][0]);
+			UIPanel panel = Widget<UIPanel>(character.transform, wheels[i][0]);
 			Transform slide = Widget<TweenPosition>(panel, i == 1 ? "Anchor/Slide" : "Slide").transform;
 			UIScrollView scroll = Widget<UIScrollView>(slide, "Scroll View");
 			scroll.movement = i == 1 ? UIScrollView.Movement.Vertical : UIScrollView.Movement.Horizontal;
 			character.m_ItemGrids[i] = Widget<FFGridWrap>(scroll, "Grid").transform;
 			character.m_ItemGrids[i].gameObject.AddComponent<UICenterOnChild>();
 			navigation[i] = Button(panel, wheels[i][1], character, wheels[i][2], "Character_" + wheels[i][3]).gameObject.AddComponent<TweenPosition>();
+			Badge(navigation[i].transform, wheels[i][1]);
 			panel.gameObject.SetActive(false);
 			character.m_SubCameraPosition[i] = Widget<Transform>(character, "Camera " + i);
 			UITexture item = Widget<UITexture>(prefabs, "CharacterItem " + i);
@@ -158,6 +163,7 @@ public static partial class Program
 		character.m_Headgear_ToolTip = InfoWindow(character, "Accessory InfoWindow", "ManagedLabel HeadGearName", "ManagedButton HeadGearBuyUpgrade", "ManagedLabel HeadGearTooltip", 1, 2);
 		InfoWindow(character, "Skateboard InfoWindow", "ManagedLable SkateboardName", "ManagedButton SkateboardBuyUpgrade", null, 0, 3);
 		Button(menu.m_MainContent, "Celebrity", character, "ShowMenu", "Character_Title");
+		Badge(menu.m_MainContent.transform.Find("Celebrity"), "Celebrity");
 
 		OutfitPowerManager powers = Object.FindObjectOfType<OutfitPowerManager>();
 		powers.m_OutfitPowers.Add(new OutfitPowerManager.OutfitPower { m_ItemName = "RonCharacter_Agent_Legs", m_PowerType = eOutfitPower.PointsDuckJump, m_Value = 5 });
@@ -184,6 +190,7 @@ public static partial class Program
 		Widget<UILabel>(window, name);
 		Transform buttons = Widget<UIWidget>(window, "Buy").transform;
 		UIButton button = Button(buttons, buy, null, null, null);
+		Badge(button.transform, "Purchase");
 		Widget<UILabel>(button, "BuyUpgradeLabel");
 		string[][] prices = { new[] { "Label Collect", "Collect" }, new[] { "Label Trial", "Trial" }, new[] { "LabelFree", "Free" }, new[] { "Label Free", "Free" } };
 		foreach (string[] price in prices)
@@ -205,6 +212,7 @@ public static partial class Program
 				Widget<UISprite>(point, sprite);
 			}
 			Widget<UILabel>(point, "UpgradePoint_AmountLabel");
+			Badge(point.transform, point.name);
 		}
 		TweenPosition tip = tooltip == null ? null : Widget<TweenPosition>(window, "Tooltip/Tip");
 		if (tip != null)

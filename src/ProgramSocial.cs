@@ -51,6 +51,7 @@ public static partial class Program
 		Set(tile, "m_Avatar", Widget<UITexture>(tile, "Avatar"));
 		Set(tile, "m_Label", Widget<UILabel>(tile, "Label"));
 		Set(tile, "m_Button", Button(tile, "Collect", null, null, "Collect"));
+		Badge(tile.transform, null);
 		Set(gifts, "m_ListTemplate", tile.gameObject);
 		Set(menu, "m_GiftingPage", gifts);
 		Set(menu, "m_ChildScreens", new[] { leaderboards.GetComponent<FFWindow>(), gifts.GetComponent<FFWindow>() });
@@ -58,6 +59,7 @@ public static partial class Program
 		{
 			string name = page.name;
 			Button(grid, name, null, null, name).onClick.Add(new EventDelegate(() => { menu.HideMenu(); menu.ShowMenuWithTarget(name); }));
+			Badge(grid.transform.Find(name), name);
 			page.gameObject.SetActive(false);
 		}
 		grid.Init();

@@ -89,6 +89,7 @@ public class ShopBaseSingleton<T> : UISingletonScreen<T> where T : class
 		if (tab == ETabs.IAPPacks && front != null)
 		{
 			AddIAPPacks(front);
+			BadgeManager.Instance.RefreshBadgesForScreen(GetPanel("Shop Window"));
 		}
 		m_storeGrid.repositionNow = true;
 	}

@@ -345,22 +345,54 @@ public class MissionTests : SceneTest
 		Assert.Contains("Day3 Block/Title: Today", Shown());
 	}
 
+	// The badges shown, one a line
+	private static string Badges()
+	{
+		return string.Join("\n", Shown().Split('\n').Where(line => line.Contains("Badge(Clone)")));
+	}
+
+	// Each path leads through the buttons it names, a badge on each, to its end, which clears it: an IAP pack unlocked
+	// (the shop, its packs tab, the pack), a gift received (the social menu, its gift page, the gift), a free headgear
+	// (the character screen, the item on its wheel, the buy button of its info window), a new daily event (its page)
 	[Fact]
-	public void BadgesOnTheMainMenuShowANewDailyEventAndGiftsAndClearWhenSeen()
+	public void BadgePathsShowOnEachButtonOnTheWayAndClearAtTheirEnd()
 	{
 		SendCoinsGift("friend-wei");
 		User.Instance.SetSetting("SelnoRelIdentifier", "friend-wei");
+		User.Instance.SetSetting("Username", "Wei");
 		Start();
-		Boot("Purchases", 102);
-		Assert.Contains("LeftGrid/DailyEvent/Badge(Clone)/Count: 1", Shown());
-		Assert.Contains("ManagedButton Leaderboards/Badge(Clone)/Count: 1", Shown());
-		EngineLoop.Execute("click DailyEvent");
-		Wait(1.2f);
-		Assert.DoesNotContain("DailyEvent/Badge", Shown());
-		EngineLoop.Execute("click InnerGoalsMenu/Close");
+		Boot("Purchases", 102, "UITutorialValue", 2);
+		StoreItem pack = StoreManager.Instance.FindItemID(704);
+		MissionManager.Instance.GetMissionFromStoreItem(pack).ForceComplete();
+		MissionManager.Instance.PushIAPPackToast(pack);
 		EngineLoop.Execute("tap MainMenuScreen.RefreshBadges");
-		Assert.DoesNotContain("DailyEvent/Badge", Shown());
-		Assert.Contains("ManagedButton Leaderboards/Badge(Clone)/Count: 1", Shown());
+		Wait(0.1f);
+		foreach (string button in new[] { "ManagedButton Shop", "Celebrity", "ManagedButton Leaderboards", "LeftGrid/DailyEvent" })
+		{
+			Assert.Contains("Content/" + button + "/Badge(Clone)/Count: 1", Badges());
+		}
+		string[][] paths = {
+			new[] { "click ManagedButton Shop", "IAPPacksButton/Badge", "click IAPPacksButton", "Pack_704/Top/Badge", "click Pack_704/Top", "Pack_704/Bottom/Buy/Badge", "click Pack_704/Bottom/Buy", "click Shop/Close" },
+			new[] { "click ManagedButton Leaderboards", "Grid/Gifts/Badge", "click Gifts", "GiftEntry_0/Badge", "click Collect", "click OK", "click InnerSocialMenu/Close" },
+			new[] { "click Celebrity", "Headgear_500/Badge", "click Headgear_500", "click ManagedButton AccessoryInfoOpen", "HeadGearBuyUpgrade/Badge", "click ManagedButton HeadGearBuyUpgrade", "click ManagedButton Back" },
+			new[] { "click DailyEvent", "click InnerGoalsMenu/Close", "tap MainMenuScreen.RefreshBadges" } };
+		foreach (string[] path in paths)
+		{
+			foreach (string step in path)
+			{
+				if (step.Contains(' '))
+				{
+					EngineLoop.Execute(step);
+					Wait(1f);
+				}
+				else
+				{
+					Assert.Contains(step, Badges());
+				}
+			}
+		}
+		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+		Assert.Empty(Badges());
 	}
 
 	[Fact]

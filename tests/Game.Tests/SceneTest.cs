@@ -32,6 +32,7 @@ public abstract class SceneTest
 		const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
 		((IList)typeof(BadgeManager.ScreenButtonReferenceWithCallback.ScreenButtonReference).GetField("m_activeReferences", statics).GetValue(null)).Clear();
 		typeof(GiftBoxGive).GetField("_friendCount", statics).SetValue(null, -1);
+		typeof(MainMenuScreen).GetField("_createdBadges", statics).SetValue(null, false);
 		return Program.BuildScene();
 	}
 
