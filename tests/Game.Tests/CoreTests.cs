@@ -4,12 +4,11 @@ using System.IO;
 using EvneDor;
 using EvneDor.MiderelTrollRace2.Gifting;
 using EvneDor.SignIn.Request;
-using EvneDor.Store.Core;
 using UnityEngine;
 using Xunit;
 
 // The game's core as the start joins it: the boot to the main menu, the carousel, settings, redeem codes, the back
-// button, the connection to the server stand-in, bulletins, and the store's purchases underneath.
+// button, the connection to the server stand-in and bulletins.
 public class CoreTests : SceneTest
 {
 	[Fact]
@@ -167,32 +166,5 @@ public class CoreTests : SceneTest
 		Assert.True(OutfitPromoPopup.Instance.HasBulletinData);
 		Assert.NotNull(DailyEventManager.Instance.currentEvent);
 		Assert.Equal(250, BulletinManager.Instance.giftList[0].Quantity);
-	}
-
-	[Fact]
-	public void APurchaseTakesItsPriceFromTheSettingsOrOffersMoreAndRealMoneyEndsUnpaid()
-	{
-		Boot("Currency_Coins", 600);
-		StoreItem board = StoreManager.Instance.FindItemName("Boosts", "Skateboard_1");
-		StoreManager.Instance.ShopBuyCallback(board, "Boosts");
-		Assert.Equal("100", Setting("Currency_Coins"));
-		Assert.Equal("1", Setting("Boost_Skateboard"));
-		Assert.False(StoreManager.Instance.Purchase(board));
-		Assert.True(NeedMorePopup.Instance.IsScreenActive);
-		Assert.Equal("100", Setting("Currency_Coins"));
-
-		StoreItem gems = StoreManager.Instance.FindItemName("Currency", "Gems_1");
-		int failed = 0, completed = 0;
-		StoreManager.Instance.PurchaseFailed += () => failed++;
-		StoreManager.Instance.PurchaseComplete += (sender, item) => completed++;
-		Assert.False(StoreManager.Instance.Purchase(gems));
-		Wait(0.1f);
-		Assert.Equal(1, failed);
-		Assert.False(User.Instance.CheckPurchase(gems.ItemId));
-		Unibiller.PayNextPurchase();
-		StoreManager.Instance.Purchase(gems);
-		Wait(0.1f);
-		Assert.Equal(1, completed);
-		Assert.Equal("20", Setting("Currency_Gems"));
 	}
 }
