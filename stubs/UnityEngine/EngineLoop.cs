@@ -381,6 +381,14 @@ namespace UnityEngine
 				Out.WriteLine("click: no active " + name);
 				return;
 			}
+			// As NGUI's raycast, a disabled collider (3D or 2D) takes no click.
+			Collider col = go.GetComponent<Collider>();
+			BoxCollider2D col2D = go.GetComponent<BoxCollider2D>();
+			if ((col != null && !col.enabled) || (col2D != null && !col2D.enabled))
+			{
+				Out.WriteLine("click: " + name + " is disabled");
+				return;
+			}
 			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 		}
 

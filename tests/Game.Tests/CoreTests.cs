@@ -142,7 +142,7 @@ public class CoreTests : SceneTest
 	}
 
 	[Fact]
-	public void TheOfflineIndicatorShowsWhileTheServerIsOffTheNetwork()
+	public void TheOfflineIndicatorShowsAndTheFriendsButtonTakesNoClickWhileTheServerIsOffTheNetwork()
 	{
 		Boot();
 		Assert.True(GameController.Instance.HasInternet);
@@ -150,9 +150,13 @@ public class CoreTests : SceneTest
 		Wait(31f);
 		Assert.Contains("OfflineIndicator/Label: You are offline", Shown());
 		Assert.False(GameController.Instance.HasInternet);
+		EngineLoop.Execute("click ManagedButton Leaderboards");
+		Assert.False(SocialMenu.Instance.IsScreenActive);
 		EngineLoop.Execute("server on");
 		Wait(31f);
 		Assert.DoesNotContain("OfflineIndicator", Shown());
+		EngineLoop.Execute("click ManagedButton Leaderboards");
+		Assert.True(SocialMenu.Instance.IsScreenActive);
 	}
 
 	[Fact]
