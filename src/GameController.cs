@@ -82,11 +82,18 @@ public class GameController : SingletonMonoBehaviour<GameController>
 	public AuthenticatedSelnoRelter selnoRelter { get; private set; }
 	public ConnectivityMonitor.IndicatorController OfflineIndicatorController { get; private set; }
 	public State state { get; private set; }
-	public backButtonDelegate BackButtonFN { get; set; }
+	//! The back button's action, for the screen on top when it was set
+	public backButtonDelegate BackButtonFN
+	{
+		get { return m_BackButtonFN; }
+		set { m_BackButtonFN = value; m_BackButtonScreen = UIScreen.TopScreen; }
+	}
 	public bool BackButtonEnabled { get; set; }
 	public int RunCount { get; set; }
 
 	private bool m_SkipPauseOnNextResume;
+	private backButtonDelegate m_BackButtonFN;
+	private UIScreen m_BackButtonScreen;
 
 	public static GameController GetInstanceOrPrefab()
 	{
@@ -228,7 +235,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		}
 	}
 
-	//! The back button (Escape): the action a screen asked for, once, else the screen on top.
+	//! The back button (Escape): the action a screen asked for, once, while that screen is on top, else the screen on top.
 	private void Update()
 	{
 		CheckForResult();
@@ -236,10 +243,10 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		{
 			return;
 		}
-		backButtonDelegate action = BackButtonFN;
-		BackButtonFN = null;
+		backButtonDelegate action = m_BackButtonScreen == UIScreen.TopScreen ? BackButtonFN : null;
 		if (action != null)
 		{
+			BackButtonFN = null;
 			action();
 		}
 		else if (UIScreen.TopScreen != null)

@@ -79,7 +79,10 @@ public class UIScreen : MonoBehaviour
 	// The hardware back button closes the screen on top.
 	protected virtual void BackButton()
 	{
-		HideMenu();
+		if (TopScreen == this)
+		{
+			HideMenu();
+		}
 	}
 
 	// GameController hands the hardware back button (Escape) to the screen on top of the stack.

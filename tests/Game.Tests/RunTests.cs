@@ -295,6 +295,23 @@ public class RunTests : SceneTest
 	}
 
 	[Fact]
+	public void TheBackButtonPausesUnderTheHUDAndClosesSettingsBeforeThePauseMenu()
+	{
+		StartRun();
+		EngineLoop.Execute("key Escape");
+		Assert.Same(PauseMenu.Instance, UIScreen.TopScreen);
+		Assert.True(HUDEndlessPage.Instance.IsScreenActive);
+		EngineLoop.Execute("click PauseInternal/Settings");
+		EngineLoop.Execute("key Escape");
+		Assert.False(SettingsScreen.Instance.IsScreenActive);
+		Assert.Same(PauseMenu.Instance, UIScreen.TopScreen);
+		EngineLoop.Execute("key Escape");
+		Wait(1.5f);
+		Assert.Same(HUDEndlessPage.Instance, UIScreen.TopScreen);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
 	public void LastWeeksTopRunIsShownOnceCountingUpToItsScore()
 	{
 		Boot();
