@@ -1,6 +1,5 @@
-// Stand-in for the MyGamez China billing SDK (MySDKCaller): its pause screen, and its exit dialog, whose player confirms;
-// the answer "1" (quit) is sent by name to the game object that asked, on the next frame.
-using System.Collections;
+// Stand-in for the MyGamez China billing SDK (MySDKCaller): its pause screen, and its exit dialog, which waits for the
+// player's answer from the host's input (the `exit` command) and sends it by name to the game object that asked: "1" quits.
 using UnityEngine;
 
 namespace MySDKCaller
@@ -8,6 +7,7 @@ namespace MySDKCaller
 	public class Billing : MonoBehaviour
 	{
 		private static Billing s_Instance;
+		private string m_ExitObject, m_ExitCallback;
 
 		public static Billing Instance
 		{
@@ -32,17 +32,21 @@ namespace MySDKCaller
 		public void Exit(string gameObjectName, string callbackMethod)
 		{
 			Debug.Log("[MySDKCaller] Exit dialog: quit the game?");
-			StartCoroutine(Answer(gameObjectName, callbackMethod, "1"));
+			m_ExitObject = gameObjectName;
+			m_ExitCallback = callbackMethod;
 		}
 
-		private static IEnumerator Answer(string gameObjectName, string callbackMethod, string result)
+		// The player answers the exit dialog that is open: quit ("1") or stay ("0").
+		public void AnswerExit(bool quit)
 		{
-			yield return null;
-			GameObject target = GameObject.Find(gameObjectName);
-			if (target != null)
+			GameObject target = m_ExitObject != null ? GameObject.Find(m_ExitObject) : null;
+			if (target == null)
 			{
-				target.SendMessage(callbackMethod, result, SendMessageOptions.DontRequireReceiver);
+				Debug.Log("[MySDKCaller] No exit dialog to answer");
+				return;
 			}
+			m_ExitObject = null;
+			target.SendMessage(m_ExitCallback, quit ? "1" : "0", SendMessageOptions.DontRequireReceiver);
 		}
 	}
 }

@@ -132,12 +132,16 @@ public class CoreTests : SceneTest
 	}
 
 	[Fact]
-	public void TheBackButtonOnTheMainMenuAsksToExitAndTheExitDialogQuits()
+	public void TheBackButtonOnTheMainMenuAsksToExitAndThePlayerStaysOrQuits()
 	{
 		Boot();
 		EngineLoop.Execute("key Escape");
-		Assert.False(EngineLoop.QuitRequested);
+		EngineLoop.Execute("exit no");
 		Wait(0.1f);
+		Assert.False(EngineLoop.QuitRequested);
+		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+		EngineLoop.Execute("key Escape");
+		EngineLoop.Execute("exit yes");
 		Assert.True(EngineLoop.QuitRequested);
 	}
 
