@@ -61,6 +61,8 @@ public class GameController : SingletonMonoBehaviour<GameController>
 
 	private const string k_IdentifierKey = "SelnoRelIdentifier";
 	private const string k_StoreCacheKey = "StoreCatalogue";
+	//! The boot's requests hear of a network error, so an offline start goes on
+	private static readonly BasicSelnoRelter.Options k_BootOptions = new BasicSelnoRelter.Options { networkErrorAsSelnoRelError = true };
 
 	public EndlessTrackController endlessController;
 	public ThemeData activeTheme;
@@ -168,7 +170,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		GetStoreFronts catalogue = new GetStoreFronts();
 		bool received = false;
 		catalogue.selnorelRequestCompleteCallback = request => received = true;
-		selnoRelter.Send(catalogue);
+		selnoRelter.Send(catalogue, k_BootOptions);
 		while (!received)
 		{
 			yield return null;
@@ -203,7 +205,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 			}
 			lDone(response != null);
 		};
-		selnoRelter.Send(signIn);
+		selnoRelter.Send(signIn, k_BootOptions);
 	}
 
 	//! The catalogue the server sent, kept for the next start; offline, the one kept last time.

@@ -1,5 +1,6 @@
 // Stand-in for the EvneDor (SelnoRel) client SDK's senders: a batch of requests goes to the first endpoint that answers
-// (the in-process server stand-in, stubs/Server) as JSON text, and the answers come back on a later frame.
+// (the in-process server stand-in, stubs/Server) as JSON text, and the answers come back on a later frame; a batch that
+// found no endpoint hears of it only when it asked to, else it is sent again once an endpoint answers.
 using System;
 using System.Collections.Generic;
 using MiniJSON;
@@ -27,6 +28,9 @@ namespace EvneDor
 
 		// The oldest client version the server still serves, from its last answer.
 		public string RequiredClientVersion { get; private set; }
+
+		// Batches that no endpoint answered and that did not ask to hear of it: sent again once an endpoint answers.
+		readonly List<KeyValuePair<SelnoRelRequest[], Options>> m_Held = new List<KeyValuePair<SelnoRelRequest[], Options>>();
 
 		protected virtual string SessionToken { get { return null; } }
 
@@ -59,6 +63,15 @@ namespace EvneDor
 				request.selnorelError = null;
 			}
 			SelnoRelDispatcher.Later(() => Deliver(requests, reply, options));
+			if (reply != null && m_Held.Count > 0)
+			{
+				var held = m_Held.ToArray();
+				m_Held.Clear();
+				foreach (KeyValuePair<SelnoRelRequest[], Options> waiting in held)
+				{
+					Send(waiting.Key, waiting.Value);
+				}
+			}
 		}
 
 		void Deliver(SelnoRelRequest[] requests, string reply, Options options)
@@ -83,7 +96,19 @@ namespace EvneDor
 				requests[i].selnorelResponse = result as SelnoRelResponse;
 				requests[i].selnorelError = result as SelnoRelError ?? (result is SelnoRelResponse ? null : new SelnoRelError { message = "Unreadable answer." });
 			}
-			HandleCallbacksDelegate complete = done => Complete(done, options);
+			// The linked monitors see a batch that found no endpoint; unless it asked to hear of that, it waits to be sent again.
+			bool hold = answers == null && !options.networkErrorAsSelnoRelError;
+			HandleCallbacksDelegate complete = done =>
+			{
+				if (hold)
+				{
+					m_Held.Add(new KeyValuePair<SelnoRelRequest[], Options>(done, options));
+				}
+				else
+				{
+					Complete(done, options);
+				}
+			};
 			if (OnResponseReceivedForRequests != null)
 			{
 				OnResponseReceivedForRequests(requests, complete);

@@ -164,6 +164,20 @@ public class CoreTests : SceneTest
 	}
 
 	[Fact]
+	public void AnOfflineStartReachesTheMainMenuAndItsBulletinsArriveOnceTheServerIsBack()
+	{
+		Boot();
+		User.Instance.Purchase(102);
+		EngineLoop.Execute("server off");
+		Start();
+		Boot();
+		Assert.Null(DailyEventManager.Instance.currentEvent);
+		EngineLoop.Execute("server on");
+		Wait(31f);
+		Assert.NotNull(DailyEventManager.Instance.currentEvent);
+	}
+
+	[Fact]
 	public void TheBulletinsOfTheBootGoToTheirManagers()
 	{
 		SendCoinsGift("friend-wei");

@@ -75,7 +75,7 @@ public class ServerTests : SceneTest
 	}
 
 	[Fact]
-	public void TheConnectivityMonitorFollowsTheServerAndNetworkFailuresReachTheCallbacks()
+	public void TheConnectivityMonitorFollowsTheServerAndARequestNotAskingForNetworkErrorsWaitsForItsAnswer()
 	{
 		var relter = new AuthenticatedSelnoRelter { endPointUrls = new List<string> { "local://server" } };
 		ConnectivityMonitor.SelnoRelterLink link = ConnectivityMonitor.Instance.LinkSelnoRelter(relter).EnableRibbit();
@@ -91,15 +91,15 @@ public class ServerTests : SceneTest
 		int called = 0;
 		plain.selnorelRequestCompleteCallback = flagged.selnorelRequestCompleteCallback = r => called++;
 		EngineLoop.RunFrames(1);
-		Assert.Equal(2, called);
-		Assert.Null(plain.selnorelError);
-		Assert.Null(plain.selnorelResponse);
+		Assert.Equal(1, called);
 		Assert.IsType<SelnorelNetworkAccessError>(flagged.selnorelError);
 		Assert.False(link.CurrentlyOnline);
 
 		Server.Online = true;
 		Wait(31f);
 		Assert.True(link.CurrentlyOnline);
+		Assert.Equal(2, called);
+		Assert.IsType<RedeemRewardCodeResponse>(plain.selnorelResponse);
 		Assert.Equal(new[] { "local://server", "local://server-2" }, relter.endPointUrls);
 	}
 
