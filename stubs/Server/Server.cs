@@ -1,5 +1,6 @@
 // Stand-in for the game's server (a SelnoRel cluster): answers the client SDK's JSON batches in-process, from its own
 // state (players, sessions, scores, gifts, friend challenges, ghosts) and the data files in Data/ (ServerData/ at run time).
+// The state outlives a start, as the server outlives its clients: it is kept in ServerData/state.json.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,7 +39,7 @@ public static class Server
 	// How far the server's clock runs ahead of this machine's (a test lets a week go by).
 	public static TimeSpan ClockOffset;
 
-	class Player
+	class Player : SelnoRelObject
 	{
 		public string Identifier, DisplayName, ImageUrl, FacebookId;
 	}
@@ -62,11 +63,16 @@ public static class Server
 	static readonly List<FriendChallenge> s_FriendChallenges = new List<FriendChallenge>();
 	static readonly Dictionary<string, string[]> s_Ghosts = new Dictionary<string, string[]>();
 	static long s_LastId;
+	static string s_Saved;
 
-	// Forgets every player and what they did, and reads the data files again.
+	static string StatePath { get { return Path.Combine(AppContext.BaseDirectory, "ServerData", "state.json"); } }
+
+	// Forgets every player and what they did (its state file too), and reads the data files again.
 	public static void Reset()
 	{
 		s_Config = null;
+		s_Saved = null;
+		File.Delete(StatePath);
 		s_Players.Clear();
 		s_Sessions.Clear();
 		s_Scores.Clear();
@@ -109,6 +115,11 @@ public static class Server
 			store.Add(new StoreFront { Name = front.Key, Items = items.ToArray() });
 		}
 		s_Store = store.ToArray();
+		if (File.Exists(StatePath))
+		{
+			Restore((Dictionary<string, object>)Json.Deserialize(s_Saved = File.ReadAllText(StatePath)));
+			return;
+		}
 		foreach (Dictionary<string, object> seed in ((List<object>)Read("users.json")).Cast<Dictionary<string, object>>())
 		{
 			Player friend = NewPlayer((string)seed["Identifier"], (string)seed["DisplayName"]);
@@ -173,6 +184,7 @@ public static class Server
 			}
 			answers.Add(EvneDorTools.Plain(answer));
 		}
+		Save();
 		return Json.Serialize(new Dictionary<string, object> { { "RequiredClientVersion", s_Config["RequiredClientVersion"] }, { "Responses", answers } });
 	}
 
@@ -216,6 +228,11 @@ public static class Server
 				return new SelnoRelResponse();
 			case EvneDor.Leaderboards.Standard.SubmitScore score:
 				Submit(me, score.LeaderboardKey, score.Score, score.Ascending, true);
+				// The China build sends its bests to the weekly board alone: they are the player's best score too (the gift list, the chase).
+				if (score.LeaderboardKey == (string)s_Config["WeeklyLeaderboardKey"])
+				{
+					Submit(me, (string)s_Config["ChaseLeaderboardKey"], score.Score, score.Ascending, false);
+				}
 				return new SelnoRelResponse();
 			case GetChallengeLeaderboard board:
 				var challengeBoard = new GetChallengeLeaderboardResponse();
@@ -292,6 +309,49 @@ public static class Server
 				return new RetrieveGhostHackResponse { FacebookIds = ghosts.Select(g => g[0]).ToArray(), GhostKeys = ghosts.Select(g => g[1]).ToArray() };
 		}
 		throw new Refusal(new SelnoRelError { message = "Unknown request: " + request.GetType().FullName });
+	}
+
+	// Writes the state when it has changed.
+	static void Save()
+	{
+		var state = new Dictionary<string, object>
+		{
+			{ "LastId", s_LastId }, { "Players", s_Players.Values }, { "Sessions", s_Sessions.ToDictionary(s => s.Key, s => s.Value.Identifier) },
+			{ "Scores", s_Scores.ToDictionary(b => b.Key, b => b.Value.ToDictionary(s => s.Key.Identifier, s => s.Value)) },
+			{ "Runs", s_Runs }, { "Gifts", s_Gifts }, { "FriendChallenges", s_FriendChallenges }, { "Ghosts", s_Ghosts }
+		};
+		string text = Json.Serialize(EvneDorTools.Plain(state));
+		if (text != s_Saved)
+		{
+			File.WriteAllText(StatePath, s_Saved = text);
+		}
+	}
+
+	static void Restore(Dictionary<string, object> state)
+	{
+		s_LastId = Convert.ToInt64(state["LastId"]);
+		foreach (Player player in List(state, "Players").Select(Make<Player>))
+		{
+			s_Players[player.Identifier] = player;
+		}
+		foreach (KeyValuePair<string, object> session in (Dictionary<string, object>)state["Sessions"])
+		{
+			s_Sessions[session.Key] = s_Players[(string)session.Value];
+		}
+		foreach (KeyValuePair<string, object> board in (Dictionary<string, object>)state["Scores"])
+		{
+			s_Scores[board.Key] = ((Dictionary<string, object>)board.Value).ToDictionary(s => s_Players[s.Key], s => Convert.ToInt32(s.Value));
+		}
+		foreach (KeyValuePair<string, object> runs in (Dictionary<string, object>)state["Runs"])
+		{
+			s_Runs[runs.Key] = Convert.ToInt32(runs.Value);
+		}
+		s_Gifts.AddRange(List(state, "Gifts").Select(Make<GiftBulletin>));
+		s_FriendChallenges.AddRange(List(state, "FriendChallenges").Select(Make<FriendChallenge>));
+		foreach (KeyValuePair<string, object> ghost in (Dictionary<string, object>)state["Ghosts"])
+		{
+			s_Ghosts[ghost.Key] = ((List<object>)ghost.Value).Cast<string>().ToArray();
+		}
 	}
 
 	static long Now() { return (DateTimeOffset.UtcNow + ClockOffset).ToUnixTimeMilliseconds(); }

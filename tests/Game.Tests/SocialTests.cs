@@ -76,6 +76,32 @@ public class SocialTests : SceneTest
 		Assert.DoesNotContain("new runs", Shown());
 	}
 
+	// The server outlives its clients: started again, it reads its players, their names and scores back from its file
+	[Fact]
+	public void TheServerKeepsThePlayersNameAndScoresAcrossItsStartsAndOthersCanGiftToThePlayer()
+	{
+		Boot();
+		UsernameEntryPage.Instance.ShowMenu(null);
+		Do("type UsernameInput Pat");
+		string pat = Setting("SelnoRelIdentifier");
+		GameController.Instance.selnoRelter.Send(new SubmitScore { LeaderboardKey = "BestScore_China", Score = 30000 });
+		Wait(0.1f);
+		string file = Path.Combine(AppContext.BaseDirectory, "ServerData", "state.json");
+		string state = File.ReadAllText(file);
+		Server.Reset();
+		File.WriteAllText(file, state);
+		Restart();
+		Assert.Equal(pat, Setting("SelnoRelIdentifier"));
+		Do("click ManagedButton Leaderboards", 1f);
+		Assert.Contains("LeaderboardEntry_1/Name: Pat", Shown());
+		Assert.Contains("LeaderboardEntry_1/Score: 30000", Shown());
+		// Another player can send Pat a gift: the weekly board's score counts as Pat's best score
+		Restart("SelnoRelIdentifier", "friend-wei", "Username", "Wei");
+		GiftBoxPage.Instance.ShowMenu();
+		Do("click Gift");
+		Assert.Contains("Button/Name: Pat", Shown());
+	}
+
 	[Fact]
 	public void TheWeeklyBoardShowsRanksAndTheScoreToTheNextRank()
 	{
