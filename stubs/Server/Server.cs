@@ -36,8 +36,8 @@ public static class Server
 
 	// Off, no endpoint answers: the client sees the network down.
 	public static bool Online = true;
-	// How far the server's clock runs ahead of this machine's (a test lets a week go by).
-	public static TimeSpan ClockOffset;
+	// How far the server's clock runs ahead of this machine's: SERVER_DAYS_AHEAD days at start (7: a week later); a test sets it.
+	public static TimeSpan ClockOffset = TimeSpan.FromDays(double.Parse(Environment.GetEnvironmentVariable("SERVER_DAYS_AHEAD") ?? "0", CultureInfo.InvariantCulture));
 
 	class Player : SelnoRelObject
 	{
@@ -242,7 +242,7 @@ public static class Server
 			case EvneDor.Leaderboards.Friend.GetFriendLeaderboard board:
 				return Board(new GetLeaderboardResponse(), board, board.LeaderboardKey, s_Players.Values, me, false);
 			case Ranked.GetRankedLeaderboard board:
-				return Board(new GetLeaderboardResponse(), board, board.LeaderboardKey, s_Players.Values, me, true);
+				return Board(new GetLeaderboardResponse(), board, board.LeaderboardKey + "@" + Week(now), s_Players.Values, me, true);
 			case GetLeaderboard board:
 				return Board(new GetLeaderboardResponse(), board, board.LeaderboardKey, s_Players.Values, me, false);
 			case Ranked.GetRanksList _:

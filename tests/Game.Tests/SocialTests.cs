@@ -111,6 +111,11 @@ public class SocialTests : SceneTest
 		Do("click Weekly");
 		Assert.Contains("LeaderboardEntry_1/Medal: Grinder", Shown());
 		Assert.Contains("Connected/Rank: Grinder: 20000 points to the next rank", Shown());
+		// A week later, the week's board starts empty
+		Server.ClockOffset = TimeSpan.FromDays(7);
+		Do("click Friends");
+		Do("click Weekly");
+		Assert.DoesNotContain("LeaderboardEntry_", Shown());
 		Assert.Equal("Rookie", LeaderboardHelper.GetRankName(0));
 		Assert.Equal(5000, LeaderboardHelper.GetScoreToNextRank(0));
 		Assert.Equal(0, LeaderboardHelper.GetScoreToNextRank(250000));
