@@ -16,14 +16,13 @@ public class UIButton : UIButtonColor
 
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
-	// A button takes clicks while it is enabled and its collider (3D or 2D), if any, is enabled.
+	// A button takes clicks while it is enabled and its collider, if any, is enabled.
 	public bool isEnabled
 	{
 		get
 		{
 			Collider col = GetComponent<Collider>();
-			BoxCollider2D col2D = GetComponent<BoxCollider2D>();
-			return enabled && (col == null || col.enabled) && (col2D == null || col2D.enabled);
+			return enabled && (col == null || col.enabled);
 		}
 		set
 		{
