@@ -61,6 +61,8 @@ public class GameController : SingletonMonoBehaviour<GameController>
 
 	private const string k_IdentifierKey = "SelnoRelIdentifier";
 	private const string k_StoreCacheKey = "StoreCatalogue";
+	//! The boot's requests hear of a network error, so an offline start goes on
+	private static readonly BasicSelnoRelter.Options k_BootOptions = new BasicSelnoRelter.Options { networkErrorAsSelnoRelError = true };
 
 	public EndlessTrackController endlessController;
 	public ThemeData activeTheme;
@@ -82,11 +84,18 @@ public class GameController : SingletonMonoBehaviour<GameController>
 	public AuthenticatedSelnoRelter selnoRelter { get; private set; }
 	public ConnectivityMonitor.IndicatorController OfflineIndicatorController { get; private set; }
 	public State state { get; private set; }
-	public backButtonDelegate BackButtonFN { get; set; }
+	//! The back button's action, for the screen on top when it was set
+	public backButtonDelegate BackButtonFN
+	{
+		get { return m_BackButtonFN; }
+		set { m_BackButtonFN = value; m_BackButtonScreen = UIScreen.TopScreen; }
+	}
 	public bool BackButtonEnabled { get; set; }
 	public int RunCount { get; set; }
 
 	private bool m_SkipPauseOnNextResume;
+	private backButtonDelegate m_BackButtonFN;
+	private UIScreen m_BackButtonScreen;
 
 	public static GameController GetInstanceOrPrefab()
 	{
@@ -161,7 +170,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		GetStoreFronts catalogue = new GetStoreFronts();
 		bool received = false;
 		catalogue.selnorelRequestCompleteCallback = request => received = true;
-		selnoRelter.Send(catalogue);
+		selnoRelter.Send(catalogue, k_BootOptions);
 		while (!received)
 		{
 			yield return null;
@@ -196,7 +205,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 			}
 			lDone(response != null);
 		};
-		selnoRelter.Send(signIn);
+		selnoRelter.Send(signIn, k_BootOptions);
 	}
 
 	//! The catalogue the server sent, kept for the next start; offline, the one kept last time.
@@ -228,7 +237,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		}
 	}
 
-	//! The back button (Escape): the action a screen asked for, once, else the screen on top.
+	//! The back button (Escape): the action a screen asked for, once, while that screen is on top, else the screen on top.
 	private void Update()
 	{
 		CheckForResult();
@@ -236,10 +245,10 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		{
 			return;
 		}
-		backButtonDelegate action = BackButtonFN;
-		BackButtonFN = null;
+		backButtonDelegate action = m_BackButtonScreen == UIScreen.TopScreen ? BackButtonFN : null;
 		if (action != null)
 		{
+			BackButtonFN = null;
 			action();
 		}
 		else if (UIScreen.TopScreen != null)

@@ -131,17 +131,21 @@ public class CoreTests : SceneTest
 	}
 
 	[Fact]
-	public void TheBackButtonOnTheMainMenuAsksToExitAndTheExitDialogQuits()
+	public void TheBackButtonOnTheMainMenuAsksToExitAndThePlayerStaysOrQuits()
 	{
 		Boot();
 		EngineLoop.Execute("key Escape");
-		Assert.False(EngineLoop.QuitRequested);
+		EngineLoop.Execute("exit no");
 		Wait(0.1f);
+		Assert.False(EngineLoop.QuitRequested);
+		Assert.Same(MainMenuScreen.Instance, UIScreen.TopScreen);
+		EngineLoop.Execute("key Escape");
+		EngineLoop.Execute("exit yes");
 		Assert.True(EngineLoop.QuitRequested);
 	}
 
 	[Fact]
-	public void TheOfflineIndicatorShowsWhileTheServerIsOffTheNetwork()
+	public void TheOfflineIndicatorShowsAndTheFriendsButtonTakesNoClickWhileTheServerIsOffTheNetwork()
 	{
 		Boot();
 		Assert.True(GameController.Instance.HasInternet);
@@ -149,9 +153,27 @@ public class CoreTests : SceneTest
 		Wait(31f);
 		Assert.Contains("OfflineIndicator/Label: You are offline", Shown());
 		Assert.False(GameController.Instance.HasInternet);
+		EngineLoop.Execute("click ManagedButton Leaderboards");
+		Assert.False(SocialMenu.Instance.IsScreenActive);
 		EngineLoop.Execute("server on");
 		Wait(31f);
 		Assert.DoesNotContain("OfflineIndicator", Shown());
+		EngineLoop.Execute("click ManagedButton Leaderboards");
+		Assert.True(SocialMenu.Instance.IsScreenActive);
+	}
+
+	[Fact]
+	public void AnOfflineStartReachesTheMainMenuAndItsBulletinsArriveOnceTheServerIsBack()
+	{
+		Boot();
+		User.Instance.Purchase(102);
+		EngineLoop.Execute("server off");
+		Start();
+		Boot();
+		Assert.Null(DailyEventManager.Instance.currentEvent);
+		EngineLoop.Execute("server on");
+		Wait(31f);
+		Assert.NotNull(DailyEventManager.Instance.currentEvent);
 	}
 
 	[Fact]
