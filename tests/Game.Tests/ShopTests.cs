@@ -266,6 +266,7 @@ public class ShopTests : SceneTest
 		Until(() => Shown().Contains("Toast/Label: Unlocked: Runner pack"));
 		UI.Instance.PauseMenuExitYesCallback();
 		Wait(1f);
+		Assert.Contains("ManagedButton Shop/Badge(Clone)", Shown());
 		Do("click ManagedButton Shop", "wait 1", "click IAPPacksButton", "wait 1", "click Pack_704/Top");
 		Assert.Contains("Pack_704/Bottom/Buy/Price/Label: ¥12.00", Shown());
 		Unibiller.PayNextPurchase();
