@@ -126,6 +126,10 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 			return false;
 		}
 		User.Instance.DecrementSetting(lCurrency, lPrice);
+		if (lType == NeedMorePopup.ECurrencyType.Coins)
+		{
+			MissionManager.Instance.IncrementMissionScore(Mission.EObjectiveType.k_spendCoins, lPrice);
+		}
 		return Paid(lItem);
 	}
 
