@@ -235,6 +235,22 @@ public class MissionTests : SceneTest
 		Assert.Equal(400, Setting("Currency_Coins"));
 	}
 
+	[Fact]
+	public void CoinsPaidInTheShopCountTowardSpendingCoinsAndAPurchaseNotAffordedCountsNothing()
+	{
+		SavedMissions("Spend2000 Grind3");
+		Boot("UITutorialValue", 2, "Currency_Coins", 100, "Currency_Gems", 20);
+		EngineLoop.Execute("click ManagedButton Shop");
+		Wait(1f);
+		EngineLoop.Execute("click Tile_606/Boost/Buy");
+		Assert.True(NeedMorePopup.Instance.IsScreenActive);
+		Assert.Equal(0f, Top(0).CurrentCounter);
+		EngineLoop.Execute("click NeedMorePopup/Offer/Pack/Buy");
+		Assert.Equal(1, Setting("Upgrade_Magnet"));
+		Assert.Equal("Grind3", Top(0).m_Name);
+		Assert.Equal(2000f, MissionManager.Instance.GetCompletedLastRun().Single(m => m.m_Name == "Spend2000").CurrentCounter);
+	}
+
 	// The server's daily events in turn by day (stubs/Server/Data/bulletins.json): the one of that type is asked for
 	// days ahead of today's (the server's day counts from the epoch), as the debug offset of DailyEventManager does.
 	private static readonly eDailyEventType[] s_EventsByDay = { eDailyEventType.CharacterBonus, eDailyEventType.ItemDiscount, eDailyEventType.MysteryBoxBonus,
