@@ -1057,6 +1057,7 @@ public class UI : UIBase<UI>
         screensToShow.Add(ScoreEndFlow.Instance);
 
         //-- Celebrity Scoop
+        WeeklyHuntManager.Instance.AddRunTokens();
         if (CelebrityScoopEndFlow.Instance.NeedToShow())
         {
             screensToShow.Add(CelebrityScoopEndFlow.Instance);

@@ -21,6 +21,13 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 		return value;
 	}
 
+	//! The end of a run: its tokens count toward this week's target and the grand prize
+	public void AddRunTokens()
+	{
+		User.Instance.IncrementSetting("HuntWeekTokens", UI.Instance.m_Tokens);
+		User.Instance.IncrementSetting("HuntOverall", UI.Instance.m_Tokens);
+	}
+
 	public bool IsComplete()
 	{
 		return Setting("HuntWeekTokens") >= m_WeeklyTarget;

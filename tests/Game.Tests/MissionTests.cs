@@ -139,7 +139,8 @@ public class MissionTests : SceneTest
 		Assert.Contains("DailyChallengeEndScreen/Status: Collect the letters of the word in your runs!", Shown());
 		EngineLoop.Execute("click DailyChallengeEndScreen/Next");
 		Assert.Contains("CelebrityScoopEndFlow/Tokens: +3", Shown());
-		Assert.Contains("CelebrityScoopEndFlow/Week: 12/30", Shown());
+		Assert.Contains("CelebrityScoopEndFlow/Week: 15/30", Shown());
+		Assert.Equal(3, Setting("HuntOverall"));
 		EngineLoop.Execute("click CelebrityScoopEndFlow/Next");
 		Assert.Same(ScoreEndFlow.Instance, UIScreen.TopScreen);
 	}
