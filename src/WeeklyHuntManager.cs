@@ -14,16 +14,36 @@ public class WeeklyHuntManager : SingletonMonoBehaviour<WeeklyHuntManager>
 	public int WeeklyHuntGrandPrizeTokenQuantity = 100;
 	public ScoopPrizeData m_GrandPrize = new ScoopPrizeData();
 
+	//! A setting of the hunt, read once a new week has started
 	private static int Setting(string lKey)
 	{
+		CheckForNewWeek();
 		int value;
 		User.Instance.GetSetting(lKey, out value);
 		return value;
 	}
 
+	//! A new week (by the server's clock; DateTime's first day is a Monday) starts the week's count again, the weeks gone counted
+	private static void CheckForNewWeek()
+	{
+		int week = (int)(SelnoRelTime.UtcNow.Ticks / (TimeSpan.TicksPerDay * 7)), last;
+		bool kept = User.Instance.GetSetting("HuntWeek", out last);
+		if (kept && last >= week)
+		{
+			return;
+		}
+		if (kept)
+		{
+			User.Instance.IncrementSetting("HuntWeeksDone", week - last);
+			User.Instance.SetSetting("HuntWeekTokens", 0);
+		}
+		User.Instance.SetSetting("HuntWeek", week);
+	}
+
 	//! The end of a run: its tokens count toward this week's target and the grand prize
 	public void AddRunTokens()
 	{
+		CheckForNewWeek();
 		User.Instance.IncrementSetting("HuntWeekTokens", UI.Instance.m_Tokens);
 		User.Instance.IncrementSetting("HuntOverall", UI.Instance.m_Tokens);
 	}

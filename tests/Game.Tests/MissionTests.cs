@@ -146,6 +146,25 @@ public class MissionTests : SceneTest
 	}
 
 	[Fact]
+	public void ANewHuntWeekByTheServersClockStartsTheWeeksCountAgainAndCountsTheWeekGone()
+	{
+		Boot("HuntWeekTokens", 30, "HuntWeeksDone", 3);
+		Assert.True(WeeklyHuntManager.Instance.IsComplete());
+		Assert.False(WeeklyHuntManager.Instance.AreAllWeeksDone());
+		Server.ClockOffset = TimeSpan.FromDays(7);
+		Wait(31f);
+		Assert.False(WeeklyHuntManager.Instance.IsComplete());
+		Assert.True(WeeklyHuntManager.Instance.AreAllWeeksDone());
+		GameController.Instance.StartEndless();
+		UI.Instance.m_Tokens = 1;
+		GameController.Instance.ExitGame(() => { });
+		UI.Instance.SetupEndGameFlow();
+		Wait(0.1f);
+		Assert.Contains("CelebrityScoopEndFlow/Week: 1/30", Shown());
+		Assert.Equal(4, Setting("HuntWeeksDone"));
+	}
+
+	[Fact]
 	public void TimedMissionsCountSecondsAndRunMissionsStartAgainEachRunWhileLifetimeOnesKeepTheirCount()
 	{
 		SavedMissions("Skateboard10 Lane15 Grind3", "NoCoins300 Spend2000 Revive1", "Coins500 BoostStart2 Magnet2");
