@@ -139,9 +139,29 @@ public class MissionTests : SceneTest
 		Assert.Contains("DailyChallengeEndScreen/Status: Collect the letters of the word in your runs!", Shown());
 		EngineLoop.Execute("click DailyChallengeEndScreen/Next");
 		Assert.Contains("CelebrityScoopEndFlow/Tokens: +3", Shown());
-		Assert.Contains("CelebrityScoopEndFlow/Week: 12/30", Shown());
+		Assert.Contains("CelebrityScoopEndFlow/Week: 15/30", Shown());
+		Assert.Equal(3, Setting("HuntOverall"));
 		EngineLoop.Execute("click CelebrityScoopEndFlow/Next");
 		Assert.Same(ScoreEndFlow.Instance, UIScreen.TopScreen);
+	}
+
+	[Fact]
+	public void ANewHuntWeekByTheServersClockStartsTheWeeksCountAgainAndCountsTheWeekGone()
+	{
+		Boot("HuntWeekTokens", 30, "HuntWeeksDone", 3);
+		Assert.True(WeeklyHuntManager.Instance.IsComplete());
+		Assert.False(WeeklyHuntManager.Instance.AreAllWeeksDone());
+		Server.ClockOffset = TimeSpan.FromDays(7);
+		Wait(31f);
+		Assert.False(WeeklyHuntManager.Instance.IsComplete());
+		Assert.True(WeeklyHuntManager.Instance.AreAllWeeksDone());
+		GameController.Instance.StartEndless();
+		UI.Instance.m_Tokens = 1;
+		GameController.Instance.ExitGame(() => { });
+		UI.Instance.SetupEndGameFlow();
+		Wait(0.1f);
+		Assert.Contains("CelebrityScoopEndFlow/Week: 1/30", Shown());
+		Assert.Equal(4, Setting("HuntWeeksDone"));
 	}
 
 	[Fact]
