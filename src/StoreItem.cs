@@ -12,15 +12,15 @@ namespace EvneDor.Store.Core
 		private StoreCostPackage[] m_FullCosts;
 
 		public bool IsDiscounted { get { return m_FullCosts != null; } }
-		//! The part taken off the coin and gem prices (0.25 = a quarter off)
+		//! The part taken off the coin and gem prices (0.25 = a quarter off), each kept only on an item priced in it
 		public float coinDiscount { get; private set; }
 		public float gemDiscount { get; private set; }
 
 		public void SetDiscountedCosts(float pCoinDiscount, float pGemDiscount)
 		{
 			RemoveDiscount();
-			coinDiscount = pCoinDiscount;
-			gemDiscount = pGemDiscount;
+			coinDiscount = Array.Exists(Costs, cost => cost is CoinPackage) ? pCoinDiscount : 0f;
+			gemDiscount = Array.Exists(Costs, cost => cost is GemPackage) ? pGemDiscount : 0f;
 			m_FullCosts = Costs;
 			Costs = Array.ConvertAll(Costs, cost =>
 			{

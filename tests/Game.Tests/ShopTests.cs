@@ -298,21 +298,22 @@ public class ShopTests : SceneTest
 	}
 
 	[Fact]
-	public void ADiscountLowersThePricesShownAndPaidUntilItEnds()
+	public void ADiscountLowersThePricesShownAndPaidUntilItEndsAndATileReadsThatOfItsCurrency()
 	{
 		Boot("Currency_Gems", 40);
-		StoreItem agent = StoreManager.Instance.FindItemID(201), football = StoreManager.Instance.FindItemID(204);
+		StoreItem agent = StoreManager.Instance.FindItemID(201), board = StoreManager.Instance.FindItemID(406);
 		agent.SetDiscountedCosts(0.25f, 0.5f);
-		football.SetDiscountedCosts(0.25f, 0.5f);
-		Assert.Equal(6000, ((CoinPackage)football.Costs[0]).Coins);
+		board.SetDiscountedCosts(0.25f, 0.5f);
+		Assert.Equal(2250, ((CoinPackage)board.Costs[0]).Coins);
 		Do("click Celebrity", "wait 1", "click RightExpand", "wait 1", "click Gear_201");
-		Assert.Contains("Gear_201/Label Discount: 25% off", Shown());
+		Assert.Contains("Gear_201/Label Discount: 50% off", Shown());
+		Assert.Contains("Skateboard_406/Label Discount: 25% off", Shown());
 		Assert.Contains("PriceInfo/Label DiscountCost: 15", Shown());
 		Do("click ManagedButton GearBuyUpgrade");
 		Assert.Equal(25, Setting("Currency_Gems"));
-		football.RemoveDiscount();
-		Assert.False(football.IsDiscounted);
-		Assert.Equal(8000, ((CoinPackage)football.Costs[0]).Coins);
+		board.RemoveDiscount();
+		Assert.False(board.IsDiscounted);
+		Assert.Equal(3000, ((CoinPackage)board.Costs[0]).Coins);
 	}
 
 	[Fact]
