@@ -5,6 +5,7 @@ using EvneDor;
 using EvneDor.SignIn.Request;
 using EvneDor.Store.Core;
 using EvneDor.MiderelTrollRace2.LeaderboardOverride;
+using EvneDor.MiderelTrollRace2.StoreItems;
 using MiniJSON;
 using UnityEngine;
 
@@ -292,11 +293,19 @@ public class GameController : SingletonMonoBehaviour<GameController>
 		User.Instance.SetSetting("Tutorial_Tilt", 0);
 	}
 
-	//! True when Facebook was joined before; the first join is remembered.
+	//! True when Facebook was joined before; the first join is remembered. Joined, the catalogue's Facebook items
+	//! become the player's.
 	public bool FacebookConnected()
 	{
 		bool before = hasFBLoggedInEver;
 		User.Instance.SetSetting("FacebookLoggedInEver", true);
+		foreach (StoreFront front in StoreManager.Instance.StoreFrontList ?? new StoreFront[0])
+		{
+			foreach (StoreItem item in Array.FindAll(front.Items, i => i.Costs.Length > 0 && i.Costs[0] is FacebookPackage))
+			{
+				StoreManager.Instance.Purchase(item);
+			}
+		}
 		return before;
 	}
 

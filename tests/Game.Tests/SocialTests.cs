@@ -271,16 +271,22 @@ public class SocialTests : SceneTest
 	[Fact]
 	public void AFacebookSignInPaysForAFacebookItemAndJoinsTheAccountItWasFirstJoinedTo()
 	{
-		Boot();
+		Boot("Purchases", 102);
 		string first = Setting("SelnoRelIdentifier");
 		EvneDor.Store.Core.StoreItem board = StoreManager.Instance.FindItemName("Skateboard", "MiderelCharacter_Skateboard01");
 		Assert.False(StoreManager.Instance.Purchase(board));
 		Do("facebook cancel");
 		Assert.False(FacebookLoginManager.Singleton.IsLoggedIn());
 		Assert.False(StoreManager.Instance.Purchase(board));
+		Assert.False(User.Instance.CheckPurchase(405));
 		Do("facebook fb-200");
 		Assert.Contains("Message/Text: You are logged in.", Shown());
-		Assert.True(StoreManager.Instance.Purchase(board));
+		Do("click OK");
+		Do("click Character_102", 1f);
+		Do("click Celebrity", 1f);
+		Do("click Skateboard_405", 1f);
+		Assert.True(User.Instance.CheckPurchase(405));
+		Assert.Equal("MiderelCharacter_Skateboard01", Setting("Outfit_Miderel_Skateboard"));
 		FacebookReward.Instance.ShowMenu();
 		Do("click Collect");
 		Assert.Equal("1000", Setting("Currency_Coins"));
