@@ -14,7 +14,7 @@ public class GiftBoxPage : EndFlowPage<GiftBoxPage>
 	{
 		base.ShowMenu();
 		m_Prize = MysteryBoxManager.Instance.GenerateRandomPrize(MysteryBoxManager.EMysteryBoxType.Standard);
-		m_PrizeLabel.text = m_Prize == null ? string.Empty : m_Prize.quantityAwarded + " " + LocalisationManager.Instance.GetLocalisation(m_Prize.m_Id);
+		m_PrizeLabel.text = m_Prize == null ? string.Empty : m_Prize.quantityAwarded + " " + LocalisationManager.Instance.GetLocalisationPlural(m_Prize.m_Id, m_Prize.quantityAwarded);
 	}
 
 	public void GiftPressed()

@@ -62,7 +62,7 @@ public class GiftsSocialPage : SocialPageBase
 		BulletinManager.Instance.giftList.Remove(lGift);
 		MainMenuScreen.Instance.CreateGiftBadges();
 		Message.Instance.DisplaySimpleMessage(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftReceived),
-			string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftReceivedMessage), lGift.Sender.DisplayName, lGift.Quantity, LocalisationManager.Instance.GetLocalisation(lGift.GiftType)));
+			string.Format(LocalisationManager.Instance.GetLocalisation(LocalisationEnum.GiftReceivedMessage), lGift.Sender.DisplayName, lGift.Quantity, LocalisationManager.Instance.GetLocalisationPlural(lGift.GiftType, lGift.Quantity)));
 		_SetupMenu();
 	}
 }
