@@ -78,7 +78,7 @@ public class MysteryBoxManager : SingletonMonoBehaviour<MysteryBoxManager>
 		}
 	}
 
-	//! A prize drawn by probability; a super box gives the most of it, a mini box the least
+	//! A prize drawn by probability; a super box gives the most of it (so does any box on the jackpot day), a mini box the least
 	public MysteryBoxPrizeDistribution.MysteryBoxPrize GenerateRandomPrize(EMysteryBoxType lType)
 	{
 		if (m_Prizes == null || m_Prizes.PrizeList.Length == 0)
@@ -100,7 +100,8 @@ public class MysteryBoxManager : SingletonMonoBehaviour<MysteryBoxManager>
 				break;
 			}
 		}
-		int quantity = lType == EMysteryBoxType.Super ? prize.quantityMax : lType == EMysteryBoxType.Mini ? prize.quantityMin : UnityEngine.Random.Range(prize.quantityMin, prize.quantityMax + 1);
+		DailyEvent today = DailyEventManager.Instance.currentEvent;
+		int quantity = lType == EMysteryBoxType.Super || (today != null && today.type == eDailyEventType.MysteryBoxBonus) ? prize.quantityMax : lType == EMysteryBoxType.Mini ? prize.quantityMin : UnityEngine.Random.Range(prize.quantityMin, prize.quantityMax + 1);
 		return new MysteryBoxPrizeDistribution.MysteryBoxPrize { m_Id = prize.prizeName, quantityAwarded = quantity, m_rewardModel = m_PrizeModel };
 	}
 
