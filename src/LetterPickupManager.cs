@@ -27,13 +27,15 @@ public class LetterPickupManager : SingletonMonoBehaviour<LetterPickupManager>
 		get { return Setting("DailyWordRewardDay") == m_Day && m_Day > 0; }
 	}
 
-	//! Today's place (0 to 4) in the streak: the days in a row before it whose word was completed
+	//! Today's place (0 to 4) in the streak: the days in a row before it whose word was completed. Yesterday is the day
+	//! before today's date on the server's clock, so 31 December (the day of the year saved) comes before 1 January.
 	public int DailyChallengeIndexSafe
 	{
 		get
 		{
 			int last = Setting("DailyStreakDay"), streak = Setting("DailyStreak");
-			int before = last == m_Day ? streak - 1 : last == m_Day - 1 ? streak : 0;
+			int yesterday = SelnoRelTime.UtcNow.ToLocalTime().Date.AddDays(-1).DayOfYear;
+			int before = last == m_Day ? streak - 1 : last == yesterday ? streak : 0;
 			return Mathf.Max(0, before) % 5;
 		}
 	}

@@ -360,10 +360,13 @@ public class MissionTests : SceneTest
 		}
 	}
 
+	// Yesterday's word was the third day of the streak: on the server's 1 January, after the word of 31 December
 	[Fact]
-	public void ACompletedWordGivesTheCoinsOfItsDayInTheStreakOnce()
+	public void ACompletedWordGivesTheCoinsOfItsDayInTheStreakOnceAlsoAcrossTheNewYear()
 	{
-		Boot("DailyStreak", 2, "DailyStreakDay", DateTime.Now.DayOfYear - 1);
+		DateTime newYear = new DateTime(DateTime.Now.Year + 1, 1, 1, 12, 0, 0);
+		Server.ClockOffset = newYear - DateTime.Now;
+		Boot("DailyStreak", 2, "DailyStreakDay", newYear.AddDays(-1).DayOfYear);
 		GameController.Instance.StartEndless();
 		LetterPickupManager letters = LetterPickupManager.Instance;
 		letters.CollectLetter();
