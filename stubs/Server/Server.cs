@@ -64,6 +64,8 @@ public static class Server
 	static readonly Dictionary<string, string[]> s_Ghosts = new Dictionary<string, string[]>();
 	static long s_LastId;
 	static string s_Saved;
+	// Whether the batch being answered has counted its run: a run's submits come in one batch (three, in the China build).
+	static bool s_RunCounted;
 
 	static string StatePath { get { return Path.Combine(AppContext.BaseDirectory, "ServerData", "state.json"); } }
 
@@ -166,6 +168,7 @@ public static class Server
 		var batch = Json.Deserialize(text) as Dictionary<string, object>;
 		string session = SafeDeserialisation.GetValueOrDefault<string>(batch, "Session");
 		var answers = new List<object>();
+		s_RunCounted = false;
 		foreach (object json in List(batch, "Requests"))
 		{
 			SelnoRelObject answer;
@@ -227,7 +230,8 @@ public static class Server
 				Submit(me, "Challenge" + entry.ChallengeId, entry.Score, entry.Ascending, false);
 				return new SelnoRelResponse();
 			case EvneDor.Leaderboards.Standard.SubmitScore score:
-				Submit(me, score.LeaderboardKey, score.Score, score.Ascending, true);
+				Submit(me, score.LeaderboardKey, score.Score, score.Ascending, !s_RunCounted);
+				s_RunCounted = true;
 				// The China build sends its bests to the weekly board alone: they are the player's best score too (the gift list, the chase).
 				if (score.LeaderboardKey == (string)s_Config["WeeklyLeaderboardKey"])
 				{
