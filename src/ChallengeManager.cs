@@ -9,9 +9,9 @@ using UnityEngine;
 
 //! Challenges: the friend challenges of the game's server (a friend proposes to beat their result, the player attempts
 //! it in a run and completes it with the run's result; the proposer acknowledges the outcome), the run's totals counted
-//! towards challenge goals (per goal and character, "Coins_Jalrania"), the server's daily challenges (a reward each,
-//! in a run or over all runs) and event challenges (bronze, silver and gold rewards, progress sent to their
-//! leaderboards), and the number of challenge news on the menu.
+//! towards challenge goals (per goal and character, "Coins_Jalrania"), the server's daily challenges (a reward each a
+//! day, in a run or over the day's runs) and event challenges (bronze, silver and gold rewards each event, progress over
+//! its runs sent to their leaderboards), and the number of challenge news on the menu.
 public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 {
 	public enum ChallengeGoalType { Coins, Distance, Grind, Score }
@@ -98,22 +98,22 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 				User.Instance.IncrementSetting("Challenge_" + goal, total.Value);
 			}
 		}
-		long day = (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalDays;
 		foreach (SelnorelChallengeBasic challenge in m_Challenges)
 		{
 			int progress = _Progress(challenge);
+			string offer = _Offer(challenge);
 			SelnorelChallengeDaily daily = challenge as SelnorelChallengeDaily;
 			SelnorelEventChallenge running = challenge as SelnorelEventChallenge;
 			if (daily != null)
 			{
-				_Reward(challenge.m_ChallengeID + "@" + day, progress >= challenge.m_TargetValue, daily.m_Reward);
+				_Reward(challenge.m_ChallengeID + offer, progress >= challenge.m_TargetValue, daily.m_Reward);
 			}
 			else if (running != null)
 			{
 				GameController.Instance.selnoRelter.Send(new SubmitChallengeLeaderboardEntry { ChallengeId = challenge.m_ChallengeID, LeaderboardKey = "Challenge" + challenge.m_ChallengeID, Score = progress });
-				_Reward(challenge.m_ChallengeID + "Bronze", progress >= running.m_TargetValueBronze, running.m_BronzeReward);
-				_Reward(challenge.m_ChallengeID + "Silver", progress >= running.m_TargetValueSilver, running.m_SilverReward);
-				_Reward(challenge.m_ChallengeID + "Gold", progress >= challenge.m_TargetValue, running.m_GoldReward);
+				_Reward(challenge.m_ChallengeID + "Bronze" + offer, progress >= running.m_TargetValueBronze, running.m_BronzeReward);
+				_Reward(challenge.m_ChallengeID + "Silver" + offer, progress >= running.m_TargetValueSilver, running.m_SilverReward);
+				_Reward(challenge.m_ChallengeID + "Gold" + offer, progress >= challenge.m_TargetValue, running.m_GoldReward);
 			}
 		}
 		if (ActiveFriendChallenge != null && ActiveFriendChallenge.State == "Attempted")
@@ -126,7 +126,14 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 		}
 	}
 
-	//! A challenge's goal (of one character when it names one) in this run, or since the challenge was first seen
+	//! The offer a challenge belongs to: a daily one's day on the server's clock, an event's start as the server sends it
+	private static string _Offer(SelnorelChallengeBasic lChallenge)
+	{
+		SelnorelEventChallenge running = lChallenge as SelnorelEventChallenge;
+		return "@" + (running != null ? running.m_StartDate : ((long)(SelnoRelTime.UtcNow - DateTime.UnixEpoch).TotalDays).ToString());
+	}
+
+	//! A challenge's goal (of one character when it names one) in this run, or since its offer was first seen
 	private int _Progress(SelnorelChallengeBasic lChallenge)
 	{
 		string goal = string.IsNullOrEmpty(lChallenge.m_Character) ? lChallenge.m_GoalType : lChallenge.m_GoalType + "_" + lChallenge.m_Character;
@@ -136,7 +143,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 		}
 		int lifetime, start;
 		User.Instance.GetSetting("Challenge_" + goal, out lifetime);
-		User.Instance.GetSetting("ChallengeStart_" + lChallenge.m_ChallengeID, out start);
+		User.Instance.GetSetting("ChallengeStart_" + lChallenge.m_ChallengeID + _Offer(lChallenge), out start);
 		return lifetime - start;
 	}
 
@@ -154,7 +161,8 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 		UI.Instance.UpdateValues();
 	}
 
-	//! The day's challenges and the event challenges running; progress over runs counts from when one is first seen
+	//! The day's challenges and the event challenges running; progress over runs counts from when the day's offer, or
+	//! the event, is first seen
 	private void RequestChallenges()
 	{
 		DailyChallengeRequest daily = new DailyChallengeRequest();
@@ -173,11 +181,11 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 			foreach (SelnorelChallengeBasic challenge in m_Challenges)
 			{
 				int start;
-				if (!challenge.m_InSingleRun && !User.Instance.GetSetting("ChallengeStart_" + challenge.m_ChallengeID, out start))
+				if (!challenge.m_InSingleRun && !User.Instance.GetSetting("ChallengeStart_" + challenge.m_ChallengeID + _Offer(challenge), out start))
 				{
 					string goal = string.IsNullOrEmpty(challenge.m_Character) ? challenge.m_GoalType : challenge.m_GoalType + "_" + challenge.m_Character;
 					User.Instance.GetSetting("Challenge_" + goal, out start);
-					User.Instance.SetSetting("ChallengeStart_" + challenge.m_ChallengeID, start);
+					User.Instance.SetSetting("ChallengeStart_" + challenge.m_ChallengeID + _Offer(challenge), start);
 				}
 			}
 		};
