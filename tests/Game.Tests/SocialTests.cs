@@ -67,11 +67,27 @@ public class SocialTests : SceneTest
 		{
 			Assert.True(board.IndexOf(expected[i - 1]) >= 0 && board.IndexOf(expected[i - 1]) < board.IndexOf(expected[i]), expected[i]);
 		}
-		// A friend sees the player's runs of the week once
-		GameController.Instance.selnoRelter.Send(new SubmitScore { LeaderboardKey = "BestScore_China", Score = 100 });
+	}
+
+	// The end of a run sends its three scores in one batch (ScoreEndFlow): a friend sees each of the week's runs once
+	[Fact]
+	public void AFriendSeesEachOfThePlayersRunsOnceOnTheFriendsBoard()
+	{
+		Boot("Username", "Pat");
+		for (int run = 0; run < 2; run++)
+		{
+			Do("click Play", 7f);
+			Do("tap GameController.Death", 7f);
+			for (int i = 0; i < 5 && UIScreen.TopScreen != ScoreEndFlow.Instance; i++)
+			{
+				Do("click Next");
+			}
+			Do("click Continue", 5f);
+			Until(() => GameController.Instance.state == GameController.State.MainMenu);
+		}
 		Restart("SelnoRelIdentifier", "friend-wei", "Username", "Wei");
 		Do("click ManagedButton Leaderboards", 1f);
-		Assert.Contains("LeaderboardEntry_1/Medal: 2 new runs", Shown());
+		Assert.Contains("Medal: 2 new runs", Shown());
 		Do("click Friends", 0.2f);
 		Assert.DoesNotContain("new runs", Shown());
 	}
@@ -245,27 +261,42 @@ public class SocialTests : SceneTest
 		Assert.Equal(0, ChallengeManager.Instance.AlertValue);
 	}
 
+	// The end of a run (ScoreEndFlow) counts its totals: daily challenge 3 (Grind 30, over runs: its gems) is offered on
+	// even days of the server's clock, the event (Grind, bronze 150: 1000 coins, silver 300) each week; each offer pays
+	// once and counts the runs since it was first seen
 	[Fact]
-	public void ServerChallengesReachedGiveTheirRewardsOnceAndEventProgressGoesToItsBoard()
+	public void ServerChallengesPayOnceAnOfferCountingItsOwnRunsAndEventProgressGoesToItsBoard()
 	{
+		Server.ClockOffset = TimeSpan.FromDays(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 86400000 % 2);
 		Boot();
-		var today = new EvneDor.MiderelTrollRace2.Challenge.DailyChallengeRequest();
-		GameController.Instance.selnoRelter.Send(today);
-		Wait(0.1f);
-		bool grindToday = Array.Exists(((EvneDor.MiderelTrollRace2.Challenge.ChallengeResponse)today.selnorelResponse).m_Challenges, c => c.m_ChallengeID == 3);
-		foreach (int grind in new[] { 200, 50 })
+		var board = new EvneDor.MiderelTrollRace2.EventChallengeLeaderboards.GetChallengeLeaderboard { ChallengeId = 100 };
+		Action<int> run = grind =>
 		{
 			ChallengeManager.Instance.ResetSingleRunStats();
 			ChallengeManager.Instance.Stats.AddToStats("Grind_Miderel", grind);
 			ChallengeManager.Instance.CheckStatsForRewards();
+			GameController.Instance.selnoRelter.Send(board);
 			Wait(0.1f);
-		}
+		};
+		Func<int> best = () => ((EvneDor.Leaderboards.Standard.GetLeaderboardResponse)board.selnorelResponse).Entries[0].Score;
+		run(200);
+		run(50);
 		Assert.Equal("1000", Setting("Currency_Coins"));
-		Assert.Equal(grindToday ? "2" : "", Setting("Currency_Gems"));
-		var board = new EvneDor.MiderelTrollRace2.EventChallengeLeaderboards.GetChallengeLeaderboard { ChallengeId = 100 };
-		GameController.Instance.selnoRelter.Send(board);
-		Wait(0.1f);
-		Assert.Equal(250, ((EvneDor.Leaderboards.Standard.GetLeaderboardResponse)board.selnorelResponse).Entries[0].Score);
+		Assert.Equal("2", Setting("Currency_Gems"));
+		Assert.Equal(250, best());
+		// A week later the event counts that week's runs alone: its bronze again, no silver
+		Server.ClockOffset += TimeSpan.FromDays(7);
+		Restart();
+		run(260);
+		Assert.Equal("2000", Setting("Currency_Coins"));
+		Assert.Equal(260, best());
+		// Challenge 3 offered again: a run without grinding gives nothing, 30 of grinding its gems
+		Server.ClockOffset += TimeSpan.FromDays(7);
+		Restart();
+		run(0);
+		Assert.Equal("2", Setting("Currency_Gems"));
+		run(30);
+		Assert.Equal("4", Setting("Currency_Gems"));
 	}
 
 	[Fact]
