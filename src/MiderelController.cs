@@ -58,6 +58,7 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 	private float m_AirTime;
 	private float m_GrindTime;
 	private float m_GrindScore;
+	private float m_GrindMetresLeft;
 	private string m_GrindGroup;
 	private bool m_Grinding;
 	private int m_GrindRails;
@@ -427,7 +428,9 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		{
 			m_GrindTime += pDt;
 			m_GrindScore += DrivingVelocityDelta * m_GrindRails;
-			UI.Instance.m_GrindDistance = (int)(UI.Instance.m_GrindDistance + DrivingVelocityDelta);
+			m_GrindMetresLeft += DrivingVelocityDelta;
+			UI.Instance.m_GrindDistance += (int)m_GrindMetresLeft;
+			m_GrindMetresLeft -= (int)m_GrindMetresLeft;
 		}
 		else if (m_GrindRails > 0)
 		{
