@@ -179,7 +179,7 @@ public class RunTests : SceneTest
 	}
 
 	// On a skateboard the runner grinds the two rails in the middle of a barrier piece, each a rail more in the combo,
-	// which is scored once the runner has been off the rails for a while
+	// which is scored once the runner has been off the rails for a while; the metres grinded count (for the Grind challenges)
 	[Fact]
 	public void OnASkateboardTheRunnerGrindsTheRailsAndTheComboIsScored()
 	{
@@ -187,6 +187,7 @@ public class RunTests : SceneTest
 		EngineLoop.Execute("swipe down");
 		Until(() => Runner.GrindComboSessionMax >= 2, 20f);
 		Assert.True(HUDEndlessPage.Instance.m_grindPanel.gameObject.activeSelf);
+		Assert.True(UI.Instance.m_GrindDistance > 0);
 		Assert.Equal(UI.Instance.m_Distance + (int)UI.Instance.m_Coins, (int)UI.Instance.m_Score);
 		Until(() => Runner.SubGrindComboScore == 0, 20f);
 		Assert.True((int)UI.Instance.m_Score > UI.Instance.m_Distance + (int)UI.Instance.m_Coins + 20);
