@@ -114,7 +114,7 @@ public class RunTests : SceneTest
 	}
 
 	[Fact]
-	public void CoinsAndPickupsAreCollectedTheMagnetPullsCoinsAndTheBoostFlies()
+	public void CoinsAndPickupsAreCollectedTheMagnetPullsCoinsAndTheRocketFlies()
 	{
 		StartRun();
 		Transform magnet = RunInto(false, "Magnet");
@@ -127,15 +127,45 @@ public class RunTests : SceneTest
 		Assert.True((int)UI.Instance.m_Coins >= (int)UI.Instance.MagnetCoins);
 		Assert.Equal(UI.Instance.m_Distance + (int)UI.Instance.m_Coins, (int)UI.Instance.m_Score);
 
-		RunInto(false, "Boost");
-		Assert.True(PickupManager.Instance.Boosting);
+		RunInto(false, "Rocket");
+		Assert.True(PickupManager.Instance.IsPickupEnabled(ePickups.Rocket));
 		Assert.Equal(2, HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>().Length);
 		Wait(0.5f);
-		Assert.Equal(Runner.m_BoostStartBaseVelocity, Runner.DrivingVelocity);
+		Assert.Equal(Runner.m_RocketBoostSpeed, Runner.DrivingVelocity);
 		Assert.True(Runner.transform.position.y > 2f);
-		Wait(3.5f);
-		Assert.False(PickupManager.Instance.Boosting);
-		Assert.Single(HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>());
+		Until(() => !PickupManager.Instance.Boosting);
+		Until(() => HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>().Length == 1, 1f);
+	}
+
+	// The rocket's upgrade makes it last longer; three rockets taken (one a run) complete "Pick up 3 rocket power-ups"
+	[Fact]
+	public void TheRocketFliesFurtherWithItsUpgradeAndThreeCompleteTheirMission()
+	{
+		StartRun("MissionGroup_0", "{\"kVersion\":1,\"m_debugName\":\"\",\"m_missions\":[{\"m_Name\":\"Rocket3\",\"m_MissionType\":0,\"m_Counter\":0,\"m_Complete\":0},{\"m_Name\":\"Grind3\",\"m_MissionType\":0,\"m_Counter\":0,\"m_Complete\":0}]}");
+		float[] flights = new float[3];
+		for (int run = 0; run < 3; run++)
+		{
+			if (run > 0)
+			{
+				User.Instance.SetSetting("Upgrade_Rocket", 2);
+				EngineLoop.Execute("click Play");
+				Until(() => State == GameController.State.Endless);
+			}
+			float start = RunInto(false, "Rocket").position.z;
+			Until(() => !PickupManager.Instance.Boosting);
+			flights[run] = Runner.Distance - start;
+			EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+			EngineLoop.Execute("click Quit");
+			EngineLoop.Execute("click Yes");
+			Wait(1f);
+		}
+		Assert.True(flights[1] > flights[0] + 50f);
+		Assert.Equal(1, MissionManager.Instance.GetTotalCompleteMissions());
+		EngineLoop.Execute("click Goals");
+		Wait(0.2f);
+		EngineLoop.Execute("click Grid/Missions");
+		Wait(1.2f);
+		Assert.Contains("Missions/Mission0/Text: Get a grind combo of 3", Shown());
 	}
 
 	[Fact]
