@@ -14,7 +14,7 @@ public static partial class Program
 	private static readonly object[,] kPickups =
 	{
 		{ "Pickup_Magnet", ePickups.Magnet, 10f, 2f, true, true }, { "Pickup_Boost", ePickups.Boost, 3f, 0.5f, true, true },
-		{ "Pickup_BoostStart", ePickups.BoostStart, 4f, 0f, true, true }, { "Pickup_Rocket", ePickups.Rocket, 5f, 1f, true, false },
+		{ "Pickup_BoostStart", ePickups.BoostStart, 4f, 1f, true, true }, { "Pickup_Rocket", ePickups.Rocket, 5f, 1f, true, false },
 		{ "Pickup_Skateboard", ePickups.Skateboard, 30f, 0f, true, false }, { "Pickup_DoubleJump", ePickups.DoubleJump, 10f, 2f, true, true },
 		{ "Pickup_CoinJump", ePickups.CoinJump, 10f, 2f, true, true }, { "Pickup_Letter", ePickups.LetterPickup, 0f, 0f, true, false },
 		{ "Pickup_MysteryBox", ePickups.MysteryBox, 0f, 0f, true, false }, { "Pickup_Token", ePickups.Token, 0f, 0f, true, false },

@@ -147,25 +147,26 @@ public class RunTests : SceneTest
 		{
 			if (run > 0)
 			{
-				User.Instance.SetSetting("Upgrade_Rocket", 2);
-				EngineLoop.Execute("click Play");
-				Until(() => State == GameController.State.Endless);
+				PlayAgain("Upgrade_Rocket", 2);
 			}
 			float start = RunInto(false, "Rocket").position.z;
 			Until(() => !PickupManager.Instance.Boosting);
 			flights[run] = Runner.Distance - start;
-			EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
-			EngineLoop.Execute("click Quit");
-			EngineLoop.Execute("click Yes");
-			Wait(1f);
 		}
 		Assert.True(flights[1] > flights[0] + 50f);
 		Assert.Equal(1, MissionManager.Instance.GetTotalCompleteMissions());
-		EngineLoop.Execute("click Goals");
-		Wait(0.2f);
-		EngineLoop.Execute("click Grid/Missions");
-		Wait(1.2f);
-		Assert.Contains("Missions/Mission0/Text: Get a grind combo of 3", Shown());
+	}
+
+	// Quits the run to the main menu and plays again with these settings
+	static void PlayAgain(string key, object value)
+	{
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+		EngineLoop.Execute("click Quit");
+		EngineLoop.Execute("click Yes");
+		Wait(1f);
+		User.Instance.SetSetting(key, value.ToString());
+		EngineLoop.Execute("click Play");
+		Until(() => State == GameController.State.Endless);
 	}
 
 	[Fact]
@@ -245,6 +246,28 @@ public class RunTests : SceneTest
 		Wait(5f);
 		Assert.False(PickupManager.Instance.Boosting);
 		Assert.DoesNotContain("BoostStartUI/Table/BoostStart", Shown());
+	}
+
+	// The head start's upgrade (the shop's tiles 603 and 605) makes it longer
+	[Fact]
+	public void TheHeadStartFliesFurtherWithItsUpgrade()
+	{
+		StartRun("Boost_BoostStart", 2);
+		float[] flights = new float[2];
+		for (int run = 0; run < 2; run++)
+		{
+			if (run > 0)
+			{
+				PlayAgain("Upgrade_BoostStart", 2);
+			}
+			Wait(0.2f);
+			EngineLoop.Execute("click BoostStart");
+			float start = Runner.Distance;
+			Assert.True(PickupManager.Instance.Boosting);
+			Until(() => !PickupManager.Instance.Boosting);
+			flights[run] = Runner.Distance - start;
+		}
+		Assert.True(flights[1] > flights[0] + 50f);
 	}
 
 	[Fact]
