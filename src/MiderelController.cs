@@ -101,6 +101,8 @@ public class MiderelController : SingletonMonoBehaviour<MiderelController>
 		User.Instance.GetSetting("MissionLevel", out level);
 		CurrentScoreMultiplierRaw = Mathf.Max(1, level);
 		SwipeInterpreter.Instance.OnSwipe += OnSwipe;
+		// The board gone (its time run out, a crash, the run's end) stops the skateboard goals' timer
+		PickupManager.Instance.AddPickupEventDelegate(ePickups.Skateboard, (pPickup, pEnabled) => { if (!pEnabled) MissionManager.Instance.StopTimedMission(Mission.EObjectiveType.k_skateboardNoCrash); });
 	}
 
 	public Vector3 GetMiderelCollisionFront()

@@ -173,6 +173,24 @@ public class MissionTests : SceneTest
 		Assert.Equal(5f, Top(2).CurrentCounter);
 	}
 
+	// The skateboard goal times the board: 3 s on it, then the run quit, leave 3 s, also after a while on the menu
+	[Fact]
+	public void TheSkateboardGoalStopsTimingWhenTheRunEnds()
+	{
+		SavedMissions("Skateboard10 Lane15 Grind3", "NoCoins300 Spend2000 Revive1", "Coins500 BoostStart2 Magnet2");
+		Boot("Boost_Skateboard", 1);
+		EngineLoop.Execute("click Play");
+		Until(() => GameController.Instance.state == GameController.State.Endless);
+		EngineLoop.Execute("swipe down");
+		Wait(3f);
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+		EngineLoop.Execute("click Quit");
+		EngineLoop.Execute("click Yes");
+		Wait(10f);
+		OpenGoals("Missions");
+		Assert.Contains("Mission0/Progress: 3/10", Shown());
+	}
+
 	// In a run the lane missions are timed from the start, again from nought on each change of lane, and the no-coin ones
 	// count the metres before the first coin
 	[Fact]
