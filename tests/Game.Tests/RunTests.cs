@@ -114,7 +114,7 @@ public class RunTests : SceneTest
 	}
 
 	[Fact]
-	public void CoinsAndPickupsAreCollectedTheMagnetPullsCoinsAndTheBoostFlies()
+	public void CoinsAndPickupsAreCollectedTheMagnetPullsCoinsAndTheRocketFlies()
 	{
 		StartRun();
 		Transform magnet = RunInto(false, "Magnet");
@@ -127,15 +127,46 @@ public class RunTests : SceneTest
 		Assert.True((int)UI.Instance.m_Coins >= (int)UI.Instance.MagnetCoins);
 		Assert.Equal(UI.Instance.m_Distance + (int)UI.Instance.m_Coins, (int)UI.Instance.m_Score);
 
-		RunInto(false, "Boost");
-		Assert.True(PickupManager.Instance.Boosting);
+		RunInto(false, "Rocket");
+		Assert.True(PickupManager.Instance.IsPickupEnabled(ePickups.Rocket));
 		Assert.Equal(2, HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>().Length);
 		Wait(0.5f);
-		Assert.Equal(Runner.m_BoostStartBaseVelocity, Runner.DrivingVelocity);
+		Assert.Equal(Runner.m_RocketBoostSpeed, Runner.DrivingVelocity);
 		Assert.True(Runner.transform.position.y > 2f);
-		Wait(3.5f);
-		Assert.False(PickupManager.Instance.Boosting);
-		Assert.Single(HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>());
+		Until(() => !PickupManager.Instance.Boosting);
+		Until(() => HUDEndlessPage.Instance.m_leftGrid.GetComponentsInChildren<PickupBar>().Length == 1, 1f);
+	}
+
+	// The rocket's upgrade makes it last longer; three rockets taken (one a run) complete "Pick up 3 rocket power-ups"
+	[Fact]
+	public void TheRocketFliesFurtherWithItsUpgradeAndThreeCompleteTheirMission()
+	{
+		StartRun("MissionGroup_0", "{\"kVersion\":1,\"m_debugName\":\"\",\"m_missions\":[{\"m_Name\":\"Rocket3\",\"m_MissionType\":0,\"m_Counter\":0,\"m_Complete\":0},{\"m_Name\":\"Grind3\",\"m_MissionType\":0,\"m_Counter\":0,\"m_Complete\":0}]}");
+		float[] flights = new float[3];
+		for (int run = 0; run < 3; run++)
+		{
+			if (run > 0)
+			{
+				PlayAgain("Upgrade_Rocket", 2);
+			}
+			float start = RunInto(false, "Rocket").position.z;
+			Until(() => !PickupManager.Instance.Boosting);
+			flights[run] = Runner.Distance - start;
+		}
+		Assert.True(flights[1] > flights[0] + 50f);
+		Assert.Equal(1, MissionManager.Instance.GetTotalCompleteMissions());
+	}
+
+	// Quits the run to the main menu and plays again with these settings
+	static void PlayAgain(string key, object value)
+	{
+		EngineLoop.Execute("tap HUDEndlessPage.ButtonPause");
+		EngineLoop.Execute("click Quit");
+		EngineLoop.Execute("click Yes");
+		Wait(1f);
+		User.Instance.SetSetting(key, value.ToString());
+		EngineLoop.Execute("click Play");
+		Until(() => State == GameController.State.Endless);
 	}
 
 	[Fact]
@@ -216,6 +247,28 @@ public class RunTests : SceneTest
 		Wait(5f);
 		Assert.False(PickupManager.Instance.Boosting);
 		Assert.DoesNotContain("BoostStartUI/Table/BoostStart", Shown());
+	}
+
+	// The head start's upgrade (the shop's tiles 603 and 605) makes it longer
+	[Fact]
+	public void TheHeadStartFliesFurtherWithItsUpgrade()
+	{
+		StartRun("Boost_BoostStart", 2);
+		float[] flights = new float[2];
+		for (int run = 0; run < 2; run++)
+		{
+			if (run > 0)
+			{
+				PlayAgain("Upgrade_BoostStart", 2);
+			}
+			Wait(0.2f);
+			EngineLoop.Execute("click BoostStart");
+			float start = Runner.Distance;
+			Assert.True(PickupManager.Instance.Boosting);
+			Until(() => !PickupManager.Instance.Boosting);
+			flights[run] = Runner.Distance - start;
+		}
+		Assert.True(flights[1] > flights[0] + 50f);
 	}
 
 	[Fact]
