@@ -269,9 +269,10 @@ public class ShopTests : SceneTest
 		Assert.Contains("ManagedButton Shop/Badge(Clone)", Shown());
 		Do("click ManagedButton Shop", "wait 1", "click IAPPacksButton", "wait 1", "click Pack_704/Top");
 		Assert.Contains("Pack_704/Bottom/Buy/Price/Label: ¥12.00", Shown());
+		int coins = Setting("Currency_Coins");
 		Unibiller.PayNextPurchase();
 		Do("click Pack_704/Bottom/Buy", "frames 2");
-		Assert.Equal(20000, Setting("Currency_Coins"));
+		Assert.Equal(coins + 20000, Setting("Currency_Coins"));
 		Assert.Equal(5, Setting("Boost_Skateboard"));
 		Assert.Equal(3, Setting("Boost_BoostStart"));
 		Assert.DoesNotContain("Pack_704/Bottom", Shown());
