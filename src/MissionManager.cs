@@ -278,10 +278,11 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
             SaveActiveMissionGroups(false);
         }
 
-        LoadOutstandingCompletedMissions();
+        m_CompletedThisRun = LoadOutstandingCompletedMissions();
         if(m_CompletedThisRun != null && m_CompletedThisRun.Count > 0)
         {
             QuietlyProcessCompletedMissions();
+            ClearSessionList();
         }
 
         FindActiveMissionForIAPPack();

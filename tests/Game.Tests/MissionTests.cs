@@ -289,6 +289,24 @@ public class MissionTests : SceneTest
 		Assert.Equal(2000f, MissionManager.Instance.GetCompletedLastRun().Single(m => m.m_Name == "Spend2000").CurrentCounter);
 	}
 
+	[Fact]
+	public void AMissionCompletedOutsideARunGivesItsPointOnceAtTheNextStarts()
+	{
+		SavedMissions("Coins100 Lane15", "Spend2000 Coins500");
+		Boot("UITutorialValue", 2, "Currency_Coins", 9000);
+		EngineLoop.Execute("click ManagedButton Shop");
+		Wait(1f);
+		EngineLoop.Execute("click Tile_606/Boost/Buy");
+		Assert.Equal("Coins500", Top(1).m_Name);
+		for (int i = 0; i < 2; i++)
+		{
+			Start();
+			Boot();
+			Assert.Equal(1, MissionManager.Instance.CurrentScore);
+			Assert.Empty(MissionManager.Instance.GetCompletedLastRun());
+		}
+	}
+
 	// The server's daily events in turn by day (stubs/Server/Data/bulletins.json): the one of that type is asked for
 	// days ahead of today's (the server's day counts from the epoch), as the debug offset of DailyEventManager does.
 	private static readonly eDailyEventType[] s_EventsByDay = { eDailyEventType.CharacterBonus, eDailyEventType.ItemDiscount, eDailyEventType.MysteryBoxBonus,
