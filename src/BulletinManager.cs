@@ -141,7 +141,7 @@ public class BulletinManager : SingletonMonoBehaviour<BulletinManager>
             }
             else if (pBulletins[i] is GiftBulletin)
             {
-                if (!giftList.Any(g => g.Identifier == pBulletins[i].Identifier))
+                if (!giftList.Any(g => g.Identifier == pBulletins[i].Identifier) && !GiftsSocialPage._Collected(pBulletins[i] as GiftBulletin))
                 {
                     giftList.Add(pBulletins[i] as GiftBulletin);
                 }

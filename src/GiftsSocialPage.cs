@@ -17,7 +17,7 @@ public class GiftsSocialPage : SocialPageBase
 		}
 	}
 
-	private static bool _Collected(GiftBulletin lGift)
+	public static bool _Collected(GiftBulletin lGift)
 	{
 		string collected;
 		User.Instance.GetSetting("CollectedGifts", out collected);

@@ -172,6 +172,7 @@ public class SocialTests : SceneTest
 		Assert.Equal(gift.Quantity.ToString(), Setting(keys[gift.GiftType]));
 		Assert.Contains("Gifts/Error: No gifts yet.", Shown());
 		Restart();
+		Assert.DoesNotContain("Leaderboards/Badge", Shown());
 		Do("click ManagedButton Leaderboards", 1f);
 		Do("click Gifts", 1f);
 		Assert.Contains("Gifts/Error: No gifts yet.", Shown());
