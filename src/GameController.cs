@@ -203,6 +203,7 @@ public class GameController : SingletonMonoBehaviour<GameController>
 			{
 				selnoRelter.Session = response.Session;
 				User.Instance.SetSetting(k_IdentifierKey, response.Identifier);
+				User.Instance.SetSetting("AccountVersion", 1);
 			}
 			lDone(response != null);
 		};

@@ -232,6 +232,17 @@ public class ShopTests : SceneTest
 	}
 
 	[Fact]
+	public void APushSaleGoesOnAfterARestart()
+	{
+		Boot();
+		Do("tap BulletinManager.RequestBulletinsDebugDocument pushsale");
+		Until(() => FlashSaleMgr.Instance.HasActiveSale());
+		Start();
+		Boot();
+		Assert.StartsWith("pushsale", FlashSaleMgr.Instance.activeSale.Identifier);
+	}
+
+	[Fact]
 	public void ThePlusOnTheCoinsOpensTheMiniShopOfCurrencyPacks()
 	{
 		Boot("Currency_Coins", 10, "Currency_Gems", 10);
