@@ -24,6 +24,7 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 	{
 		StoreFrontList = lStoreFronts;
 		CharacterManager.Instance.SetDefaultOutfits();
+		UI.Instance.m_DoubleCoinIAP = FindItem(i => User.Instance.CheckPurchase(i.ItemId) && Array.Exists(i.Rewards, IsDoubleCoins)) != null;
 	}
 
 	public StoreFront FindStoreFront(string lName)
@@ -204,6 +205,12 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 		}
 	}
 
+	//! The reward tag of the item that doubles a run's coins (UI.AddCoins) while it is owned
+	private static bool IsDoubleCoins(StoreRewardPackage lReward)
+	{
+		return lReward is ObjectTagRewardPackage && ((ObjectTagRewardPackage)lReward).Tag == "DoubleCoins";
+	}
+
 	public void MarkAsPurchased(StoreItem lItem)
 	{
 		User.Instance.Purchase(lItem.ItemId);
@@ -240,6 +247,10 @@ public class StoreManager : SingletonMonoBehaviour<StoreManager>
 				int level;
 				User.Instance.GetSetting(key, out level);
 				User.Instance.SetSetting(key, Mathf.Max(level, ((GenericUpgrade)reward).Level));
+			}
+			else if (IsDoubleCoins(reward))
+			{
+				UI.Instance.m_DoubleCoinIAP = true;
 			}
 			else if (reward is ItemReferenceReward)
 			{

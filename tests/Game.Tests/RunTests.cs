@@ -346,6 +346,21 @@ public class RunTests : SceneTest
 		Assert.Equal(0f, Runner.Distance);
 	}
 
+	// Double coins paid (the push sale's, the billing stand-in paying this once) doubles each coin of a run
+	[Fact]
+	public void OwnedDoubleCoinsDoubleTheCoinsOfARun()
+	{
+		Boot();
+		EngineLoop.Execute("tap BulletinManager.RequestBulletinsDebugDocument pushsale");
+		Until(() => FlashSalePopup.Instance.IsScreenActive);
+		Unibiller.PayNextPurchase();
+		EngineLoop.Execute("click FlashSale/Buy");
+		StartRun();
+		int before = UI.Instance.m_Coins;
+		RunInto(false, "Coin");
+		Assert.Equal(before + 2, (int)UI.Instance.m_Coins);
+	}
+
 	[Fact]
 	public void ThePauseMenuResumesRestartsAndQuitsTheRun()
 	{
