@@ -700,6 +700,10 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
         if (m_CurrentScore >= levelUpThreshold)
         {
             Debug.Log("Level up triggered!");
+            if (m_CurrentLevel < MiderelController.Instance.m_maxScoreMultiplier)
+            {
+                MiderelController.Instance.CurrentScoreMultiplierRaw++;
+            }
             m_CurrentLevel = Mathf.Min(m_CurrentLevel + 1, MiderelController.Instance.m_maxScoreMultiplier);
             m_CurrentScore -= levelUpThreshold;
             User.Instance.SetSetting(SCORE_KEY, m_CurrentScore);
@@ -712,11 +716,6 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager>
             else if (CurrentLevel >= DifficultyThresholds[1] && ((CurrentLevel - 1) < DifficultyThresholds[1]))
             {
                 m_MissionPool.AddRange(m_HardPool);
-            }
-
-            if (m_CurrentLevel < MiderelController.Instance.m_maxScoreMultiplier)
-            {
-                MiderelController.Instance.CurrentScoreMultiplierRaw++;
             }
         }
     }

@@ -122,6 +122,35 @@ public class MissionTests : SceneTest
 		Assert.Equal(250 + 100, Setting("Currency_Coins"));
 	}
 
+	// A run whose coins complete a mission, up to the score page after the goals end page
+	private static void RunCollecting(int coins)
+	{
+		GameController.Instance.StartEndless();
+		UI.Instance.AddCoins(coins);
+		GameController.Instance.ExitGame(() => { });
+		UI.Instance.SetupEndGameFlow();
+		Wait(0.1f);
+		EngineLoop.Execute("click GoalsEndScreen/Next");
+	}
+
+	[Fact]
+	public void TheLevelUpOntoTheTopLevelRaisesTheNextRunsMultiplierAndOneAtTheTopLeavesIt()
+	{
+		SavedMissions("Coins100 Coins500 Lane15", "Grind3 Revive1", "Magnet2 BoostStart2");
+		Boot("MissionLevel", 29, "MissionManager_CurrentScore", 14);
+		RunCollecting(100);
+		Assert.Equal(30, MissionManager.Instance.CurrentLevel);
+		GameController.Instance.StartEndless();
+		Assert.Equal(30, MiderelController.Instance.CurrentScoreMultiplier);
+		GameController.Instance.ExitGame(() => { });
+
+		Start();
+		Boot("MissionManager_CurrentScore", 19);
+		RunCollecting(500);
+		Assert.Equal(0, MissionManager.Instance.CurrentScore);
+		Assert.Equal(30, MiderelController.Instance.CurrentScoreMultiplier);
+	}
+
 	[Fact]
 	public void TheEndOfARunShowsTheGoalsTheDailyWordAndTheScoopPagesInTurnThenTheScore()
 	{
