@@ -164,7 +164,7 @@ public static partial class Program
 		Widget<CoinsContainer>(panel, "TopRightBar/Coins").m_Label = Widget<UILabel>(panel, "TopRightBar/Coins/Label Coins");
 		Counter(panel, "TopRightBar/Gems", "Label Gems", "Currency_Gems");
 		Counter(panel, "TopRightBar/Boosts", "Label Boosts", "Boost_BoostStart");
-		Widget<UILabel>(panel, "TopRightBar/Boards/ManagedLabel MainMenuBoards");
+		Counter(panel, "TopRightBar/Boards", "ManagedLabel MainMenuBoards", "Boost_Skateboard");
 
 		menu.m_MainContent = Widget<UIWidget>(panel, "Content").gameObject;
 		Button(menu.m_MainContent, "ManagedButton Settings", menu, "ShowSettingsScreen", "Settings");
