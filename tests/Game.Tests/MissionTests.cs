@@ -28,7 +28,7 @@ public class MissionTests : SceneTest
 	}
 
 	// The saved mission groups: each group's missions, its top one first (as MissionManager saves them)
-	private static void SavedMissions(params string[] groups)
+	internal static void SavedMissions(params string[] groups)
 	{
 		for (int i = 0; i < groups.Length; i++)
 		{
@@ -43,7 +43,7 @@ public class MissionTests : SceneTest
 		return (MissionGroup[])typeof(MissionManager).GetMethod("GetActiveMissions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(MissionManager.Instance, null);
 	}
 
-	private static Mission Top(int group)
+	internal static Mission Top(int group)
 	{
 		return Groups()[group].TopMission;
 	}

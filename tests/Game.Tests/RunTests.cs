@@ -350,6 +350,7 @@ public class RunTests : SceneTest
 	[Fact]
 	public void OwnedDoubleCoinsDoubleTheCoinsOfARun()
 	{
+		MissionTests.SavedMissions("Coins500 Lane15", "Grind3 Revive1", "Magnet2 BoostStart2");
 		Boot();
 		EngineLoop.Execute("tap BulletinManager.RequestBulletinsDebugDocument pushsale");
 		Until(() => FlashSalePopup.Instance.IsScreenActive);
@@ -358,7 +359,10 @@ public class RunTests : SceneTest
 		StartRun();
 		int before = UI.Instance.m_Coins;
 		RunInto(false, "Coin");
-		Assert.Equal(before + 2, (int)UI.Instance.m_Coins);
+		// the coins goal counts the coins as taken, before the doubling
+		int taken = (int)MissionTests.Top(0).CurrentCounter;
+		Assert.True(taken > 0);
+		Assert.Equal(before + 2 * taken, (int)UI.Instance.m_Coins);
 	}
 
 	[Fact]
