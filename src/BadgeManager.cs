@@ -112,7 +112,6 @@ public class BadgeManager : SingletonMonoBehaviour<BadgeManager>
                         if (!path.IsActive(this))
                         {
                             returnRefCount -= 1;
-                            break;
                         }
                     }
                     return returnRefCount;
