@@ -260,7 +260,7 @@ public class BoostPickupController : SingletonMonoBehaviour<BoostPickupControlle
 				continue;
 			} else
 			{
-				shouldExtend = false;
+				shouldExtend = true;
 				break;
 			}
 		}
