@@ -44,7 +44,7 @@ public class BoostStartUIController : SingletonMonoBehaviour<BoostStartUIControl
 		m_tableLayout.repositionNow = true;
 
 		SingletonMonoBehaviour<GameController>.Instance.OnDidBeginState += OnGameStateChanged;
-		SetState( PanelState.Active ); // Debug
+		OnGameStateChanged( SingletonMonoBehaviour<GameController>.Instance.state, SingletonMonoBehaviour<GameController>.Instance.state );
 	}
 
     public void SetState( PanelState pNewState )

@@ -83,7 +83,8 @@ public class RunTests : SceneTest
 	}
 
 	// A new player's first run shows each control in turn until the player swipes as it asks (another swipe, even the
-	// board's with none in stock, goes on to the next); then the HUD shows its left side and the tutorial is done
+	// board's with none in stock, goes on to the next), offering no boost start from stock; then the HUD shows its left
+	// side and the tutorial is done
 	[Fact]
 	public void ANewPlayersFirstRunTeachesTheSwipesOneByOneThenTheTutorialIsDone()
 	{
@@ -93,10 +94,12 @@ public class RunTests : SceneTest
 			EngineLoop.Execute("key Escape");
 			Wait(0.1f);
 		}
+		User.Instance.SetSetting("Boost_BoostStart", 1);
 		EngineLoop.Execute("click Play");
 		Until(() => State == GameController.State.Endless);
 		EngineLoop.Execute("swipe down");
 		EngineLoop.RunFrames(3);
+		Assert.DoesNotContain("BoostStartUI/Table/BoostStart", Shown());
 		foreach (string swipe in new[] { "Left", "Right", "Up", "Down" })
 		{
 			Assert.Contains("Tutorial_Swipe" + swipe + "/Label: Swipe " + swipe.ToLower(), Shown());
