@@ -49,6 +49,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 	public int AlertValue { get; private set; }
 
 	private readonly List<SelnorelChallengeBasic> m_Challenges = new List<SelnorelChallengeBasic>();
+	private static long s_OfferDay;
 
 	public override void Awake()
 	{
@@ -126,11 +127,11 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 		}
 	}
 
-	//! The offer a challenge belongs to: a daily one's day on the server's clock, an event's start as the server sends it
+	//! The offer a challenge belongs to: a daily one's day on the server's clock when it was fetched, an event's start as the server sends it
 	private static string _Offer(SelnorelChallengeBasic lChallenge)
 	{
 		SelnorelEventChallenge running = lChallenge as SelnorelEventChallenge;
-		return "@" + (running != null ? running.m_StartDate : ((long)(SelnoRelTime.UtcNow - DateTime.UnixEpoch).TotalDays).ToString());
+		return "@" + (running != null ? running.m_StartDate : s_OfferDay.ToString());
 	}
 
 	//! A challenge's goal (of one character when it names one) in this run, or since its offer was first seen
@@ -170,6 +171,7 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 		events.selnorelRequestCompleteCallback = answer =>
 		{
 			m_Challenges.Clear();
+			s_OfferDay = (long)(SelnoRelTime.UtcNow - DateTime.UnixEpoch).TotalDays;
 			foreach (SelnoRelRequest request in new SelnoRelRequest[] { daily, events })
 			{
 				ChallengeResponse response = request.selnorelResponse as ChallengeResponse;

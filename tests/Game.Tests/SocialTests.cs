@@ -298,6 +298,10 @@ public class SocialTests : SceneTest
 		Assert.Equal("2", Setting("Currency_Gems"));
 		run(30);
 		Assert.Equal("4", Setting("Currency_Gems"));
+		// Past midnight, before the day's challenges are asked for again, a run counts for the offer that is done
+		SelnoRelTime.SynchroniseWithServerTime(SelnoRelTime.DateTimeToEpoch(SelnoRelTime.UtcNow.AddDays(1)));
+		run(0);
+		Assert.Equal("4", Setting("Currency_Gems"));
 	}
 
 	[Fact]
