@@ -301,7 +301,7 @@ public class Character : UISingletonScreen<Character>
         FFGridWrap tGridWrap = lGrid.GetComponent<FFGridWrap>();
 
 
-        for (int i = 0; i < lStoreFront.Items.Length; i++)
+        for (int i = 0; lStoreFront != null && i < lStoreFront.Items.Length; i++)
         {
             tStoreItem = lStoreFront.Items[i];
 
@@ -1316,6 +1316,8 @@ public class Character : UISingletonScreen<Character>
                 case eCustomisationPanels.Gear:
                     m_TooltipGO.transform.parent.position = m_TooltipPosition;
                     StoreItem tOutfitItemPower = SingletonMonoBehaviour<StoreManager>.Instance.FindItemName(m_OutfitCatagorys[m_TooltipIndex], string.Format("{0}_{1}", m_CurrentOutfitItem.Name, m_OutfitCatagorys[m_TooltipIndex]));
+                    if (tOutfitItemPower == null) { tOutfitItemPower = SingletonMonoBehaviour<StoreManager>.Instance.FindItemName(m_OutfitCatagorys[m_TooltipIndex], string.Format("{0}_Upgrade{1}", m_CurrentOutfitItem.Name, m_TooltipIndex.ToString())); }
+                    if (tOutfitItemPower == null) { tOutfitItemPower = SingletonMonoBehaviour<StoreManager>.Instance.FindItemName(m_OutfitCatagorys[m_TooltipIndex], m_CurrentOutfitItem.Name); }
                     OutfitPowerManager.OutfitPower tOutfitPower = SingletonMonoBehaviour<OutfitPowerManager>.Instance.GetPower(tOutfitItemPower.Name);
                     GetLabel("ManagedLabel GearTooltip").text = string.Format(SingletonMonoBehaviour<LocalisationManager>.Instance.GetLocalisation("OutfitPower_" + tOutfitPower.m_PowerType.ToString()), tOutfitPower.m_Value.ToString());
                     break;
