@@ -37,7 +37,7 @@ public class ChinaTrainCarriageModel : TrainCarriageModel
     
     public override void OnPlacedInTrack(int pCarriageIndex)
     {
-        base.OnPlacedInTrack(carriageIndex);
+        base.OnPlacedInTrack(pCarriageIndex);
 
         carriageIndex = pCarriageIndex;
         time = 0;
