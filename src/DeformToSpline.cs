@@ -38,7 +38,7 @@ public class DeformToSpline : MonoBehaviour {
 			return _spline;
 		}
 		set {
-			if (_spline != null) {
+			if (_spline != null && _spline != value) {
 				_spline.OnRefresh -= OnSplineRefreshed;
 			}
 			if(_spline != value) {
@@ -562,8 +562,7 @@ public class DeformToSpline : MonoBehaviour {
 		newSubMesh.uv = CopyArraySelection(source.uv, indices);
 		newSubMesh.uv2 = CopyArraySelection(source.uv2, indices);
 		newSubMesh.uv2 = CopyArraySelection(source.uv2, indices);
-		newSubMesh.bindposes = new Matrix4x4[source.bindposes.Length];
-		source.bindposes.CopyTo(newSubMesh.bindposes, 0);
+		newSubMesh.bindposes = source.bindposes;
 		return newSubMesh;
 	}
 
