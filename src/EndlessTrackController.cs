@@ -460,7 +460,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
 				if(travelAhead <= approxLength)
 				{
 					pTrackNode = node;
-					pTravelInTrack = travelAhead / node.GetApproxLength();
+					pTravelInTrack = (node == builder.current ? travelInCurrent : 0) + travelAhead / node.GetApproxLength();
 					return true;
 				}
 				travelAhead -= approxLength;
@@ -483,14 +483,14 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
 
 			while( true )
 			{
-				if(travelAhead >= approxLength)
+				if(-travelAhead <= approxLength)
 				{
 					pTrackNode = node;
-					pTravelInTrack = -travelAhead / node.GetApproxLength();
+					pTravelInTrack = (node == builder.current ? travelInCurrent : 1) + travelAhead / node.GetApproxLength();
 					return true;
 				}
 				travelAhead += approxLength;
-				node = node.GetAnyChildNode();
+				node = node.parentNode;
                 if(node != null)
                 {
     				approxLength = node.GetApproxLength();
@@ -1023,7 +1023,7 @@ public class EndlessTrackController : MonoBehaviour, ITrackController
                                                 QueueConstructor.ErrorReport.Any & ~QueueConstructor.ErrorReport.TargetNotReached
                                                 );
 
-            for (int i = 0; i < itemsNeedingSpacers; i++)
+            for (int i = 0; i < spacersAdded; i++)
             {
                 int   spacerIdx  = trackQueue.count-1;
                 int   newSpacerIdx = tracksBefore + 1 + i * 2;
