@@ -116,7 +116,8 @@ public class FacebookLoginManager : MonoBehaviour
             facebookConnectedAuthToken = ((ConnectFacebookResponse)connectFacebook.selnorelResponse).NewAccessToken;
         }
         Debug.Log("[Facebook] Updating IdentifierManager");
-        AnonymousIdentifierManager.OnSocialNetworkLogin(((ConnectFacebookResponse)connectFacebook.selnorelResponse).ExistingIdentifier, () =>
+        ConnectFacebookResponse connectFacebookResponse = connectFacebook.selnorelResponse as ConnectFacebookResponse;
+        AnonymousIdentifierManager.OnSocialNetworkLogin(connectFacebookResponse != null ? connectFacebookResponse.ExistingIdentifier : null, () =>
         {
             if (FacebookLoginComplete != null)
             {
