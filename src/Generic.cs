@@ -17,8 +17,9 @@ public static class Generic
 
 	public static void DestroyChildren(Transform lParent)
 	{
-		foreach (Transform child in lParent)
+		for (int i = lParent.childCount - 1; i >= 0; i--)
 		{
+			Transform child = lParent.GetChild(i);
 			child.parent = null;
 			Object.Destroy(child.gameObject);
 		}
