@@ -24,8 +24,8 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 		{
 			if(_friendCount == -1)
 			{
-				GetFriendsList();
 				_friendCount = -2;
+				GetFriendsList();
 			}
 			return _friendCount;
 		}
@@ -60,7 +60,7 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 		{
             GetFriendsList();
 		}
-		else
+		else if (FriendList != null)
 		{
 			GenerateFriendsContent(FriendList);
 		}
@@ -95,6 +95,7 @@ public class GiftBoxGive : UISingletonScreen<GiftBoxGive>
 				if (lReq.selnorelError != null)
 				{
 					Debug.LogError("[GiftBoxGive] Could not get friendslist. Error: " + lReq.selnorelError.message);
+					_friendCount = -1;
 					if (GameController.Instance.state == GameController.State.MainMenu || 
                         GameController.Instance.state == GameController.State.Loading_Notifications)
 					{
