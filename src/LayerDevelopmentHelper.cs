@@ -350,6 +350,7 @@ public class LayerDevelopmentHelper : MonoBehaviour {
                         else
                         {
                             Debug.Log("FOUND INCORRECT KEY VAlUE!!!!!!..." + pathData.splineOffsetCurveX.keys[x].time + "..." + pathData.splineOffsetCurveX.keys[x].value);
+                            keyframes[x].value = pathData.splineOffsetCurveX.keys[x].value;
                         }
                         keyframes[x].time = pathData.splineOffsetCurveX.keys[x].time;
                         if (float.IsInfinity(pathData.splineOffsetCurveX.keys[x].inTangent))
