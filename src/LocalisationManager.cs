@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 
-// The game's text in the player's language. Resources/Localisation.tsv holds a key per line and its text in each
+// The game's text in the player's language. Resources/Localisation.txt holds a key per line and its text in each
 // language (a column per language code; an empty cell falls back to English). The language is the one saved in
 // PlayerPrefs "GameLanguage" when the game starts (English when none), so a new choice shows after a restart.
 public class LocalisationManager : SingletonMonoBehaviour<LocalisationManager>
@@ -20,7 +19,7 @@ public class LocalisationManager : SingletonMonoBehaviour<LocalisationManager>
 
 	private void Load(string lLanguage)
 	{
-		string[] lines = File.ReadAllLines(Path.Combine(Application.dataPath, "Resources", "Localisation.tsv"));
+		string[] lines = Resources.Load<TextAsset>("Localisation").text.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
 		string[] header = lines[0].Split('\t');
 		int english = Array.IndexOf(header, k_DefaultLanguage);
 		int column = Array.IndexOf(header, lLanguage);
