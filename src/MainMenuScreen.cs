@@ -140,7 +140,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 			character = "Jalrania";
 		if(character == "Miderel" && !SingletonMonoBehaviour<CharacterManager>.Instance.IsBonusCharacterUnlocked())
 			return;
-		var shortName = new string(character.ToCharArray());
+		var shortName = character;
 		var characterItem = SingletonMonoBehaviour<StoreManager>.Instance.FindItemName("Character", string.Format("Character{0:00}", Array.IndexOf(SingletonMonoBehaviour<CharacterManager>.Instance.CharacterNames, character)));
 		var charBadge = SingletonMonoBehaviour<BadgeManager>.Instance.AddPath("MainMenu", "Celebrity", BadgeManager.EBadgeType.BasicBadge);
 		var accBadge = charBadge.AddPath("CharacterScreenTop","Headgear_"+item.ItemId);
@@ -744,7 +744,7 @@ public class MainMenuScreen : UISingletonScreen<MainMenuScreen>
 		var lastCollect = 0;
 		User.Instance.GetSetting("LastGemVideo", out lastCollect);
 		int today = DateTime.UtcNow.Year + (DateTime.UtcNow.Month * 10000 + (DateTime.UtcNow.Day * 1000000));
-		if(lastCollect < today)
+		if(lastCollect != today)
 		{
 			gem.SetActive(true);
 			dice.SetActive(false);
