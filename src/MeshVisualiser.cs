@@ -23,7 +23,7 @@ public class MeshVisualiser
 		foreach (MeshRenderer mr in source.GetComponentsInChildren(typeof(MeshRenderer), true) as MeshRenderer[]) {
 			if (!mr.enabled) 
 				continue;
-			var mesh = mr.GetComponent<MeshFilter>().sharedMesh;
+			var mesh = mr.GetComponent<MeshFilter>() != null ? mr.GetComponent<MeshFilter>().sharedMesh : null;
 			if (mesh != null)
 			{
 				models.Add(new Model{
@@ -43,7 +43,7 @@ public class MeshVisualiser
 				continue;
 			Mesh bakedMesh = new Mesh();
 			smr.BakeMesh(bakedMesh);
-			smr.name = "BakedSkinMeshRenderer:"+source.name;
+			bakedMesh.name = "BakedSkinMeshRenderer:"+source.name;
 			models.Add(new Model{
 				mesh = bakedMesh,
 			    matrix = (worldToLocalMatrix * smr.transform.localToWorldMatrix),
