@@ -199,7 +199,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 												   (string)specMap["PLATFORM"]);
 						if(targetPlatform != Application.platform)
 						{
-							return;
+							continue;
 						}
 					}
 					
@@ -209,7 +209,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 															 (string)specMap["PERFORMANCE_LEVEL"]);
 						if(fallbackLevel != performanceLevel)
 						{
-							return;
+							continue;
 						}
 					}
 					
@@ -220,13 +220,13 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						int dimensionVal = Convert.ToInt32(values[0]);
 						if(Screen.width < dimensionVal)
 						{
-							return;
+							continue;
 						}
 						
 						dimensionVal = Convert.ToInt32(values[1]);
 						if(Screen.height < dimensionVal)
 						{
-							return;
+							continue;
 						}
 					}
 					
@@ -235,7 +235,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						int fallbackVRam = Convert.ToInt32(specMap["GRAPHICS_MEMORY_SIZE"]);
 						if(fallbackVRam > SystemInfo.graphicsMemorySize)
 						{
-							return;
+							continue;
 						}
 					}
 
@@ -245,7 +245,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						if(fallbackVRam > SystemInfo.processorCount)
 						{
 							Debug.Log("****Fallback to low settings");
-							return;
+							continue;
 						}
 					}
 					
@@ -254,7 +254,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						string cpuModel = (string)specMap["PROCESSOR_TYPE"];
 						if(!cpuModel.Equals(SystemInfo.processorType))
 						{
-							return;
+							continue;
 						}
 					}
 					
@@ -263,7 +263,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						string gpuModel = (string)specMap["GRAPHIC_DEVICE_NAME"];
 						if(!gpuModel.Equals(SystemInfo.graphicsDeviceName))
 						{
-							return;
+							continue;
 						}
 					}
 					
@@ -272,7 +272,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						int clsNumber = Convert.ToInt32(specMap["ANDROID_YEAR_CLASS"]);
 						if(yearClass < clsNumber)
 						{
-							return;
+							continue;
 						}
 					}
 					
@@ -281,7 +281,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						bool lowMemVal = (bool)specMap["ANDROID_LOW_MEMORY"];
 						if(lowMemVal != isLowRamDevice())
 						{
-							return;
+							continue;
 						}
 					}
 					
@@ -290,7 +290,7 @@ public class PerformanceDetector : SingletonMonoBehaviour<PerformanceDetector>
 						int somnVal = Convert.ToInt32(specMap["ANDROID_API_LEVEL"]);
 						if(somnVal > androidApiVersion())
 						{
-							return;
+							continue;
 						}
 					}
 					
