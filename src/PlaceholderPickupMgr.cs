@@ -195,7 +195,7 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
 				"). Considered Pickups:"
 			}));
 		}
-		float[] array = new float[this.pickupList.Count];
+		float[] array = new float[validPickupModels.Count];
 		float num2 = 0f;
 		for (int i = 0; i < validPickupModels.Count; i++)
 		{
