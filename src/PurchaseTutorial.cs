@@ -183,6 +183,13 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
         LogMetrics("Tutorial Reset", currentTutorial, currentStep);
         currentStep = 0;
         currentTutorial = 0;
+        foreach (Tutorial tutorial in Tutorials)
+        {
+            foreach (TutorialStep step in tutorial.Steps)
+            {
+                step.stepActivated = false;
+            }
+        }
     }
 
     public bool IsTutorialActive()
@@ -675,6 +682,12 @@ public class PurchaseTutorial : UISingletonScreen<PurchaseTutorial>
         SingletonMonoBehaviour<User>.Instance.GetSetting("Upgrade_Rocket", out upgrade);
         if (upgrade != 0)
         {
+            if (clone != null)
+            {
+                EnableOriginal();
+                Destroy(clone);
+                original = null;
+            }
             blackoutPrefab.SetActive(false);
             tapInstruction.gameObject.SetActive(false);
             MoveToNextTutorialStep();
