@@ -605,6 +605,13 @@ public class QueueConstructor
 				if (pQueueTargetLength != -1 && queueLength >= pQueueTargetLength) break;
 				if (pQueueTargetCount != -1 && loopsCount >= pQueueTargetCount) break;
 
+				//infinite loop breakout
+				if (loopsCount > 1000)
+				{
+					Debug.LogError("[TrackBuilder] Breakout:" + loopsCount);
+					break;
+				}
+
 				int cacheIndex = pRandom.Next(0, combinedTrackAvailability.Count);
 				var cacheEnumer = combinedTrackAvailability.GetEnumerator();
 				for (; cacheEnumer.MoveNext() && cacheIndex > 0; cacheIndex--)
