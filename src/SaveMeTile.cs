@@ -65,6 +65,7 @@ public class SaveMeTile : MonoBehaviour {
 			m_StaticTempTexture = getImageWWW.textureNonReadable;
 			m_StaticTempTexture.name = "www_image_" + displayName;
 
+			if (m_LoadedProfilePic != null) DestroyImmediate(m_LoadedProfilePic);
 			m_LoadedProfilePic = new Texture2D(m_StaticTempTexture.width, m_StaticTempTexture.height, TextureFormat.ARGB32, false);
 			m_LoadedProfilePic.name = "ProfilePic_" + displayName;
 
