@@ -194,7 +194,10 @@ public class ScatterSplineData : MonoBehaviour, ITrackObjectData
             float frontDist = centreDist + modelLength * (1f - lengthOffsetT);
 
             if (frontDist < 0f) // Skip if in the past
+            {
+                distanceTraversed = frontDist + repeatLength;
                 continue; 
+            }
             if (backDist >= targetLength) 
                 break; // Break if the end of the muster spline
 
