@@ -534,7 +534,7 @@ public class ScoreEndFlow : EndFlowPage<ScoreEndFlow>
 
     private bool CheckBestsAndSubmitToServer(Leaderboard.LeaderboardType lLeaderboardType, int lScore, List<SelnoRelRequest> lLeaderboardRequests) {
         //Override for China only:
-        if (!string.IsNullOrEmpty(UsernameEntryPage.Instance.Username)) {
+        if (lLeaderboardType == Leaderboard.LeaderboardType.BestScore && !string.IsNullOrEmpty(UsernameEntryPage.Instance.Username)) {
             string key = "BestScore_China";        
             lLeaderboardRequests.Add(new LeaderboardOverride.SubmitScore () { LeaderboardKey=key, Score=lScore  });
         }
