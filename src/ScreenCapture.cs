@@ -61,7 +61,7 @@ public class ScreenCapture : SingletonMonoBehaviour<ScreenCapture>
 			lHeight = lTexture.height;
 		}
 		
-		RenderTexture lRenderTex = RenderTexture.GetTemporary(lWidth, lHeight);
+		RenderTexture lRenderTex = RenderTexture.GetTemporary(lWidth, lHeight, 24);
 		lRenderTex.DiscardContents();
 		
 		RenderTexture lOldActive = RenderTexture.active;
