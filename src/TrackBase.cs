@@ -792,7 +792,7 @@ public partial class TrackBase : MonoBehaviour
         }
 
         // find all connections 
-        var connectionPairs = this.FindAllConnectionsWithinRange(tracks, DefaultAutoConnectDistance, true);
+        var connectionPairs = this.FindAllConnectionsWithinRange(tracks, maxDistance, true);
         foreach (var pair in connectionPairs)
         {
             if (pair.output.outputConnections[pair.outputId].HasConnection())
