@@ -315,11 +315,14 @@ public class TrackBuilder : MonoBehaviour
                 matrixThemeContext ), 
                 data.gameObject );
         }
-        layerMatrixData.RunValidation();
+        else
+        {
+            layerMatrixData.RunValidation();
 
-        themedLayerMatrix.baseMesh = new GameObject( ResourceMan.ResMan.PrettyAssetName( data.baseMeshMatrixPath ) ).AddComponent<TrackLayerMatrix>();
-        themedLayerMatrix.baseMesh.transform.parent = themedLayerMatrix.group;
-        themedLayerMatrix.baseMesh.SetData( pAllThemes, layerMatrixData, trackPoolsDict, decorationLevel );
+            themedLayerMatrix.baseMesh = new GameObject( ResourceMan.ResMan.PrettyAssetName( data.baseMeshMatrixPath ) ).AddComponent<TrackLayerMatrix>();
+            themedLayerMatrix.baseMesh.transform.parent = themedLayerMatrix.group;
+            themedLayerMatrix.baseMesh.SetData( pAllThemes, layerMatrixData, trackPoolsDict, decorationLevel );
+        }
 
         layerMatrixData = ResourceMan.ResMan.Instance.LoadObject<TrackLayerMatrixData>( data.decorationMatrixPath );
         if( layerMatrixData == null )
@@ -330,11 +333,14 @@ public class TrackBuilder : MonoBehaviour
                 matrixThemeContext ), 
                 data.gameObject );
         }
-        layerMatrixData.RunValidation();
+        else
+        {
+            layerMatrixData.RunValidation();
 
-        themedLayerMatrix.decorations = new GameObject( ResourceMan.ResMan.PrettyAssetName( data.decorationMatrixPath ) ).AddComponent<TrackLayerMatrix>();
-        themedLayerMatrix.decorations.transform.parent = themedLayerMatrix.group;
-        themedLayerMatrix.decorations.SetData( pAllThemes, layerMatrixData, trackPoolsDict, decorationLevel );
+            themedLayerMatrix.decorations = new GameObject( ResourceMan.ResMan.PrettyAssetName( data.decorationMatrixPath ) ).AddComponent<TrackLayerMatrix>();
+            themedLayerMatrix.decorations.transform.parent = themedLayerMatrix.group;
+            themedLayerMatrix.decorations.SetData( pAllThemes, layerMatrixData, trackPoolsDict, decorationLevel );
+        }
 
         ResourceMan.ResMan.Instance.PopThemeContext();
 
