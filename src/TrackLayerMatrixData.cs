@@ -111,11 +111,13 @@ public class TrackLayerMatrixData : MonoBehaviour, ValidationUtility.IValidatabl
         }
 
         layers.Add(layer);
+        layersMap = null;
     }
 
     public void RemoveLayer(LayerEntry entry)
     {
         layers.Remove(entry);
+        layersMap = null;
     }
 
     /// <summary>
