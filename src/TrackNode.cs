@@ -559,6 +559,8 @@ public class TrackNode : MonoBehaviour
 	public TrackNode FindNode(IEvaluator<TrackNode> func)
 	{
 		TrackNode				rootNode		= FindRoot();
+		if(func.Evaluate(rootNode))
+			return rootNode;
 		return rootNode.FindNodeInDescendants(func);
 	}
 
@@ -648,16 +650,17 @@ public class TrackNode : MonoBehaviour
 	public int FindMaxDepth(int currentDepth)
 	{
 		++currentDepth;
+		int						maxDepth		= currentDepth;
 		
 		for(int ii = 0; ii < childNodes.Length; ++ii)
 		{
 			if(childNodes[ii] == null)
 				continue;
 				
-			currentDepth				= Mathf.Max(currentDepth, childNodes[ii].FindMaxDepth(currentDepth));
+			maxDepth					= Mathf.Max(maxDepth, childNodes[ii].FindMaxDepth(currentDepth));
 		}
 
-		return currentDepth;
+		return maxDepth;
 	}
 
 	public TrackNode FindNodeWithTrack(TrackBase track)
