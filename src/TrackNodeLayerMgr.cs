@@ -73,6 +73,8 @@ public class TrackNodeLayerMgr : MonoBehaviour
             Debug.LogError(string.Format("Cannot set layer to track - {0} \n TrackPrefab: {1} \n Layer: {2} \n ThemeContext: {3}",
                                          lMessage, parentNode.trackPrefabPath,
                                          layerMeta.layerPath, pThemeContext));
+            maxLayerViews = 0;
+            return;
         }
 
         maxLayerViews = layerMeta.GetConfigCache(layerConfigIdx).orderedTrackObjectData.Length * layerTrackCache.iterations;
