@@ -12,8 +12,8 @@ public class TrackQueue
 
     public int capacity
     {
-        get;
-        private set;
+        get { return queue.Length; }
+        private set { queue = new TrackQueueItem[value]; }
     }
 
     [SerializeField] private TrackQueueItem[]    queue;
