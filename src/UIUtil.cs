@@ -185,6 +185,8 @@ public static class UIUtil
 		public TimedScoreUpdate(float duration, T currentScore)
 		{
 			_currentScore = currentScore;
+			_scoreTarget = currentScore;
+			_startScore = currentScore;
 			_timerDuration = duration;
 		}
 
