@@ -15,7 +15,7 @@ public class UnscaledTimeParticles : MonoBehaviour
 	{
 		for (int i = 0; i < this.systems.Length; i++)
 		{
-			this.systems[i].Simulate(Time.unscaledDeltaTime * this.speed, true, false);
+			this.systems[i].Simulate(Time.unscaledDeltaTime * this.speed, false, false);
 		}
 	}
 }
