@@ -180,7 +180,7 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
 
 	private void SelectPickup(float currentDistance, List<string> validPickupModels, bool ignoreGlobalPickupInterval, out int chosenPickupIdx)
 	{
-		float num = currentDistance - SingletonMonoBehaviour<MiderelController>.Instance.Distance;
+		float distanceAhead = currentDistance - SingletonMonoBehaviour<MiderelController>.Instance.Distance;
 		StringBuilder stringBuilder = new StringBuilder();
 		if (this.debug)
 		{
@@ -189,14 +189,14 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
 				"[Pickups] Pickup requested at ",
 				currentDistance,
 				" ",
-				num,
+				distanceAhead,
 				" ahead of miderel (Distance since last placeholder:",
 				this.globalPickupInterval,
 				"). Considered Pickups:"
 			}));
 		}
-		float[] array = new float[validPickupModels.Count];
-		float num2 = 0f;
+		float[] pickupWeights = new float[validPickupModels.Count];
+		float weightSum = 0f;
 		for (int i = 0; i < validPickupModels.Count; i++)
 		{
 			if (string.IsNullOrEmpty(validPickupModels[i]))
@@ -247,11 +247,11 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
 			{
 				continue;
 			}
-			float num3 = pickup.data.EvaluateFrequency(pickup.pickupsToday);
-			if (pickup.intervalDistance + num >= num3)
+			float targetFrequency = pickup.data.EvaluateFrequency(pickup.pickupsToday);
+			if (pickup.intervalDistance + distanceAhead >= targetFrequency)
 			{
-				array[i] = 1f;
-				num2 += array[i];
+				pickupWeights[i] = 1f;
+				weightSum += pickupWeights[i];
 			}
 			if (this.debug)
 			{
@@ -260,23 +260,23 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
 					" Pickup: ",
 					pickup.data.identifier,
 					" Target Frequency: ",
-					num3,
+					targetFrequency,
 					"m Actual Frequency (if selected): ",
-					pickup.intervalDistance + num,
+					pickup.intervalDistance + distanceAhead,
 					"m  Pickups Today:",
 					pickup.pickupsToday
 				}));
 			}
 		}
-		float num4 = UnityEngine.Random.Range(0f, num2);
-		num2 = 0f;
+		float chosenWeight = UnityEngine.Random.Range(0f, weightSum);
+		weightSum = 0f;
 		chosenPickupIdx = ((!SingletonMonoBehaviour<LetterPickupManager>.Instance.WordActive) ? -1 : -2);
 		for (int j = 0; j < validPickupModels.Count; j++)
 		{
-			if (array[j] > 0f)
+			if (pickupWeights[j] > 0f)
 			{
-				num2 += array[j];
-				if (num2 >= num4)
+				weightSum += pickupWeights[j];
+				if (weightSum >= chosenWeight)
 				{
 					chosenPickupIdx = j;
 					break;
@@ -300,18 +300,18 @@ public class PlaceholderPickupMgr : SingletonMonoBehaviour<PlaceholderPickupMgr>
 
 	public int SelectAndPlaceInTrack(float pickupDistanceInTrack, List<string> validPickupModels, bool ignoreGlobalPickupInterval = false)
 	{
-		int num;
-		this.SelectPickup(pickupDistanceInTrack, validPickupModels, ignoreGlobalPickupInterval, out num);
-		if (num >= 0)
+		int chosenPickupIdx;
+		this.SelectPickup(pickupDistanceInTrack, validPickupModels, ignoreGlobalPickupInterval, out chosenPickupIdx);
+		if (chosenPickupIdx >= 0)
 		{
-			PlaceholderPickupMgr.Pickup pickup = this.pickupModelDict[validPickupModels[num]];
+			PlaceholderPickupMgr.Pickup pickup = this.pickupModelDict[validPickupModels[chosenPickupIdx]];
 			pickup.OnPlace(pickupDistanceInTrack);
 			if (!pickup.data.unaffectedByGlobalInterval && !ignoreGlobalPickupInterval)
 			{
 				this.globalPickupInterval = -(pickupDistanceInTrack - SingletonMonoBehaviour<MiderelController>.Instance.Distance);
 			}
 		}
-		return num;
+		return chosenPickupIdx;
 	}
 
 	[Serializable]
