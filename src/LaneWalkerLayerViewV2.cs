@@ -59,45 +59,45 @@ public class LaneWalkerLayerViewV2 : TrackObjectLayerView
 		{
 			return;
 		}
-		float pTF = this.data.layerSplineDist + this.data.startOffset;
-		float num = pTF + this.data.CalculateActivatorOffsetFromStart();
+		float startDistance = this.data.layerSplineDist + this.data.startOffset;
+		float activatorDistance = startDistance + this.data.CalculateActivatorOffsetFromStart();
 		Gizmos.color = ((!selected) ? new Color(1f, 1f, 1f, 0.25f) : Color.blue);
 		this.data.DrawGizmoSplineOffsetCurve(icurvyBaked, this.parent.transform.localToWorldMatrix);
 		Color color = new Color(0f, 1f, 0f, 0.1f);
 		if (selected && this.IsSelectedDirectly())
 		{
 			LaneWalkerLayerViewV2.DrawHandle(base.transform.localToWorldMatrix, selected, base.transform.up * LaneWalkerDataV2.kDefaultActivatorSize.y * 0.5f, "Intersection");
-			float num2 = icurvyBaked.DistanceToTF(num);
-			float num3 = icurvyBaked.DistanceToTF(pTF);
-			float d = 0f;
-			if (num < 0f)
+			float activatorTF = icurvyBaked.DistanceToTF(activatorDistance);
+			float startTF = icurvyBaked.DistanceToTF(startDistance);
+			float activatorOvershoot = 0f;
+			if (activatorDistance < 0f)
 			{
-				d = num;
+				activatorOvershoot = activatorDistance;
 			}
-			else if (num > icurvyBaked.Length)
+			else if (activatorDistance > icurvyBaked.Length)
 			{
-				d = num - icurvyBaked.Length;
+				activatorOvershoot = activatorDistance - icurvyBaked.Length;
 			}
-			Vector3 vector = new Vector3(15f, 1f, 0.05f);
-			Gizmos.matrix = Matrix4x4.TRS(this.GetPosition(num2) + this.parent.transform.rotation * new Vector3(0f, 0f, d), this.GetRot(num2), Vector3.one);
+			Vector3 activatorSize = new Vector3(15f, 1f, 0.05f);
+			Gizmos.matrix = Matrix4x4.TRS(this.GetPosition(activatorTF) + this.parent.transform.rotation * new Vector3(0f, 0f, activatorOvershoot), this.GetRot(activatorTF), Vector3.one);
 			Gizmos.color = color;
-			Gizmos.DrawCube(Vector3.zero, vector);
+			Gizmos.DrawCube(Vector3.zero, activatorSize);
 			Gizmos.color = new Color(0f, 1f, 0f, 0.5f);
-			Gizmos.DrawWireCube(Vector3.zero, vector);
-			LaneWalkerLayerViewV2.DrawHandle(Gizmos.matrix, selected, Vector3.up + Vector3.up * vector.y * 0.5f, "Activator");
-			float num4 = 0f;
-			if (pTF < 0f)
+			Gizmos.DrawWireCube(Vector3.zero, activatorSize);
+			LaneWalkerLayerViewV2.DrawHandle(Gizmos.matrix, selected, Vector3.up + Vector3.up * activatorSize.y * 0.5f, "Activator");
+			float startOvershoot = 0f;
+			if (startDistance < 0f)
 			{
-				num4 = pTF;
+				startOvershoot = startDistance;
 			}
-			else if (pTF > icurvyBaked.Length)
+			else if (startDistance > icurvyBaked.Length)
 			{
-				num4 = pTF - icurvyBaked.Length;
+				startOvershoot = startDistance - icurvyBaked.Length;
 			}
 			Gizmos.color = color;
-			Gizmos.matrix = Matrix4x4.TRS(this.GetPosition(num3) + this.parent.transform.rotation * new Vector3(0f, 0f, num4), this.GetRot(num3), Vector3.one);
+			Gizmos.matrix = Matrix4x4.TRS(this.GetPosition(startTF) + this.parent.transform.rotation * new Vector3(0f, 0f, startOvershoot), this.GetRot(startTF), Vector3.one);
 			Gizmos.DrawCube(Vector3.zero, new Vector3(1.5f, 10f, 0.05f));
-			LaneWalkerLayerViewV2.DrawHandle(Gizmos.matrix, selected, Vector3.up + Vector3.up * vector.y * 0.5f, "Start");
+			LaneWalkerLayerViewV2.DrawHandle(Gizmos.matrix, selected, Vector3.up + Vector3.up * activatorSize.y * 0.5f, "Start");
 		}
 		Gizmos.matrix = Matrix4x4.identity;
 	}
