@@ -334,10 +334,10 @@ public class DailyEventPage : MonoBehaviour
 
 	public string GetClothingTexturePath(StoreItem pItem, int pCharacter = -1)
 	{
-		eAvatar[] array = pItem.GetCharacters();
+		eAvatar[] characters = pItem.GetCharacters();
 		if (pCharacter == -1)
 		{
-			pCharacter = (int)array[UnityEngine.Random.Range(0, array.Length)];
+			pCharacter = (int)characters[UnityEngine.Random.Range(0, characters.Length)];
 		}
 		return pItem.GetClothingItemTexturePath(pCharacter);
 	}
