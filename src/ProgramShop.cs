@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // The start, continued: the shop, the mini shop, the character screen, the offers and the mystery boxes, and the
-// main-menu buttons that open them (shared/gaps/store_social.md).
+// main-menu buttons that open them.
 public static partial class Program
 {
 	private static void BuildShop(GameObject ui, Transform prefabs)
