@@ -170,6 +170,15 @@ public class ChallengeManager : SingletonMonoBehaviour<ChallengeManager>
 		EventChallengeRequest events = new EventChallengeRequest();
 		events.selnorelRequestCompleteCallback = answer =>
 		{
+			foreach (SelnorelChallengeBasic dropped in m_Challenges)
+			{
+				SelnorelEventChallenge running = dropped as SelnorelEventChallenge;
+				if (running != null && running.m_CachedThumbnail != null)
+				{
+					Destroy(running.m_CachedThumbnail);
+					running.m_CachedThumbnail = null;
+				}
+			}
 			m_Challenges.Clear();
 			s_OfferDay = (long)(SelnoRelTime.UtcNow - DateTime.UnixEpoch).TotalDays;
 			foreach (SelnoRelRequest request in new SelnoRelRequest[] { daily, events })
