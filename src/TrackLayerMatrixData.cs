@@ -128,7 +128,7 @@ public class TrackLayerMatrixData : MonoBehaviour, ValidationUtility.IValidatabl
     {
         LayerEntry layer = FindLayerEntry(pLayerPath);
         List<string> tracks = new List<string>();
-        if(layer.ignoreLayer)
+        if(layer == null || layer.ignoreLayer)
         {
             return tracks;
         }
