@@ -69,8 +69,9 @@ public static class UIUtil
 			}
 			else
 			{ 
-				//Pass in last widget parent so that we should get a child offset on our next widget.
-				SetDepthFromParent(lastWidgetParent, child);
+				//Pass in last widget parent so that we should get a child offset on our next widget, after those given here so far.
+				SetDepthFromParent(lastWidgetParent, child, startingDepth - lastWidgetParent.depth - 1);
+				startingDepth += child.GetComponentsInChildren<UIWidget>(true).Length;
 			}
 		}
 	}
